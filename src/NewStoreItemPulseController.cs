@@ -1,0 +1,32 @@
+#region
+
+using System.Collections.Generic;
+using System.Linq;
+using Rebar.Config;
+using Rebar.Util;
+
+#endregion
+
+/// <summary>
+/// Highlights while any store item carrying Tag needs a notification. Affordable is passed through
+/// unchanged.
+/// </summary>
+public class NewStoreItemPulseController : MainMenuPulseController
+{
+    public string Tag;
+    public bool Affordable;
+
+    protected override bool CheckShouldBeHighlighted()
+    {
+        var isNewLevel = GetStoreItemsNeedingNotification().Any();
+        return isNewLevel;
+    }
+
+    private IEnumerable<StoreItem> GetStoreItemsNeedingNotification()
+    {
+        var itemNotifications = SaveGame.Prefs.ItemNotifications;
+        var itemsNeedingNotification = itemNotifications.GetStoreItemsNeedingNotification(Tag, Affordable);
+
+        return itemsNeedingNotification;
+    }
+}

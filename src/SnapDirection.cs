@@ -1,0 +1,8 @@
+/// <summary>
+/// Only two axes are defined.
+/// </summary>
+public enum SnapDirection
+{
+    Horizontal,
+    Vertical
+}
