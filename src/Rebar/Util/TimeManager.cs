@@ -204,7 +204,7 @@ namespace Rebar.Util
 		{
 			lock(managerlockObject)
 			{
-				if(!stopNTPClock)
+				if(stopNTPClock)
 				{
 					ntpClockRunning = false;
 					return;

@@ -1,0 +1,42 @@
+using System;
+
+using UnityEngine;
+
+namespace Rebar.Util
+{
+	public static class DeviceUID
+	{
+		private const string FallbackKey = "DeviceUID";
+
+		/// <summary>
+		/// The device's ANDROID_ID. Off Android, an ID made once and kept in PlayerPrefs.
+		/// </summary>
+		public static string GetAndroidID()
+		{
+			string id = null;
+			using ( AndroidJavaClass unityPlayer = new AndroidJavaClass( "com.unity3d.player.UnityPlayer" ) )
+			using ( AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>( "currentActivity" ) )
+			{
+				if ( activity != null )
+				{
+					using ( AndroidJavaObject resolver = activity.Call<AndroidJavaObject>( "getContentResolver" ) )
+					using ( AndroidJavaClass secure = new AndroidJavaClass( "android.provider.Settings$Secure" ) )
+					{
+						id = secure.CallStatic<string>( "getString", resolver, "android_id" );
+					}
+				}
+			}
+
+			if ( string.IsNullOrEmpty( id ) )
+			{
+				id = PlayerPrefs.GetString( FallbackKey, string.Empty );
+				if ( id.Length == 0 )
+				{
+					id = Guid.NewGuid().ToString( "N" ).Substring( 0, 16 );
+					PlayerPrefs.SetString( FallbackKey, id );
+				}
+			}
+			return id;
+		}
+	}
+}
