@@ -121,7 +121,7 @@ namespace Rebar.Util {
                 }
             }
             if (Varargs) {
-                var offset = nonvarparams.Length - 1;
+                var offset = nonvarparams.Length - 1 - contextOffset;
                 var count = Args.Length - offset;
                 var array = new double[count];
                 for (var i = 0; i < count; i++) {
@@ -323,7 +323,7 @@ namespace Rebar.Util {
         }
 
         protected override EvaluatorExpression CondenseNonConstant() {
-            return new EvaluatorTernaryExpression(Function, A.Condense(), B.Condense(), C.Condense());
+            return new EvaluatorTernaryExpression(Function, A.Condense(), B.Condense(), C.Condense(), false);
         }
     }
 
