@@ -198,17 +198,17 @@ namespace Rebar.Util
 			}
 			else if (o is float) {
 				float floatValue = (float)o;
-				writer.Write ((byte) 0x34);
+				writer.Write ((byte) 0x22);
 				writer.Write (reverse(BitConverter.GetBytes (floatValue)));
 				currentOffset += 1 + 4;
 			} else if (o is double) {
 				double doubleValue = (double)o;
 				if((float)doubleValue == doubleValue) {
-					writer.Write ((byte) 0x34);
+					writer.Write ((byte) 0x22);
 					writer.Write (reverse(BitConverter.GetBytes ((float)doubleValue)));
 					currentOffset += 1 + 4;
 				} else {
-					writer.Write ((byte) 0x35);
+					writer.Write ((byte) 0x23);
 					writer.Write (reverse(BitConverter.GetBytes (doubleValue)));
 					currentOffset += 1 + 8;
 				}

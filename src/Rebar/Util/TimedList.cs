@@ -135,8 +135,13 @@ namespace Rebar.Util
             {
                 // A full array whose order still starts at index 0 can grow in place. NextIndex,
                 // equal to the old length, becomes the first free slot. Growth is about 1.5x,
-                // capped at MaxCapacity: 4 becomes 7, then 11.
-                if (wrapAround)
+                // capped at MaxCapacity: 4 becomes 7, then 11. If the oldest element, at index 0,
+                // is too old to keep, the write wraps to slot 0 and evicts it instead.
+                if (wrapAround && time - Times[0] >= MaxDuration)
+                {
+                    NextIndex = 0;
+                }
+                else if (wrapAround)
                 {
                     // Try resizing
                     int newLength = Math.Min(MaxCapacity, Times.Length * 3 / 2 + 1);
@@ -377,7 +382,8 @@ namespace Rebar.Util
 
         public void Clear()
         {
-            // The arrays keep their contents; with Count 0, Iterate returns before reading them.
+            Array.Clear(Times, 0, Times.Length);
+            Array.Clear(Objects, 0, Objects.Length);
             NextIndex = 0;
             Count = 0;
         }
