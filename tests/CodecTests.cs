@@ -27,6 +27,4 @@ public class CodecTests
 		Assert.Equal(-123456789012L, converter.ToInt64(converter.GetBytes(-123456789012L), 0));
 		Assert.Equal(int.MinValue, converter.ToInt32(converter.GetBytes(int.MinValue), 0));
 	}
-
-}
 }
