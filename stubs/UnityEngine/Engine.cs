@@ -802,6 +802,8 @@ namespace UnityEngine
 			try
 			{
 				builder();
+				foreach (GameObject root in s_Roots.ToArray())
+					if (root.m_Scene == handle) Serializer.FillBlanks(root);
 			}
 			catch (Exception e)
 			{

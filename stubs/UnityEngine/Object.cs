@@ -26,6 +26,8 @@ namespace UnityEngine
 
 		internal void NewInstanceID() { m_InstanceID = ++s_NextInstanceID; }
 
+		internal Object ShallowCopy() { return (Object)MemberwiseClone(); }
+
 		public int GetInstanceID() { return m_InstanceID; }
 
 		public override int GetHashCode() { return m_InstanceID; }

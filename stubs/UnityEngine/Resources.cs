@@ -1,17 +1,62 @@
-// The engine stand-in: a plain replacement for Unity's Resources, reading from Engine.ResourcesPath.
+// The engine stand-in: a plain replacement for Unity's Resources, reading from Engine.ResourcesPath
+// (the folder Resources next to the program, where the game's src/Resources is copied).
+// A GameObject (or a component of one) is a prefab in the stand-in's format: <path>.prefab.json (see Prefab).
+// Art and sound are not read: Sprite, Texture2D, AudioClip, Material ... requests get a blank object with
+// the asset's name (made by the type's parameterless constructor), the same one each time.
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace UnityEngine
 {
 	public static class Resources
 	{
+		static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
+
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
-		public static Object Load(string path, Type systemTypeInstance) { return null; }
+
+		public static Object Load(string path, Type systemTypeInstance)
+		{
+			Type type = systemTypeInstance ?? typeof(Object);
+			path = path.Replace('\\', '/').Trim('/');
+			bool wantsObject = type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
+			if (wantsObject)
+			{
+				GameObject prefab = LoadPrefab(path);
+				if (prefab == null) return type == typeof(Object) ? null : null;
+				if (type == typeof(Object) || type == typeof(GameObject)) return prefab;
+				return prefab.GetComponent(type);
+			}
+			return Blank(type, path);
+		}
+
 		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-		public static Object[] LoadAll(string path, Type systemTypeInstance) { return new Object[0]; }
-		public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
+
+		public static T[] LoadAll<T>(string path) where T : Object
+		{
+			List<T> list = new List<T>();
+			foreach (Object o in LoadAll(path, typeof(T))) list.Add((T)o);
+			return list.ToArray();
+		}
+
+		public static Object[] LoadAll(string path, Type systemTypeInstance)
+		{
+			List<Object> list = new List<Object>();
+			string dir = Path.Combine(Engine.ResourcesPath, path.Trim('/'));
+			if (!Directory.Exists(dir)) return list.ToArray();
+			foreach (string file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
+			{
+				string rel = Path.GetRelativePath(Engine.ResourcesPath, file).Replace('\\', '/');
+				if (rel.EndsWith(Prefab.Extension)) rel = rel.Substring(0, rel.Length - Prefab.Extension.Length);
+				else if (systemTypeInstance == typeof(Object) || systemTypeInstance == typeof(GameObject) || typeof(Component).IsAssignableFrom(systemTypeInstance)) continue;
+				else rel = Path.ChangeExtension(rel, null);
+				Object o = Load(rel, systemTypeInstance);
+				if (o != null && !list.Contains(o)) list.Add(o);
+			}
+			return list.ToArray();
+		}
+
 		public static void UnloadAsset(Object assetToUnload) { }
 
 		public static AsyncOperation UnloadUnusedAssets()
@@ -21,6 +66,39 @@ namespace UnityEngine
 			return op;
 		}
 
-		internal static void Clear() { }
+		static GameObject LoadPrefab(string path)
+		{
+			Object cached;
+			string key = "prefab:" + path;
+			if (s_Cache.TryGetValue(key, out cached) && cached != null) return (GameObject)cached;
+			string file = Path.Combine(Engine.ResourcesPath, path + Prefab.Extension);
+			if (!File.Exists(file)) return null;
+			GameObject prefab = Prefab.Read(File.ReadAllText(file), path);
+			s_Cache[key] = prefab;
+			return prefab;
+		}
+
+		// A blank asset of the type named after the path's last part, or null if the type has no constructor.
+		internal static Object Blank(Type type, string path)
+		{
+			if (type.IsAbstract || type == typeof(Object)) return null;
+			Object cached;
+			string key = type.FullName + ":" + path;
+			if (s_Cache.TryGetValue(key, out cached) && cached != null) return cached;
+			Object blank;
+			try
+			{
+				blank = (Object)Activator.CreateInstance(type, true);
+			}
+			catch (MissingMethodException)
+			{
+				return null;
+			}
+			blank.name = path.Substring(path.LastIndexOf('/') + 1);
+			s_Cache[key] = blank;
+			return blank;
+		}
+
+		internal static void Clear() { s_Cache.Clear(); }
 	}
 }

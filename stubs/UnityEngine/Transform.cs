@@ -8,8 +8,8 @@ namespace UnityEngine
 {
 	public class Transform : Component, IEnumerable
 	{
-		internal Transform m_Parent;
-		internal readonly List<Transform> m_Children = new List<Transform>();
+		[NonSerialized] internal Transform m_Parent;
+		[NonSerialized] internal readonly List<Transform> m_Children = new List<Transform>();
 		internal Vector3 m_LocalPosition = Vector3.zero;
 		internal Quaternion m_LocalRotation = Quaternion.identity;
 		internal Vector3 m_LocalScale = Vector3.one;
