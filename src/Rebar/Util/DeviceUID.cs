@@ -1,15 +1,11 @@
-using System;
-
 using UnityEngine;
 
 namespace Rebar.Util
 {
 	public static class DeviceUID
 	{
-		private const string FallbackKey = "DeviceUID";
-
 		/// <summary>
-		/// The device's ANDROID_ID. Off Android, an ID made once and kept in PlayerPrefs.
+		/// The device's ANDROID_ID. Off Android, Unity's device identifier.
 		/// </summary>
 		public static string GetAndroidID()
 		{
@@ -29,12 +25,7 @@ namespace Rebar.Util
 
 			if ( string.IsNullOrEmpty( id ) )
 			{
-				id = PlayerPrefs.GetString( FallbackKey, string.Empty );
-				if ( id.Length == 0 )
-				{
-					id = Guid.NewGuid().ToString( "N" ).Substring( 0, 16 );
-					PlayerPrefs.SetString( FallbackKey, id );
-				}
+				id = SystemInfo.deviceUniqueIdentifier;
 			}
 			return id;
 		}

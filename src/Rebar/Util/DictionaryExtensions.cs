@@ -182,7 +182,7 @@ namespace Rebar.Util
 			double seconds;
 			if ( TryConvert( value, out seconds ) )
 			{
-				return TimeUtil.ConvertSecondsSince1970ToDateTime( seconds );
+				return new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc ).AddSeconds( seconds );
 			}
 			return ifBad;
 		}

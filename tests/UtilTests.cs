@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using Rebar.Util;
+using Xunit;
+
+public class UtilTests
+{
+	class Listener
+	{
+		public int Count;
+		public void Handle(Notification note) { Count++; }
+	}
+
+	static int staticCount;
+	static void StaticHandle(Notification note) { staticCount++; }
+
+	[Fact]
+	public void ObserversAreRemovedByObjectNameTypeTokenAndSender()
+	{
+		NotificationCenter center = new NotificationCenter();
+		Listener listener = new Listener();
+		object sender = new object();
+		int lambdaCount = 0;
+		staticCount = 0;
+		center.AddObserver(listener.Handle, "A");
+		center.AddObserver(listener.Handle, "B");
+		center.AddObserver(StaticHandle, "A");
+		center.AddObserver(StaticHandle, "S", sender, false);
+		object token = center.AddObserver(note => lambdaCount++, "A");
+
+		center.PostNotification("A", this);
+		center.PostNotification("S", this);
+		center.PostNotification("S", sender);
+		Assert.Equal(new[] { 1, 2, 1 }, new[] { listener.Count, staticCount, lambdaCount });
+
+		center.RemoveObserver(listener, "B");
+		center.RemoveObserver(typeof(UtilTests), "A");
+		center.RemoveObserver(token);
+		center.PostNotification("A");
+		center.PostNotification("B");
+		center.PostNotification("S", sender);
+		Assert.Equal(new[] { 2, 3, 1 }, new[] { listener.Count, staticCount, lambdaCount });
+
+		center.RemoveObserver(listener);
+		center.RemoveObserver(typeof(UtilTests), "S", sender);
+		center.PostNotification("A");
+		center.PostNotification("S", sender);
+		Assert.Equal(new[] { 2, 3 }, new[] { listener.Count, staticCount });
+	}
+
+	enum Category { Music, UI }
+
+	[Fact]
+	public void GetGivesTheDefaultForMissingKeysAndNullDictionariesAndConvertsValues()
+	{
+		Dictionary<string, object> dict = JSONObject.Parse("{\"n\": 3, \"f\": 1.5, \"cat\": \"UI\", \"child\": {\"s\": \"x\"}}").ToDictionary();
+		Dictionary<string, object> none = null;
+
+		Assert.Equal(3, dict.Get("n", 0));
+		Assert.Equal(1.5f, dict.Get("f", 0f));
+		Assert.Equal(Category.UI, dict.Get("cat", Category.Music));
+		Assert.Equal("x", dict.Get("child").Get("s", null));
+		Assert.Equal(7, dict.Get("missing", 7));
+		Assert.Equal("0", dict.Get("missing").Get("s", "0"));
+		Assert.Equal("d", none.Get("s", "d"));
+		Assert.False(none.Get<bool, string, object>("b", false));
+		Assert.Null(none.GetList("l"));
+		Assert.Empty(none.GetList<string>("l"));
+		Assert.Equal(2, new Dictionary<string, int>().Get("k", 2));
+	}
+
+	[Fact]
+	public void ParseGivesNullForTextThatIsNotOneJsonObject()
+	{
+		Assert.Null(JSONObject.Parse("{\"a\": }"));
+		Assert.Null(JSONObject.Parse("[1, 2]"));
+		Assert.Null(JSONObject.Parse("{\"a\": 1} trailing"));
+		Assert.Null(JSONObject.Parse(null));
+		JSONObject obj = JSONObject.Parse("{\"a\": [1, \"b\", {\"c\": null}], \"t\": true}");
+		Assert.Equal("{\"a\":[1,\"b\",{\"c\":null}],\"t\":true}", obj.ToString());
+	}
+}
