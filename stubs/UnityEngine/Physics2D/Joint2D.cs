@@ -1,0 +1,63 @@
+// The engine stand-in: 2D joints, kept as data (the stand-in's bodies are not held by them).
+namespace UnityEngine
+{
+	public class Joint2D : Behaviour
+	{
+		public Rigidbody2D connectedBody;
+		public bool enableCollision;
+		public float breakForce = float.PositiveInfinity;
+
+		/// <summary>No constraint is solved, so no force acts on a joint.</summary>
+		public Vector2 GetReactionForce(float timeStep) { return Vector2.zero; }
+	}
+
+	public class AnchoredJoint2D : Joint2D
+	{
+		public Vector2 anchor;
+		public Vector2 connectedAnchor;
+		public bool autoConfigureConnectedAnchor = true;
+	}
+
+	public class SliderJoint2D : AnchoredJoint2D
+	{
+		public bool autoConfigureAngle = true;
+		public float angle;
+		public bool useMotor;
+		public bool useLimits;
+		public JointMotor2D motor;
+		public JointTranslationLimits2D limits;
+
+		/// <summary>How far the body has slid from the connected anchor along the joint's axis.</summary>
+		public float jointTranslation
+		{
+			get
+			{
+				Vector2 anchorWorld = connectedBody != null
+					? (Vector2)connectedBody.transform.TransformPoint(connectedAnchor)
+					: connectedAnchor;
+				Vector2 here = transform.TransformPoint(anchor);
+				float radians = angle * Mathf.Deg2Rad;
+				return Vector2.Dot(here - anchorWorld, new Vector2(Mathf.Cos(radians), Mathf.Sin(radians)));
+			}
+		}
+	}
+
+	public class HingeJoint2D : AnchoredJoint2D
+	{
+		public bool useMotor;
+		public bool useLimits;
+		public JointMotor2D motor;
+	}
+
+	public struct JointMotor2D
+	{
+		public float motorSpeed { get; set; }
+		public float maxMotorTorque { get; set; }
+	}
+
+	public struct JointTranslationLimits2D
+	{
+		public float min { get; set; }
+		public float max { get; set; }
+	}
+}

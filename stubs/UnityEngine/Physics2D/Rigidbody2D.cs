@@ -1,0 +1,89 @@
+// The engine stand-in: Rigidbody2D. A body carries position, rotation and velocity; on each physics
+// step it moves by its velocity, and a dynamic body also falls by Physics2D.gravity * gravityScale.
+// Joints and contacts do not act on it.
+namespace UnityEngine
+{
+	public class Rigidbody2D : Component
+	{
+		Vector2 m_Velocity;
+		bool m_Sleeping;
+		bool m_HasMoveTarget;
+		Vector2 m_MoveTarget;
+
+		public Rigidbody2D()
+		{
+			Physics2D.Bodies.Add(this);
+		}
+
+		public float angularVelocity;
+		public float mass = 1f;
+		public float drag;
+		public float angularDrag = 0.05f;
+		public float gravityScale = 1f;
+		public bool isKinematic;
+		public bool simulated = true;
+
+		public Vector2 velocity
+		{
+			get { return m_Velocity; }
+			set { m_Velocity = value; m_Sleeping = false; }
+		}
+
+		public Vector2 position
+		{
+			get { return transform.position; }
+			set { transform.position = new Vector3(value.x, value.y, transform.position.z); }
+		}
+
+		public float rotation
+		{
+			get { return transform.eulerAngles.z; }
+			set { transform.rotation = Quaternion.Euler(0f, 0f, value); }
+		}
+
+		public void Sleep() { m_Sleeping = true; }
+		public void WakeUp() { m_Sleeping = false; }
+		public bool IsSleeping() { return m_Sleeping; }
+		public bool IsAwake() { return !m_Sleeping; }
+
+		public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
+		{
+			if (isKinematic)
+				return;
+			float m = mass > 0f ? mass : 1f;
+			velocity += mode == ForceMode2D.Impulse ? force / m : force * (Time.fixedDeltaTime / m);
+		}
+
+		public void MovePosition(Vector2 target)
+		{
+			m_MoveTarget = target;
+			m_HasMoveTarget = true;
+		}
+
+		internal void Step(float dt)
+		{
+			if (!simulated || !gameObject.activeInHierarchy)
+				return;
+			if (m_HasMoveTarget)
+			{
+				m_HasMoveTarget = false;
+				position = m_MoveTarget;
+				return;
+			}
+			if (m_Sleeping)
+				return;
+			if (!isKinematic)
+			{
+				m_Velocity += Physics2D.gravity * (gravityScale * dt);
+				if (drag > 0f)
+					m_Velocity *= 1f / (1f + drag * dt);
+				if (angularDrag > 0f)
+					angularVelocity *= 1f / (1f + angularDrag * dt);
+			}
+			if (m_Velocity != Vector2.zero)
+				position = position + m_Velocity * dt;
+			if (angularVelocity != 0f)
+				rotation = rotation + angularVelocity * dt;
+		}
+	}
+}

@@ -1,0 +1,126 @@
+// The engine stand-in: UnityEngine.UI components as plain data. Nothing is laid out or drawn;
+// the values the code sets are kept for the host to read.
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public class Graphic : UIBehaviour
+	{
+		public Color color = Color.white;
+		public Material material;
+
+		/// <summary>Lets IMaterialModifier components on the object (e.g. a colour filter) rebuild their material.</summary>
+		public void SetMaterialDirty()
+		{
+			Material current = material;
+			foreach (MonoBehaviour behaviour in GetComponents<MonoBehaviour>())
+			{
+				IMaterialModifier modifier = behaviour as IMaterialModifier;
+				if (modifier != null)
+					current = modifier.GetModifiedMaterial(current);
+			}
+			materialForRendering = current;
+		}
+
+		public Material materialForRendering { get; private set; }
+	}
+
+	public interface IMaterialModifier
+	{
+		Material GetModifiedMaterial(Material baseMaterial);
+	}
+
+	public class MaskableGraphic : Graphic
+	{
+	}
+
+	public class Text : MaskableGraphic
+	{
+		public string text = "";
+		public int fontSize = 14;
+		public TextAnchor alignment;
+	}
+
+	public class Image : MaskableGraphic
+	{
+		public Sprite sprite;
+		public float fillAmount = 1f;
+
+		public void SetNativeSize()
+		{
+			RectTransform rect = transform as RectTransform;
+			if (rect != null && sprite != null)
+				rect.sizeDelta = sprite.size;
+		}
+	}
+
+	public class RawImage : MaskableGraphic
+	{
+		public Texture texture;
+	}
+
+	public class Selectable : UIBehaviour
+	{
+		public bool interactable = true;
+
+		public bool IsInteractable()
+		{
+			return interactable;
+		}
+	}
+
+	public class Button : Selectable, IPointerClickHandler
+	{
+		public ButtonClickedEvent onClick = new ButtonClickedEvent();
+
+		public class ButtonClickedEvent : UnityEvent { }
+
+		/// <summary>A click as the event system gives it: onClick runs if the button is active and interactable.</summary>
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (isActiveAndEnabled && IsInteractable())
+				onClick.Invoke();
+		}
+	}
+
+	public class Toggle : Selectable
+	{
+		public bool isOn;
+	}
+
+	public class Slider : Selectable
+	{
+		public float value;
+	}
+
+	public class ScrollRect : UIBehaviour
+	{
+		public enum MovementType { Unrestricted, Elastic, Clamped }
+
+		public RectTransform content;
+		public MovementType movementType = MovementType.Elastic;
+		public Vector2 velocity;
+		public float horizontalNormalizedPosition;
+		public float verticalNormalizedPosition;
+	}
+
+	public class InputField : Selectable
+	{
+		public string text = "";
+	}
+}
+
+namespace UnityEngine
+{
+	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+
+	public class CanvasRenderer : Component
+	{
+	}
+
+	public class Canvas : Behaviour
+	{
+		public Camera worldCamera;
+	}
+}
