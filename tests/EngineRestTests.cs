@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-[Collection("Engine")]
 public class EngineRestTests
 {
 	[Fact]
@@ -60,7 +59,7 @@ public class EngineRestTests
 		int port = 0;
 		for (int attempt = 0; attempt < 20 && port == 0; attempt++)
 		{
-			int candidate = new Random().Next(20000, 60000);
+			int candidate = new System.Random().Next(20000, 60000);
 			listener.Prefixes.Clear();
 			listener.Prefixes.Add("http://127.0.0.1:" + candidate + "/");
 			try { listener.Start(); port = candidate; } catch (HttpListenerException) { }

@@ -27,6 +27,8 @@ namespace UnityEngine
 	{
 		Keyframe[] m_Keys;
 
+		public AnimationCurve() : this(new Keyframe[0]) { }
+
 		public AnimationCurve(params Keyframe[] keys)
 		{
 			this.keys = keys;

@@ -39,6 +39,16 @@ namespace UnityEngine
 				s_Clicks.Add(label);
 		}
 
+		internal static void ResetState()
+		{
+			lock (s_Recorded)
+			{
+				s_Recorded.Clear();
+				s_Clicks.Clear();
+				s_Frame = -1;
+			}
+		}
+
 		static void NewFrame()
 		{
 			if (s_Frame != Time.frameCount)

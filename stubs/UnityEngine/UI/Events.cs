@@ -1,5 +1,6 @@
 // The engine stand-in: UnityEngine.Events. A UnityEvent holds the listeners the code or a scene's
 // wiring adds; Invoke calls them in order.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -7,6 +8,7 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 
+	[Serializable]
 	public class UnityEvent
 	{
 		readonly List<UnityAction> m_Listeners = new List<UnityAction>();
@@ -22,6 +24,7 @@ namespace UnityEngine.Events
 		}
 	}
 
+	[Serializable]
 	public class UnityEvent<T0>
 	{
 		readonly List<UnityAction<T0>> m_Listeners = new List<UnityAction<T0>>();
