@@ -124,3 +124,20 @@ namespace UnityEngine
 		public Camera worldCamera;
 	}
 }
+
+namespace UnityEngine
+{
+	public static class RectTransformUtility
+	{
+		/// <summary>A screen point in the rectangle's local space: through the camera if one is given
+		/// (an orthographic camera over the whole screen), else screen and world are the same (overlay canvas).</summary>
+		public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+		{
+			Vector3 world = screenPoint;
+			if (cam != null && Screen.width > 0 && Screen.height > 0)
+				world = cam.ViewportToWorldPoint(new Vector3(screenPoint.x / Screen.width, screenPoint.y / Screen.height, 0f));
+			localPoint = rect.InverseTransformPoint(world);
+			return true;
+		}
+	}
+}
