@@ -58,7 +58,7 @@ public class CoinPackDisplayer : MonoBehaviour
 		}
 
 		InAppPurchase product = item.Product;
-		if (product == null || product.Validity != InAppPurchaseValidity.IsValid)
+		if (product == null || product.Validity != InAppPurchaseValidity.Valid)
 		{
 			Price.text = "Try later";    
 			// The placeholder price stays until the product loads; that notification runs

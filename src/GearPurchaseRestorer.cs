@@ -42,7 +42,7 @@ public class GearPurchaseRestorer
         List<StoreItemBundle> matchingItems = new List<StoreItemBundle>();
         foreach (StoreItem item in Catalog.Instance.Store) 
         {
-            if(item.Product != null && item.Product.ID == product.ID && item is StoreItemBundle)
+            if(item.Product != null && item.Product.ProductID == product.ProductID && item is StoreItemBundle)
             {
                 matchingItems.Add((StoreItemBundle)item);
             }
@@ -52,7 +52,7 @@ public class GearPurchaseRestorer
         // untouched.
         if(matchingItems.Count == 0)
         {
-            Debug.LogError("No store item matches restored InAppPurchase " + product.ID);
+            Debug.LogError("No store item matches restored InAppPurchase " + product.ProductID);
             return;
         }
 
