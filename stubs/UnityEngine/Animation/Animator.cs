@@ -1,6 +1,7 @@
 // The engine stand-in: Animator. No animation runs; the parameters the code sets are kept and
-// readable, and the state the code plays is remembered. A scene or prefab declares the controller's
-// parameters with AddParameter; the host or a test calls animation events with FireEvent.
+// readable, and the state the code plays is remembered. A scene declares the controller's
+// parameters with AddParameter, a prefab in its field "controllerParameters" ("Play:Bool",
+// "Speed:Float", "Count:Int", "Show:Trigger"); the host or a test calls animation events with FireEvent.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -40,6 +41,9 @@ namespace UnityEngine
 		readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
 		readonly List<AnimatorStateInfo> m_States = new List<AnimatorStateInfo> { new AnimatorStateInfo() };
 
+		[SerializeField] string[] controllerParameters;
+		bool m_Declared;
+
 		public float speed = 1f;
 		public RuntimeAnimatorController runtimeAnimatorController;
 
@@ -60,7 +64,7 @@ namespace UnityEngine
 				gameObject.SendMessage(functionName, parameter);
 		}
 
-		public AnimatorControllerParameter[] parameters { get { return m_Parameters.ToArray(); } }
+		public AnimatorControllerParameter[] parameters { get { Find(null); return m_Parameters.ToArray(); } }
 
 		public int layerCount { get { return m_States.Count; } }
 
@@ -88,6 +92,17 @@ namespace UnityEngine
 
 		AnimatorControllerParameter Find(string name)
 		{
+			if (!m_Declared)
+			{
+				m_Declared = true;
+				foreach (string entry in controllerParameters ?? new string[0])
+				{
+					string[] parts = entry.Split(':');
+					AnimatorControllerParameterType type;
+					if (parts.Length == 2 && System.Enum.TryParse(parts[1].Trim(), out type))
+						AddParameter(parts[0].Trim(), type);
+				}
+			}
 			return m_Parameters.Find(p => p.name == name);
 		}
 

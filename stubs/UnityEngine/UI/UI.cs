@@ -74,6 +74,7 @@ namespace UnityEngine.UI
 	{
 		public ButtonClickedEvent onClick = new ButtonClickedEvent();
 
+		[System.Serializable]
 		public class ButtonClickedEvent : UnityEvent { }
 
 		/// <summary>A click as the event system gives it: onClick runs if the button is active and interactable.</summary>
