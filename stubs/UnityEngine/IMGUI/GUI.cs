@@ -1,7 +1,8 @@
 // The engine stand-in: immediate-mode GUI (GUI, GUILayout, styles). Nothing is drawn; each control
-// drawn in a frame is recorded in GUI.Recorded as (kind, label), and a click that the host or a test
-// gives with GUI.ClickNext(label) is answered by the next Button/Toggle/SelectionGrid entry drawn
-// with that label.
+// drawn in a frame is recorded in GUI.Recorded as (kind, label). Input comes from the host or a test:
+// GUI.ClickNext(label) clicks the next Button/Toggle/SelectionGrid entry drawn with that label;
+// GUI.EnterNext(label, value) gives the next TextField or HorizontalSlider drawn right after a
+// Label with that text (or a TextField showing that text) the value typed or slid to.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -14,6 +15,8 @@ namespace UnityEngine
 	{
 		static readonly List<GUIRecord> s_Recorded = new List<GUIRecord>();
 		static readonly List<string> s_Clicks = new List<string>();
+		static readonly List<KeyValuePair<string, string>> s_Entries = new List<KeyValuePair<string, string>>();
+		static string s_LastLabel;
 		static int s_Frame = -1;
 		static GUISkin s_Skin;
 
@@ -45,8 +48,18 @@ namespace UnityEngine
 			{
 				s_Recorded.Clear();
 				s_Clicks.Clear();
+				s_Entries.Clear();
+				s_LastLabel = null;
 				s_Frame = -1;
 			}
+		}
+
+		/// <summary>The next TextField or HorizontalSlider drawn after a Label with this text (or a
+		/// TextField showing this text) answers this value.</summary>
+		public static void EnterNext(string label, string value)
+		{
+			lock (s_Recorded)
+				s_Entries.Add(new KeyValuePair<string, string>(label, value));
 		}
 
 		static void NewFrame()
@@ -64,6 +77,25 @@ namespace UnityEngine
 			{
 				NewFrame();
 				s_Recorded.Add(new GUIRecord(kind, label ?? ""));
+				s_LastLabel = kind == "Label" ? label : null;
+			}
+		}
+
+		// Records the field and answers the value entered for it, if any (the label before it, or its text, names it).
+		internal static string RecordEntry(string kind, string shown)
+		{
+			string label;
+			lock (s_Recorded)
+				label = s_LastLabel;
+			Record(kind, shown);
+			lock (s_Recorded)
+			{
+				int i = s_Entries.FindIndex(e => (label != null && e.Key == label) || (kind == "TextField" && e.Key == shown));
+				if (i < 0 || !enabled)
+					return null;
+				string value = s_Entries[i].Value;
+				s_Entries.RemoveAt(i);
+				return value;
 			}
 		}
 
@@ -79,6 +111,11 @@ namespace UnityEngine
 
 		public static bool Button(Rect position, string text) { return RecordClickable("Button", text); }
 		public static void Label(Rect position, string text) { Record("Label", text); }
+
+		public static string TextField(Rect position, string text)
+		{
+			return RecordEntry("TextField", text) ?? text;
+		}
 		public static void Box(Rect position, string text) { Record("Box", text); }
 		public static bool Toggle(Rect position, bool value, string text) { return RecordClickable("Toggle", text) ? !value : value; }
 
@@ -140,14 +177,21 @@ namespace UnityEngine
 
 		public static string TextField(string text, params GUILayoutOption[] options)
 		{
-			GUI.Record("TextField", text);
-			return text;
+			return GUI.RecordEntry("TextField", text) ?? text;
+		}
+
+		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options)
+		{
+			return TextField(text, options);
 		}
 
 		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options)
 		{
-			GUI.Record("Slider", value.ToString(System.Globalization.CultureInfo.InvariantCulture));
-			return value;
+			string entered = GUI.RecordEntry("Slider", value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+			float result;
+			if (entered == null || !float.TryParse(entered, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result))
+				return value;
+			return Mathf.Clamp(result, Mathf.Min(leftValue, rightValue), Mathf.Max(leftValue, rightValue));
 		}
 
 		public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options)
