@@ -104,6 +104,25 @@ public class EngineTests
 	}
 
 	[Fact]
+	public void LoadingASceneReplacesAllButDontDestroyOnLoadRoots()
+	{
+		Engine.Reset();
+		Engine.RegisterScene("A", () => new GameObject("a").AddComponent<Probe>());
+		Engine.RegisterScene("B", () => new GameObject("b").AddComponent<Probe>());
+		Engine.LoadScene("A");
+		GameObject kept = new GameObject("kept");
+		Object.DontDestroyOnLoad(kept);
+		Probe.Log.Clear();
+		UnityEngine.SceneManagement.SceneManager.LoadScene("B");
+		Assert.NotNull(GameObject.Find("a"));
+		Engine.Frame();
+		Assert.Null(GameObject.Find("a"));
+		Assert.True(kept);
+		Assert.Equal("B", GameObject.Find("b").scene.name);
+		Assert.Equal(new[] { "OnDisable", "OnDestroy", "Awake", "OnEnable", "Start", "Update" }, Probe.Log);
+	}
+
+	[Fact]
 	public void PlayerPrefsSurviveARestartWithTheSameDataFolder()
 	{
 		Engine.DataPath = TempDir("prefs");

@@ -104,6 +104,11 @@ namespace UnityEngine
 		public const int SystemSetting = -2;
 	}
 
+	public static class QualitySettings
+	{
+		public static int vSyncCount { get; set; } = 1;
+	}
+
 	public static class SystemInfo
 	{
 		public static string deviceModel { get { return "Stand-in Android device"; } }

@@ -263,6 +263,11 @@ namespace UnityEngine
 				Debug.LogException(e.InnerException ?? e);
 				return null;
 			}
+			catch (ArgumentException e)
+			{
+				Debug.LogError("Failed to call function " + m.Name + " of class " + target.GetType().Name + ": " + e.Message);
+				return null;
+			}
 		}
 
 		static object DefaultOf(Type t) { return t.IsValueType ? Activator.CreateInstance(t) : null; }
@@ -473,7 +478,11 @@ namespace UnityEngine
 			Component c = target as Component;
 			if (c != null) go = c.m_GameObject;
 			if (go == null || go.m_Template) return;
-			go = go.transform.root.gameObject;
+			if (go.transform.m_Parent != null)
+			{
+				Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+				return;
+			}
 			go.m_Scene = -1;
 		}
 

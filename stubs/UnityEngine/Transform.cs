@@ -43,11 +43,16 @@ namespace UnityEngine
 			Vector3 pos = position;
 			Quaternion rot = rotation;
 			Vector3 scale = lossyScale;
+			int scene = root.m_GameObject.m_Scene;
 			if (m_Parent != null) m_Parent.m_Children.Remove(this);
 			else Engine.RootChanged(m_GameObject, false);
 			m_Parent = p;
 			if (p != null) p.m_Children.Add(this);
-			else Engine.RootChanged(m_GameObject, true);
+			else
+			{
+				m_GameObject.m_Scene = scene;
+				Engine.RootChanged(m_GameObject, true);
+			}
 			if (worldPositionStays)
 			{
 				position = pos;

@@ -35,6 +35,7 @@ namespace UnityEngine
 		}
 
 		public void Set(float newX, float newY) { x = newX; y = newY; }
+		public void Scale(Vector2 scale) { x *= scale.x; y *= scale.y; }
 
 		public static float Dot(Vector2 a, Vector2 b) { return a.x * b.x + a.y * b.y; }
 		public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
@@ -110,6 +111,7 @@ namespace UnityEngine
 
 		public void Normalize() { this = Normalize(this); }
 		public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
+		public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
 
 		public static Vector3 Normalize(Vector3 v)
 		{
