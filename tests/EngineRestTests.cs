@@ -2,6 +2,7 @@
 // shapes, bodies falling under gravity, WWW over loopback through the host map, IMGUI clicks.
 using System;
 using System.Collections;
+using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -55,6 +56,8 @@ public class EngineRestTests
 	public void WWWCache_FetchesThroughHostMapFromLoopback()
 	{
 		Engine.Reset();
+		string oldDataPath = Engine.DataPath, dataPath = Path.Combine(Path.GetTempPath(), "engine-rest-" + Guid.NewGuid().ToString("N"));
+		Engine.DataPath = dataPath;
 		using HttpListener listener = new HttpListener();
 		int port = 0;
 		for (int attempt = 0; attempt < 20 && port == 0; attempt++)
@@ -66,15 +69,20 @@ public class EngineRestTests
 		}
 		ThreadPool.QueueUserWorkItem(_ =>
 		{
-			HttpListenerContext context = listener.GetContext();
-			byte[] body = Encoding.UTF8.GetBytes("hello " + context.Request.Url.AbsolutePath);
-			context.Response.OutputStream.Write(body, 0, body.Length);
-			context.Response.Close();
+			try
+			{
+				HttpListenerContext context = listener.GetContext();
+				byte[] body = Encoding.UTF8.GetBytes("hello " + context.Request.Url.AbsolutePath);
+				context.Response.OutputStream.Write(body, 0, body.Length);
+				context.Response.Close();
+			}
+			catch (HttpListenerException) { }
 		});
 		HostMap.Map("avatars.example.com", "127.0.0.1:" + port);
 
 		WWW result = null;
-		IEnumerator routine = WWWCache.LoadFromCacheOrDownload("http://avatars.example.com/me.txt", w => result = w);
+		string file = "me.txt";
+		IEnumerator routine = WWWCache.LoadFromCacheOrDownload("http://avatars.example.com/" + file, w => result = w);
 		new GameObject("Runner").AddComponent<Runner>().StartCoroutine(routine);
 		for (int i = 0; i < 500 && result == null; i++)
 		{
@@ -83,7 +91,9 @@ public class EngineRestTests
 		}
 		Assert.NotNull(result);
 		Assert.Null(result.error);
-		Assert.Equal("hello /me.txt", result.text);
+		Assert.Equal("hello /" + file, result.text);
+		Engine.DataPath = oldDataPath;
+		Directory.Delete(dataPath + "-cache", true);
 	}
 
 	[Fact]
