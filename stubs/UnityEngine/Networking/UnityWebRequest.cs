@@ -87,9 +87,9 @@ namespace UnityEngine.Experimental.Networking
 			m_Transfer = new Transfer(url, method, m_Body, m_ContentType, null);
 		}
 
-		void Poll()
+		internal void Poll()
 		{
-			if (m_Transfer == null || !m_Transfer.IsDone || downloadHandler.isDone || m_Aborted)
+			if (m_Transfer == null || !m_Transfer.IsDone || downloadHandler.Done || m_Aborted)
 				return;
 			string error = m_Transfer.Error;
 			byte[] data = m_Transfer.Data ?? new byte[0];
@@ -105,7 +105,7 @@ namespace UnityEngine.Experimental.Networking
 			get
 			{
 				Poll();
-				return m_Aborted || downloadHandler.isDone;
+				return m_Aborted || downloadHandler.Done;
 			}
 		}
 
@@ -116,7 +116,7 @@ namespace UnityEngine.Experimental.Networking
 				if (m_Aborted)
 					return "Request aborted";
 				Poll();
-				return downloadHandler.isDone ? downloadHandler.error : null;
+				return downloadHandler.Done ? downloadHandler.error : null;
 			}
 		}
 
@@ -127,7 +127,7 @@ namespace UnityEngine.Experimental.Networking
 			get
 			{
 				Poll();
-				if (downloadHandler.isDone)
+				if (downloadHandler.Done)
 					return 1f;
 				return m_Transfer != null ? m_Transfer.Progress : 0f;
 			}
@@ -158,15 +158,15 @@ namespace UnityEngine.Experimental.Networking
 			get
 			{
 				if (!m_Done && m_Request != null)
-				{
-					bool polled = m_Request.isDone;
-				}
+					m_Request.Poll();
 				return m_Done;
 			}
 		}
 
 		public byte[] data { get { return isDone ? m_Data : null; } }
 		public string text { get { return isDone ? WWWForm.DecodeText(m_Data) : null; } }
+
+		internal bool Done { get { return m_Done; } }
 
 		internal virtual void Complete(byte[] received, string failure)
 		{
