@@ -17,7 +17,7 @@ public class ObleViaPromoCodeRedeemer : PromoCodeRedeemer
 
     protected override void ClaimPromoCodes()
     {
-        // no promo codes for this game
+        RedeemCodeDialog.ClaimUnclaimedTransactions((SaveGame)SaveGame);
     }
 
     protected override void DisplayErrorMesssage(PromoCodeResult result)

@@ -28,6 +28,13 @@ public class ObleViaSaveManager : SaveManager<MainData, SaveGame, GameData, Merg
         }
     }
 
+    public ObleViaSaveManager(bool useCloudSave)
+        : base(useCloudSave, ObleViaCurrentAppVersion, ObleViaMinAppVersion)
+    {
+        Aragog.Instance.OnResume += HandleOnResume;
+        Tapjoy.OnGetCurrencyBalanceResponse += UpdateTapjoyCurrency;
+    }
+
     // tapjoy currency
 
     private static SecureValue currentTapjoyValue = -1;
@@ -73,9 +80,9 @@ public class ObleViaSaveManager : SaveManager<MainData, SaveGame, GameData, Merg
         MergedTransactionDataBase transactions = new MergedTransactionDataBase();
 
         SaveGame game = new SaveGame(
-            gameData: gameData,
-            prefData: prefData,
-            identity: identity,
+            game: gameData,
+            prefs: prefData,
+            ids: identity,
             transactions: transactions
         );
 
@@ -87,12 +94,12 @@ public class ObleViaSaveManager : SaveManager<MainData, SaveGame, GameData, Merg
 
     /// <summary>
     /// Runs after the save data has been replaced. The main scene is reloaded so that it rebuilds
-    /// from the new CurrentSaveGame, which is handed over through the "GameSceneLoaded" hook.
+    /// from the new CurrentSaveGame, which is handed over through the "MainSceneLoaded" hook.
     /// </summary>
     protected override void DataDidReload()
     {
         // need to reload the main scene after the save has been loaded
-        SceneLoadHelper.RunOnLoad("GameSceneLoaded", CurrentSaveGame);
+        SceneLoadHelper.RunOnLoad("MainSceneLoaded", CurrentSaveGame);
         SceneManager.LoadScene("MainScene");
     }
 
