@@ -277,9 +277,14 @@ namespace UnityEngine
 		{
 			MethodInfo m = Pick(b.GetType(), name, arg != null);
 			if (m == null) return;
-			object result = Invoke(b, m, arg);
+			StartIfCoroutine(b, Invoke(b, m, arg));
+		}
+
+		// Unity runs a message, SendMessage or Invoke target that returns IEnumerator as a coroutine.
+		static void StartIfCoroutine(object target, object result)
+		{
 			IEnumerator routine = result as IEnumerator;
-			MonoBehaviour mb = b as MonoBehaviour;
+			MonoBehaviour mb = target as MonoBehaviour;
 			if (routine != null && mb != null) StartCoroutine(mb, routine, null);
 		}
 
@@ -292,16 +297,17 @@ namespace UnityEngine
 				MethodInfo m = Pick(c.GetType(), name, arg != null);
 				if (m == null) continue;
 				any = true;
-				Invoke(c, m, arg);
+				StartIfCoroutine(c, Invoke(c, m, arg));
 			}
 			return any;
 		}
 
+		// A frame message to every running behaviour that has had its Start.
 		static void CallAll(string message)
 		{
 			Behaviour[] list = s_Behaviours.ToArray();
 			foreach (Behaviour b in list)
-				if (b.m_Running && !b.m_Destroyed && Methods(b.GetType(), message).Length > 0)
+				if (b.m_Running && b.m_Started && !b.m_Destroyed && Methods(b.GetType(), message).Length > 0)
 					CallMessage(b, message, null);
 		}
 
@@ -700,7 +706,7 @@ namespace UnityEngine
 				if (!Object.IsAlive(e.owner)) { s_Invokes.Remove(e); continue; }
 				if (e.repeat > 0f) e.time += e.repeat;
 				else s_Invokes.Remove(e);
-				CallMethod(e.owner, e.method, null, false);
+				StartIfCoroutine(e.owner, CallMethod(e.owner, e.method, null, false));
 			}
 		}
 
