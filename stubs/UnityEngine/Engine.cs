@@ -16,7 +16,8 @@ namespace UnityEngine
 
 		static string s_DataPath = DefaultDataPath();
 
-		// Application.persistentDataPath; PlayerPrefs live in a file there. Default: a folder under the temp dir.
+		// Application.persistentDataPath; PlayerPrefs live in a file there. Default: a new folder under the temp dir
+		// for each run of the program (so tests start clean); a host that keeps data across restarts sets it.
 		public static string DataPath
 		{
 			get { return s_DataPath; }
@@ -44,7 +45,7 @@ namespace UnityEngine
 
 		static string DefaultDataPath()
 		{
-			return Path.Combine(Path.GetTempPath(), "standin-data-" + Environment.UserName);
+			return Path.Combine(Path.GetTempPath(), "standin-data", Environment.ProcessId + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
 		}
 
 		// ---- hooks for the rest of the stand-in ----
