@@ -129,6 +129,7 @@ public class FacebookProfilePicture
                 }
 
                 Texture2D tex2D = result.Texture;
+                image = new GameObject("FacebookProfilePicture").AddComponent<RawImage>();
                 image.texture = tex2D;
                 // The list is detached before callbacks run, so a callback that calls GetPicture
                 // cannot change the list being iterated.
@@ -145,7 +146,7 @@ public class FacebookProfilePicture
     static void StartListeningForSignOut()
     {
         listeningForSignOut = true;
-        NotificationCenter.DefaultCenter.AddObserver(FacebookAuthenticationChanged, "IdentityProviderAuthenticationChangedNotification", IdentityProviderFacebook.Instance, false);
+        NotificationCenter.DefaultCenter.AddObserver(FacebookAuthenticationChanged, "IdentityProviderLoginStateChangedNotification", IdentityProviderFacebook.Instance, false);
     }
 
     static void FacebookAuthenticationChanged(Notification note)
@@ -193,13 +194,11 @@ public class FacebookProfilePicture
                 Debug.LogError("Error fetching facebook profile picture:" + error);
             }
             var tex2D = result.Texture;
-            if (tex2D == null)
+            RawImage picture = null;
+            if (tex2D != null)
             {
-                image = null;
-            }
-            else
-            {
-                image.texture = tex2D;
+                picture = new GameObject("FacebookProfilePicture").AddComponent<RawImage>();
+                picture.texture = tex2D;
             }
 
             // The key leaves loadingPictures before callbacks run, so a callback asking for the
@@ -208,11 +207,11 @@ public class FacebookProfilePicture
             callbacksThisPicture = null;
             loadingPictures.Remove(key);
 
-            AddToCache(key, image);
+            AddToCache(key, picture);
 
             foreach (var c in oldCallbacks)
             {
-                c(image);
+                c(picture);
             }
         });
     }

@@ -135,7 +135,7 @@ public class ObleViaSaveManager : SaveManager<MainData, SaveGame, GameData, Merg
         {
             // A restore-login error starts the Facebook sign-in flow instead of showing a plain
             // alert.
-            FacebookSigninErrorFlow flow = new FacebookSigninErrorFlow(CurrentSaveGame, false, MessageQueue.GameMessages);
+            FacebookSigninErrorFlow flow = new FacebookSigninErrorFlow(CurrentSaveGame, false, MessageQueue.GameMessages, null);
             flow.StartFlow();
         }
         else

@@ -65,8 +65,8 @@ namespace Rebar.Sauron
 			// from construction rather than from time zero.
 			zerothInterstitialDisplayedTime = Time.time;
 
-			Aragog.Instance.OnResume += () => HandleOnApplicationPauseEvent(true);
-			Aragog.Instance.OnPause += () => HandleOnApplicationPauseEvent(false);
+			Aragog.Instance.OnResume += () => HandleOnApplicationPauseEvent(false);
+			Aragog.Instance.OnPause += () => HandleOnApplicationPauseEvent(true);
 
 			NotificationCenter.DefaultCenter.AddObserver(AppConfigRefreshed, "ConfigurationLoadedNotification", null, false);
 

@@ -31,7 +31,7 @@ namespace Rebar.Sauron
 			}
 		}
 
-		public override string Type { get { return "InMobi"; } }
+		public override string Type { get { return "InMobiInterstitial"; } }
 
 		void ConfigureInMobiInterstitialAdapter(Dictionary<string, object> config) {
 			appID = config.Get<string,string,object>("appID");

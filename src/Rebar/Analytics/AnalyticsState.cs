@@ -1,0 +1,8 @@
+namespace Rebar.Analytics
+{
+    public enum AnalyticsState
+    {
+        Uninitialized,
+        Running,
+    }
+}

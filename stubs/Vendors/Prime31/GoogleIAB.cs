@@ -1,0 +1,101 @@
+// Stand-in for the Prime31 Google In-App Billing plug-in (GoogleIAB, GoogleIABManager, GooglePurchase,
+// GoogleSkuInfo). There is no store on this machine: an inventory query answers that nothing is owned
+// and nothing is listed, and every purchase answers unpaid (billing unavailable). Only a test's own call
+// to GoogleIABManager.DeliverPurchase makes a purchase event arrive; the game's signature check still
+// judges it.
+using System;
+using System.Collections.Generic;
+
+namespace Prime31
+{
+	public class GooglePurchase
+	{
+		public string packageName;
+		public string orderId;
+		public string productId;
+		public string developerPayload;
+		public string type;
+		public long purchaseTime;
+		public int purchaseState;
+		public string purchaseToken;
+		public string signature;
+		public string originalJson;
+	}
+
+	public class GoogleSkuInfo
+	{
+		public string title;
+		public string price;
+		public string type;
+		public string description;
+		public string productId;
+		public string priceCurrencyCode;
+	}
+
+	public static class GoogleIABManager
+	{
+		public static event Action<List<GooglePurchase>, List<GoogleSkuInfo>> queryInventorySucceededEvent;
+		public static event Action<string> queryInventoryFailedEvent;
+		public static event Action<GooglePurchase> purchaseSucceededEvent;
+		public static event Action<string, int> purchaseFailedEvent;
+		public static event Action<GooglePurchase> consumePurchaseSucceededEvent;
+		public static event Action<string> consumePurchaseFailedEvent;
+
+		internal static void QueryInventorySucceeded(List<GooglePurchase> purchases, List<GoogleSkuInfo> skus)
+		{
+			if (queryInventorySucceededEvent != null)
+				queryInventorySucceededEvent(purchases, skus);
+		}
+
+		internal static void PurchaseFailed(string error, int response)
+		{
+			if (purchaseFailedEvent != null)
+				purchaseFailedEvent(error, response);
+		}
+
+		internal static void ConsumeFailed(string error)
+		{
+			if (consumePurchaseFailedEvent != null)
+				consumePurchaseFailedEvent(error);
+		}
+
+		/// <summary>
+		/// For tests only: delivers a purchase as the store would after payment.
+		/// </summary>
+		public static void DeliverPurchase(GooglePurchase purchase)
+		{
+			if (purchaseSucceededEvent != null)
+				purchaseSucceededEvent(purchase);
+		}
+	}
+
+	public static class GoogleIAB
+	{
+		/// <summary>The store's response code for "billing unavailable".</summary>
+		public const int BillingUnavailable = 3;
+
+		public static string PublicKey { get; private set; }
+		public static readonly List<string> PurchaseRequests = new List<string>();
+
+		public static void init(string publicKey)
+		{
+			PublicKey = publicKey;
+		}
+
+		public static void queryInventory(string[] skus)
+		{
+			GoogleIABManager.QueryInventorySucceeded(new List<GooglePurchase>(), new List<GoogleSkuInfo>());
+		}
+
+		public static void purchaseProduct(string sku, string developerPayload)
+		{
+			PurchaseRequests.Add(sku);
+			GoogleIABManager.PurchaseFailed("Billing service unavailable on device. (response: 3:Billing Unavailable)", BillingUnavailable);
+		}
+
+		public static void consumeProduct(string sku)
+		{
+			GoogleIABManager.ConsumeFailed("Item not owned: " + sku);
+		}
+	}
+}
