@@ -2,6 +2,7 @@ using System;
 using Prime31;
 using UnityEngine;
 using System.Collections.Generic;
+using Rebar.Util;
 
 namespace Rebar
 {

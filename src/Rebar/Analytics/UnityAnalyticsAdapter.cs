@@ -1,5 +1,6 @@
 using Rebar.Sauron;
 using Rebar.Config;
+using Rebar.Util;
 
 namespace Rebar.Analytics
 {

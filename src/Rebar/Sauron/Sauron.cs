@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using Rebar.Util;
 using Rebar.Analytics;
@@ -9,13 +10,13 @@ namespace Rebar.Sauron
 	/// <summary>
 	/// The studio's app-services client: holds the app configuration (ads and app settings), the app
 	/// instance (which store it came from), and starts the services that read the configuration. The
-	/// configuration ships with the app as the resource "SauronConfig"; no server is asked for it.
+	/// configuration ships with the app as Resources/SauronConfig.json; no server is asked for it.
 	/// The first use of Instance starts everything; SauronBehaviour does that at boot.
 	/// </summary>
 	public class Sauron
 	{
 		public const string ConfigurationLoadedNotification = "ConfigurationLoadedNotification";
-		private const string ConfigResourceName = "SauronConfig";
+		private const string ConfigFileName = "SauronConfig.json";
 
 		private static Sauron instance;
 
@@ -75,23 +76,17 @@ namespace Rebar.Sauron
 			AdManager.Initialize();
 			SocialManager.Initialize();
 
-			// Signs in to the game service unless the player chose not to.
-			if (!GameServices.ExplicitlyDontLogIn)
-			{
-				GameServices.Authenticate();
-			}
-
 			NotificationCenter.DefaultCenter.PostNotification(ConfigurationLoadedNotification, this);
 		}
 
 		private static Dictionary<string, object> LoadConfig()
 		{
-			var asset = Resources.Load<TextAsset>(ConfigResourceName);
-			if (asset == null)
+			var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", ConfigFileName);
+			if (!File.Exists(path))
 			{
 				return null;
 			}
-			return JSONObject.Parse(asset.text).ToDictionary();
+			return JSONObject.Parse(File.ReadAllText(path)).ToDictionary();
 		}
 
 		/// <summary>
