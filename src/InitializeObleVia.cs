@@ -54,6 +54,12 @@ public class InitializeObleVia : MonoBehaviour
             Tapjoy.Connect();
         }
 
+        // Signs in to Google Play Games unless the player chose not to.
+        if (!GameServices.ExplicitlyDontLogIn)
+        {
+            GameServices.Authenticate();
+        }
+
         // Constructed for its side effects; the reference is not stored.
         new ObleViaSaveManager(false);
 

@@ -56,7 +56,7 @@ namespace Rebar
 
 		public static void LoadScores(string leaderboardID, LeaderboardScope scope, bool friendsOnly, Action<List<LeaderboardScore>> callback)
 		{
-			if (!GameServices.IsLoggedIn())
+			if (!PlayGameServices.isSignedIn())
 			{
 				callback(null);
 				return;

@@ -5,8 +5,7 @@ namespace Rebar.Sauron
 {
 	/// <summary>
 	/// Start-up component for the first scene: starts Sauron (and through it ads, analytics and
-	/// social services), signs in to the game service, and decides who gets each press of the back
-	/// key.
+	/// social services) and decides who gets each press of the back key.
 	/// </summary>
 	public class SauronBehaviour : MonoBehaviour
 	{
@@ -17,12 +16,6 @@ namespace Rebar.Sauron
 		{
 			DontDestroyOnLoad(gameObject);
 			var sauron = Sauron.Instance;
-
-			// Signs in to the game service unless the player chose not to.
-			if (!GameServices.ExplicitlyDontLogIn)
-			{
-				GameServices.Authenticate();
-			}
 		}
 
 		/// <summary>
