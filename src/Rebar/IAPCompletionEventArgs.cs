@@ -3,18 +3,21 @@ using System;
 namespace Rebar
 {
 	/// <summary>
-	/// The outcome of a purchase: the purchase when it succeeded, else whether the player canceled,
-	/// the error, and whether it might have gone through after all.
+	/// The end of a store purchase: either the purchase (Success), or a cancel or an error.
 	/// </summary>
 	public class IAPCompletionEventArgs : EventArgs
 	{
-		public IAPCompletionEventArgs(IAPPurchase purchase)
+		public IAPCompletionEventArgs( IAPPurchase purchase )
 		{
 			Success = true;
 			Purchase = purchase;
 		}
 
-		public IAPCompletionEventArgs(bool canceled, string error, bool mightHaveSucceeded)
+		/// <summary>
+		/// mightHaveSucceeded is set when the store lost track of a purchase that may still go
+		/// through (and arrive later as a success).
+		/// </summary>
+		public IAPCompletionEventArgs( bool canceled, string error, bool mightHaveSucceeded )
 		{
 			Success = false;
 			Canceled = canceled;
