@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Rebar.Saving;
 using Rebar.Util;
 
 namespace Rebar.Config
@@ -11,10 +12,24 @@ namespace Rebar.Config
 	/// </summary>
 	public class ConfigurationFile
 	{
+		static ConfigurationFile instance;
+
 		/// <summary>
-		/// The configuration the game runs on.
+		/// The configuration the game runs on. Its inventory's defaults become what a new save starts
+		/// with.
 		/// </summary>
-		public static ConfigurationFile Instance { get; set; }
+		public static ConfigurationFile Instance
+		{
+			get { return instance; }
+			set
+			{
+				instance = value;
+				if (value != null)
+				{
+					InventoryData.DefaultItems = value.Inventory.GetDefaultItems();
+				}
+			}
+		}
 
 		readonly Dictionary<string, EvaluatorExpression> parsedValues = new Dictionary<string, EvaluatorExpression>();
 

@@ -1,14 +1,21 @@
 using System.Collections.Generic;
 using Rebar.Saving;
+using Rebar.Util;
 
 namespace Rebar.Config
 {
 	/// <summary>
-	/// An item the player can own (counted in the save's inventory).
+	/// An item the player can own (counted in the save's inventory). "default" is how many a new
+	/// save starts with.
 	/// </summary>
 	public class InventoryItem : Item
 	{
-		public InventoryItem(Dictionary<string, object> dict, int sortOrder) : base(dict, sortOrder) { }
+		public readonly int? DefaultCount;
+
+		public InventoryItem(Dictionary<string, object> dict, int sortOrder) : base(dict, sortOrder)
+		{
+			DefaultCount = dict.ContainsKey("default") ? dict.GetValueType<int>("default", 0) : (int?)null;
+		}
 
 		/// <summary>
 		/// The store item that sells this item (its first inventory entry is this item) and is not
@@ -54,6 +61,22 @@ namespace Rebar.Config
 	public class InventoryItemDatabase : ItemDatabase<InventoryItem>
 	{
 		public InventoryItemDatabase(List<object> list, ConfigurationFile config) : base(list, config) { }
+
+		/// <summary>
+		/// The items that say how many a new save starts with, and that count.
+		/// </summary>
+		public Dictionary<string, SecureValue> GetDefaultItems()
+		{
+			var defaults = new Dictionary<string, SecureValue>();
+			foreach (var item in this)
+			{
+				if (item.DefaultCount != null)
+				{
+					defaults[item.ID] = item.DefaultCount.Value;
+				}
+			}
+			return defaults;
+		}
 
 		protected override InventoryItem MakeItem(int index, string type, Dictionary<string, object> dict, ConfigurationFile config)
 		{
