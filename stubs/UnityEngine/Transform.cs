@@ -8,8 +8,8 @@ namespace UnityEngine
 {
 	public class Transform : Component, IEnumerable
 	{
-		internal Transform m_Parent;
-		internal readonly List<Transform> m_Children = new List<Transform>();
+		[NonSerialized] internal Transform m_Parent;
+		[NonSerialized] internal readonly List<Transform> m_Children = new List<Transform>();
 		internal Vector3 m_LocalPosition = Vector3.zero;
 		internal Quaternion m_LocalRotation = Quaternion.identity;
 		internal Vector3 m_LocalScale = Vector3.one;
@@ -43,11 +43,16 @@ namespace UnityEngine
 			Vector3 pos = position;
 			Quaternion rot = rotation;
 			Vector3 scale = lossyScale;
+			int scene = root.m_GameObject.m_Scene;
 			if (m_Parent != null) m_Parent.m_Children.Remove(this);
 			else Engine.RootChanged(m_GameObject, false);
 			m_Parent = p;
 			if (p != null) p.m_Children.Add(this);
-			else Engine.RootChanged(m_GameObject, true);
+			else
+			{
+				m_GameObject.m_Scene = scene;
+				Engine.RootChanged(m_GameObject, true);
+			}
 			if (worldPositionStays)
 			{
 				position = pos;
