@@ -24,13 +24,8 @@ namespace UnityEngine
 		}
 
 		public int shortNameHash { get; }
-		public int fullPathHash { get { return shortNameHash; } }
 		public float normalizedTime { get; }
 		public bool IsName(string name) { return Animator.StringToHash(name) == shortNameHash; }
-	}
-
-	public class RuntimeAnimatorController : Object
-	{
 	}
 
 	public class Animator : Behaviour
@@ -45,7 +40,6 @@ namespace UnityEngine
 		bool m_Declared;
 
 		public float speed = 1f;
-		public RuntimeAnimatorController runtimeAnimatorController;
 
 		/// <summary>Declares a parameter of the animator's controller (what a scene or prefab would carry).</summary>
 		public void AddParameter(string name, AnimatorControllerParameterType type)

@@ -43,7 +43,6 @@ namespace UnityEngine
 		public float pitch = 1f;
 		public bool loop;
 		public bool playOnAwake = true;
-		public bool mute;
 		public float spatialBlend;
 		public AudioRolloffMode rolloffMode;
 		public float minDistance = 1f;

@@ -1,7 +1,6 @@
 // The engine stand-in: one HTTP (or file://) transfer on a background thread, polled by WWW and
 // UnityWebRequest from coroutines. The URL's host goes through HostMap.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Threading;
@@ -19,8 +18,6 @@ namespace UnityEngine.Networking
 		public volatile bool IsDone;
 		public string Error;
 		public byte[] Data;
-		public long ResponseCode;
-		public Dictionary<string, string> ResponseHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
 		public float Progress
 		{
@@ -33,9 +30,9 @@ namespace UnityEngine.Networking
 			}
 		}
 
-		public Transfer(string url, string method, byte[] body, string contentType, Dictionary<string, string> headers)
+		public Transfer(string url, string method, byte[] body, string contentType)
 		{
-			Task.Run(() => Run(url, method, body, contentType, headers));
+			Task.Run(() => Run(url, method, body, contentType));
 		}
 
 		public void Abort()
@@ -43,7 +40,7 @@ namespace UnityEngine.Networking
 			m_Cancel.Cancel();
 		}
 
-		void Run(string url, string method, byte[] body, string contentType, Dictionary<string, string> headers)
+		void Run(string url, string method, byte[] body, string contentType)
 		{
 			try
 			{
@@ -53,7 +50,6 @@ namespace UnityEngine.Networking
 					while (path.StartsWith("//"))
 						path = path.Substring(1);
 					Data = File.ReadAllBytes(Uri.UnescapeDataString(path));
-					ResponseCode = 200;
 					return;
 				}
 				using (HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(method), HostMap.Rewrite(url)))
@@ -64,17 +60,8 @@ namespace UnityEngine.Networking
 						if (contentType != null)
 							request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
 					}
-					if (headers != null)
-						foreach (KeyValuePair<string, string> header in headers)
-							if (!request.Headers.TryAddWithoutValidation(header.Key, header.Value) && request.Content != null)
-								request.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
 					using (HttpResponseMessage response = s_Client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, m_Cancel.Token).GetAwaiter().GetResult())
 					{
-						ResponseCode = (long)response.StatusCode;
-						foreach (var header in response.Headers)
-							ResponseHeaders[header.Key] = string.Join(",", header.Value);
-						foreach (var header in response.Content.Headers)
-							ResponseHeaders[header.Key] = string.Join(",", header.Value);
 						Interlocked.Exchange(ref m_Expected, response.Content.Headers.ContentLength ?? -1);
 						MemoryStream buffer = new MemoryStream();
 						using (Stream stream = response.Content.ReadAsStreamAsync(m_Cancel.Token).GetAwaiter().GetResult())

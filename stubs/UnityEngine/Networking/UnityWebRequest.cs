@@ -3,12 +3,11 @@
 // GetAssetBundle keeps downloaded bundles in Caching by file name and version, and checks the CRC
 // (CRC-32 of the bundle file) when one is given.
 using System;
-using System.Collections.Generic;
 using UnityEngine.Networking;
 
 namespace UnityEngine.Experimental.Networking
 {
-	public class UnityWebRequest : IDisposable
+	public class UnityWebRequest
 	{
 		Transfer m_Transfer;
 		byte[] m_Body;
@@ -37,11 +36,6 @@ namespace UnityEngine.Experimental.Networking
 				if (value != null)
 					value.m_Request = this;
 			}
-		}
-
-		public static UnityWebRequest Get(string uri)
-		{
-			return new UnityWebRequest(uri, "GET");
 		}
 
 		public static UnityWebRequest Post(string uri, WWWForm formData)
@@ -84,7 +78,7 @@ namespace UnityEngine.Experimental.Networking
 				if (cached != null)
 					Caching.Remove(m_CacheKey);
 			}
-			m_Transfer = new Transfer(url, method, m_Body, m_ContentType, null);
+			m_Transfer = new Transfer(url, method, m_Body, m_ContentType);
 		}
 
 		internal void Poll()
@@ -120,8 +114,6 @@ namespace UnityEngine.Experimental.Networking
 			}
 		}
 
-		public long responseCode { get { return m_Transfer != null && m_Transfer.IsDone ? m_Transfer.ResponseCode : 0; } }
-
 		public float downloadProgress
 		{
 			get
@@ -138,10 +130,6 @@ namespace UnityEngine.Experimental.Networking
 			m_Aborted = true;
 			if (m_Transfer != null)
 				m_Transfer.Abort();
-		}
-
-		public void Dispose()
-		{
 		}
 	}
 

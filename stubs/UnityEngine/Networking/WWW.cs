@@ -15,12 +15,11 @@ namespace UnityEngine
 		public WWW(string url)
 		{
 			this.url = url;
-			m_Transfer = new Transfer(url, "GET", null, null, null);
+			m_Transfer = new Transfer(url, "GET", null, null);
 		}
 
 		public string url { get; }
 		public bool isDone { get { return m_Transfer.IsDone; } }
-		public float progress { get { return m_Transfer.Progress; } }
 		public string error { get { return m_Transfer.IsDone ? m_Transfer.Error : null; } }
 		public byte[] bytes { get { return m_Transfer.IsDone && m_Transfer.Data != null ? m_Transfer.Data : new byte[0]; } }
 		public string text { get { return WWWForm.DecodeText(bytes); } }

@@ -134,8 +134,5 @@ namespace UnityEngine
 	{
 		public PhysicsMaterial2D() { }
 		public PhysicsMaterial2D(string name) { this.name = name; }
-
-		public float friction = 0.4f;
-		public float bounciness;
 	}
 }

@@ -4,9 +4,6 @@ namespace UnityEngine
 	public class Joint2D : Behaviour
 	{
 		public Rigidbody2D connectedBody;
-		public bool enableCollision;
-		public float breakForce = float.PositiveInfinity;
-
 		/// <summary>No constraint is solved, so no force acts on a joint.</summary>
 		public Vector2 GetReactionForce(float timeStep) { return Vector2.zero; }
 	}
@@ -51,7 +48,6 @@ namespace UnityEngine
 
 	public struct JointMotor2D
 	{
-		public float motorSpeed { get; set; }
 		public float maxMotorTorque { get; set; }
 	}
 

@@ -21,7 +21,6 @@ namespace UnityEngine
 		public float angularDrag = 0.05f;
 		public float gravityScale = 1f;
 		public bool isKinematic;
-		public bool simulated = true;
 
 		public Vector2 velocity
 		{
@@ -42,9 +41,7 @@ namespace UnityEngine
 		}
 
 		public void Sleep() { m_Sleeping = true; }
-		public void WakeUp() { m_Sleeping = false; }
 		public bool IsSleeping() { return m_Sleeping; }
-		public bool IsAwake() { return !m_Sleeping; }
 
 		public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
 		{
@@ -62,7 +59,7 @@ namespace UnityEngine
 
 		internal void Step(float dt)
 		{
-			if (!simulated || !gameObject.activeInHierarchy)
+			if (!gameObject.activeInHierarchy)
 				return;
 			if (m_HasMoveTarget)
 			{

@@ -16,7 +16,6 @@ namespace UnityEngine
 		}
 
 		public float orthographicSize = 5f;
-		public bool orthographic = true;
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 
 		/// <summary>The first enabled camera tagged MainCamera.</summary>
