@@ -11,7 +11,7 @@ public enum CurrencyType
 
 public static class CurrencyTypeExtensions
 {
-	static readonly CurrencyConfiguration PremiumConfiguration = new CurrencyConfiguration(CurrencyType.Premium, "prm", "¢", "Cat Cash")
+	static readonly CurrencyConfiguration PremiumConfiguration = new CurrencyConfiguration(CurrencyType.Premium, "prm", "¢")
 	{
 		Tapjoy = true,
 	};

@@ -17,7 +17,6 @@ namespace Rebar.Config
 		/// The mark that opens a price in this currency, e.g. "¢250".
 		/// </summary>
 		public readonly string Symbol;
-		public readonly string DisplayName;
 
 		/// <summary>
 		/// Quest event per Currency.CurrencySourceType, indexed by the source's value; null for none.
@@ -29,12 +28,11 @@ namespace Rebar.Config
 		/// </summary>
 		public bool Tapjoy;
 
-		public CurrencyConfiguration(CurrencyType type, string code, string symbol, string displayName)
+		public CurrencyConfiguration(CurrencyType type, string code, string symbol)
 		{
 			Type = type;
 			Code = code;
 			Symbol = symbol;
-			DisplayName = displayName;
 		}
 
 		/// <summary>
