@@ -16,6 +16,7 @@ namespace UnityEngine
 		}
 
 		public float orthographicSize = 5f;
+		public bool orthographic = true;
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 
 		/// <summary>The first enabled camera tagged MainCamera.</summary>
