@@ -343,6 +343,12 @@ namespace UnityEngine
 			return s_Roots.ToArray();
 		}
 
+		// Every live root object of every loaded scene and of DontDestroyOnLoad, in creation order (for the host).
+		public static GameObject[] RootObjects()
+		{
+			return s_Roots.FindAll(g => !g.m_Destroyed).ToArray();
+		}
+
 		internal static int RootIndex(GameObject go) { return s_Roots.IndexOf(go); }
 
 		internal static void RootChanged(GameObject go, bool isRoot)

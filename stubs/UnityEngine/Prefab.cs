@@ -12,7 +12,8 @@
 // Assembly-CSharp). Field values: numbers, strings, booleans, enum names, arrays for vectors/colors (Quaternion:
 // 3 = Euler angles, 4 = x y z w) and for arrays/lists, objects for [Serializable] classes, {"ref": "path"} for an
 // object of the tree (path from the root: "" is the root, "A/B" a grandchild; "type" picks the component, else
-// the field's type), {"asset": "path"} for a Resources asset. Fields left out keep their defaults; engine-typed
+// the field's type), {"asset": "path"} for a Resources asset. A key that names no field may name a public
+// settable property (e.g. "text" of a UI Text). Fields left out keep their defaults; engine-typed
 // references left out get blanks (Serializer.FillBlanks). The result is a template: outside the world, never
 // active; Instantiate copies it. Stored as Resources/<path>.prefab.json.
 using System;
@@ -104,14 +105,15 @@ namespace UnityEngine
 			foreach (JsonProperty p in fields.EnumerateObject())
 			{
 				FieldInfo f = FindField(target.GetType(), p.Name);
-				if (f == null)
+				PropertyInfo prop = f == null ? target.GetType().GetProperty(p.Name, BindingFlags.Instance | BindingFlags.Public) : null;
+				if (f == null && (prop == null || !prop.CanWrite))
 				{
 					Debug.LogWarning("Prefab: " + target.GetType().Name + " has no field " + p.Name);
 					continue;
 				}
-				FieldInfo field = f;
-				object value = Convert(p.Value, f.FieldType, links, root, o => field.SetValue(target, o));
-				if (value != Pending) f.SetValue(target, value);
+				Action<object> set = f != null ? (Action<object>)(o => f.SetValue(target, o)) : o => prop.SetValue(target, o);
+				object value = Convert(p.Value, f != null ? f.FieldType : prop.PropertyType, links, root, set);
+				if (value != Pending) set(value);
 			}
 		}
 
