@@ -3,12 +3,11 @@
 // GetAssetBundle keeps downloaded bundles in Caching by file name and version, and checks the CRC
 // (CRC-32 of the bundle file) when one is given.
 using System;
-using System.Collections.Generic;
 using UnityEngine.Networking;
 
 namespace UnityEngine.Experimental.Networking
 {
-	public class UnityWebRequest : IDisposable
+	public class UnityWebRequest
 	{
 		Transfer m_Transfer;
 		byte[] m_Body;
@@ -37,11 +36,6 @@ namespace UnityEngine.Experimental.Networking
 				if (value != null)
 					value.m_Request = this;
 			}
-		}
-
-		public static UnityWebRequest Get(string uri)
-		{
-			return new UnityWebRequest(uri, "GET");
 		}
 
 		public static UnityWebRequest Post(string uri, WWWForm formData)
@@ -84,12 +78,12 @@ namespace UnityEngine.Experimental.Networking
 				if (cached != null)
 					Caching.Remove(m_CacheKey);
 			}
-			m_Transfer = new Transfer(url, method, m_Body, m_ContentType, null);
+			m_Transfer = new Transfer(url, method, m_Body, m_ContentType);
 		}
 
-		void Poll()
+		internal void Poll()
 		{
-			if (m_Transfer == null || !m_Transfer.IsDone || downloadHandler.isDone || m_Aborted)
+			if (m_Transfer == null || !m_Transfer.IsDone || downloadHandler.Done || m_Aborted)
 				return;
 			string error = m_Transfer.Error;
 			byte[] data = m_Transfer.Data ?? new byte[0];
@@ -105,7 +99,7 @@ namespace UnityEngine.Experimental.Networking
 			get
 			{
 				Poll();
-				return m_Aborted || downloadHandler.isDone;
+				return m_Aborted || downloadHandler.Done;
 			}
 		}
 
@@ -116,18 +110,16 @@ namespace UnityEngine.Experimental.Networking
 				if (m_Aborted)
 					return "Request aborted";
 				Poll();
-				return downloadHandler.isDone ? downloadHandler.error : null;
+				return downloadHandler.Done ? downloadHandler.error : null;
 			}
 		}
-
-		public long responseCode { get { return m_Transfer != null && m_Transfer.IsDone ? m_Transfer.ResponseCode : 0; } }
 
 		public float downloadProgress
 		{
 			get
 			{
 				Poll();
-				if (downloadHandler.isDone)
+				if (downloadHandler.Done)
 					return 1f;
 				return m_Transfer != null ? m_Transfer.Progress : 0f;
 			}
@@ -138,10 +130,6 @@ namespace UnityEngine.Experimental.Networking
 			m_Aborted = true;
 			if (m_Transfer != null)
 				m_Transfer.Abort();
-		}
-
-		public void Dispose()
-		{
 		}
 	}
 
@@ -158,15 +146,15 @@ namespace UnityEngine.Experimental.Networking
 			get
 			{
 				if (!m_Done && m_Request != null)
-				{
-					bool polled = m_Request.isDone;
-				}
+					m_Request.Poll();
 				return m_Done;
 			}
 		}
 
 		public byte[] data { get { return isDone ? m_Data : null; } }
 		public string text { get { return isDone ? WWWForm.DecodeText(m_Data) : null; } }
+
+		internal bool Done { get { return m_Done; } }
 
 		internal virtual void Complete(byte[] received, string failure)
 		{
