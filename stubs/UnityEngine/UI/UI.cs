@@ -5,6 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+	[RequireComponent(typeof(RectTransform))]
 	public class Graphic : UIBehaviour
 	{
 		public Color color = Color.white;
@@ -60,6 +61,7 @@ namespace UnityEngine.UI
 		public Texture texture;
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class Selectable : UIBehaviour
 	{
 		public bool interactable = true;
@@ -95,6 +97,7 @@ namespace UnityEngine.UI
 		public float value;
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class ScrollRect : UIBehaviour
 	{
 		public enum MovementType { Unrestricted, Elastic, Clamped }
@@ -120,6 +123,7 @@ namespace UnityEngine
 	{
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class Canvas : Behaviour
 	{
 		public Camera worldCamera;
