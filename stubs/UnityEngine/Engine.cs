@@ -16,7 +16,8 @@ namespace UnityEngine
 
 		static string s_DataPath = DefaultDataPath();
 
-		// Application.persistentDataPath; PlayerPrefs live in a file there. Default: a folder under the temp dir.
+		// Application.persistentDataPath; PlayerPrefs live in a file there. Default: a new folder under the temp dir
+		// for each run of the program (so tests start clean); a host that keeps data across restarts sets it.
 		public static string DataPath
 		{
 			get { return s_DataPath; }
@@ -44,7 +45,7 @@ namespace UnityEngine
 
 		static string DefaultDataPath()
 		{
-			return Path.Combine(Path.GetTempPath(), "standin-data-" + Environment.UserName);
+			return Path.Combine(Path.GetTempPath(), "standin-data", Environment.ProcessId + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
 		}
 
 		// ---- hooks for the rest of the stand-in ----
@@ -263,6 +264,11 @@ namespace UnityEngine
 				Debug.LogException(e.InnerException ?? e);
 				return null;
 			}
+			catch (ArgumentException e)
+			{
+				Debug.LogError("Failed to call function " + m.Name + " of class " + target.GetType().Name + ": " + e.Message);
+				return null;
+			}
 		}
 
 		static object DefaultOf(Type t) { return t.IsValueType ? Activator.CreateInstance(t) : null; }
@@ -272,9 +278,14 @@ namespace UnityEngine
 		{
 			MethodInfo m = Pick(b.GetType(), name, arg != null);
 			if (m == null) return;
-			object result = Invoke(b, m, arg);
+			StartIfCoroutine(b, Invoke(b, m, arg));
+		}
+
+		// Unity runs a message, SendMessage or Invoke target that returns IEnumerator as a coroutine.
+		static void StartIfCoroutine(object target, object result)
+		{
 			IEnumerator routine = result as IEnumerator;
-			MonoBehaviour mb = b as MonoBehaviour;
+			MonoBehaviour mb = target as MonoBehaviour;
 			if (routine != null && mb != null) StartCoroutine(mb, routine, null);
 		}
 
@@ -287,16 +298,17 @@ namespace UnityEngine
 				MethodInfo m = Pick(c.GetType(), name, arg != null);
 				if (m == null) continue;
 				any = true;
-				Invoke(c, m, arg);
+				StartIfCoroutine(c, Invoke(c, m, arg));
 			}
 			return any;
 		}
 
+		// A frame message to every running behaviour that has had its Start.
 		static void CallAll(string message)
 		{
 			Behaviour[] list = s_Behaviours.ToArray();
 			foreach (Behaviour b in list)
-				if (b.m_Running && !b.m_Destroyed && Methods(b.GetType(), message).Length > 0)
+				if (b.m_Running && b.m_Started && !b.m_Destroyed && Methods(b.GetType(), message).Length > 0)
 					CallMessage(b, message, null);
 		}
 
@@ -329,6 +341,12 @@ namespace UnityEngine
 		internal static IEnumerable<GameObject> Roots()
 		{
 			return s_Roots.ToArray();
+		}
+
+		// Every live root object of every loaded scene and of DontDestroyOnLoad, in creation order (for the host).
+		public static GameObject[] RootObjects()
+		{
+			return s_Roots.FindAll(g => !g.m_Destroyed).ToArray();
 		}
 
 		internal static int RootIndex(GameObject go) { return s_Roots.IndexOf(go); }
@@ -473,7 +491,11 @@ namespace UnityEngine
 			Component c = target as Component;
 			if (c != null) go = c.m_GameObject;
 			if (go == null || go.m_Template) return;
-			go = go.transform.root.gameObject;
+			if (go.transform.m_Parent != null)
+			{
+				Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+				return;
+			}
 			go.m_Scene = -1;
 		}
 
@@ -691,7 +713,7 @@ namespace UnityEngine
 				if (!Object.IsAlive(e.owner)) { s_Invokes.Remove(e); continue; }
 				if (e.repeat > 0f) e.time += e.repeat;
 				else s_Invokes.Remove(e);
-				CallMethod(e.owner, e.method, null, false);
+				StartIfCoroutine(e.owner, CallMethod(e.owner, e.method, null, false));
 			}
 		}
 
