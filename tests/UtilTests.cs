@@ -1,10 +1,46 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using DaveyM69.Components;
 using Rebar.Util;
+using Stubs.Ntp;
+using UnityEngine;
 using Xunit;
 
 public class UtilTests
 {
+	// J15: the trusted clock. TimeUtil asks the NTP replacement (one hour ahead of this machine);
+	// once it answers, server time is known, game time follows it and the fetch ends.
+	[Fact]
+	public void GameTimeFollowsTheNtpServer()
+	{
+		Engine.DataPath = Path.Combine(Path.GetTempPath(), "util-tests-" + Guid.NewGuid().ToString("N"));
+		Engine.Reset();
+		using (NtpResponder ntp = new NtpResponder(0) { OffsetSeconds = 3600 })
+		{
+			ntp.Start();
+			SNTPClient.ServerOverride = "127.0.0.1:" + ntp.Port;
+			TimeManager.UnitTestResetInstance();
+			bool received = false;
+			object token = NotificationCenter.DefaultCenter.AddObserver(note => received = true, TimeUtil.ServerTimeReceivedNotification);
+
+			TimeUtil.NeedAccurateTime();
+			for (int i = 0; i < 300 && !received; i++)
+			{
+				Engine.Frame();
+				Thread.Sleep(10);
+			}
+			NotificationCenter.DefaultCenter.RemoveObserver(token);
+
+			Assert.True(received);
+			Assert.True(TimeUtil.HasServerTime);
+			Assert.InRange((GameTime.Now - DateTime.UtcNow).TotalSeconds, 3590, 3610);
+			Assert.InRange((TimeUtil.CurrentDate - DateTime.UtcNow).TotalSeconds, 3590, 3610);
+			Assert.Equal(1, ntp.RequestCount);
+		}
+	}
+
 	class Listener
 	{
 		public int Count;
