@@ -10,9 +10,9 @@ using System.Text;
 namespace Rebar.Saving.SerializationReflection
 {
 	/// <summary>
-	/// Writes a tree of save objects to bytes and back. Types that implement ISerializable are
-	/// written through GetObjectData and read back through their (SerializationInfo,
-	/// StreamingContext) constructor; lists, dictionaries and arrays by their entries; any other
+	/// Writes a tree of save objects to bytes and back. Lists, dictionaries and arrays are written
+	/// by their entries; other types that implement ISerializable through GetObjectData, read back
+	/// through their (SerializationInfo, StreamingContext) constructor; any other
 	/// object by the members SerializedMembers gives for its type. Each object carries its type, so
 	/// a field declared as a base type gets its derived type back. Shared references are written
 	/// once per use, and cycles are not supported.
@@ -148,19 +148,6 @@ namespace Rebar.Saving.SerializationReflection
 						Write(entry);
 					}
 				}
-				else if (obj is ISerializable)
-				{
-					SerializationInfo info = new SerializationInfo(type, new Converter());
-					((ISerializable)obj).GetObjectData(info, Context);
-					writer.Write((byte)Tag.Serializable);
-					WriteType(type);
-					writer.Write(info.MemberCount);
-					foreach (SerializationEntry entry in info)
-					{
-						writer.Write(entry.Name);
-						Write(entry.Value);
-					}
-				}
 				else if (obj is IDictionary)
 				{
 					IDictionary dictionary = (IDictionary)obj;
@@ -182,6 +169,19 @@ namespace Rebar.Saving.SerializationReflection
 					foreach (object entry in list)
 					{
 						Write(entry);
+					}
+				}
+				else if (obj is ISerializable)
+				{
+					SerializationInfo info = new SerializationInfo(type, new Converter());
+					((ISerializable)obj).GetObjectData(info, Context);
+					writer.Write((byte)Tag.Serializable);
+					WriteType(type);
+					writer.Write(info.MemberCount);
+					foreach (SerializationEntry entry in info)
+					{
+						writer.Write(entry.Name);
+						Write(entry.Value);
 					}
 				}
 				else

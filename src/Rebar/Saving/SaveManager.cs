@@ -437,10 +437,15 @@ namespace Rebar.Saving
 		// accounts and syncing
 
 		/// <summary>
-		/// Adds a signed-in identity provider to the backing, then saves and syncs.
+		/// Gives the current save the signed-in provider's identity and adds the provider to the
+		/// backing, then saves and syncs.
 		/// </summary>
 		public void LinkAccount(IdentityProvider provider, Action<SyncResult> syncListener)
 		{
+			IdentityData identity = CurrentSaveGame.Identity;
+			identity.ID = provider.Identity;
+			identity.IdentityName = provider.IdentityName;
+			identity.Provider = provider.ProviderKey;
 			Backing.AddIdentityProvider(provider);
 			SaveData(true, true, false, syncListener);
 		}
