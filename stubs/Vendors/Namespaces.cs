@@ -17,3 +17,8 @@ namespace Talteria.Sauron { internal static class NamespaceMarker { } }
 namespace Talteria.Analytics { internal static class NamespaceMarker { } }
 namespace Talteria.UI.Window { internal static class NamespaceMarker { } }
 namespace Talteria.UI.MessageQueue { internal static class NamespaceMarker { } }
+namespace Rebar.TeamPlay { internal static class NamespaceMarker { } }
+namespace Rebar.TeamPlay.Data { internal static class NamespaceMarker { } }
+namespace Talteria.RemoteBundle { internal static class NamespaceMarker { } }
+namespace Rebar.Saving.Preferences { internal static class NamespaceMarker { } }
+namespace Rebar.Util.OdinSerializer { internal static class NamespaceMarker { } }
