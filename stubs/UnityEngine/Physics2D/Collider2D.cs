@@ -135,4 +135,10 @@ namespace UnityEngine
 		public PhysicsMaterial2D() { }
 		public PhysicsMaterial2D(string name) { this.name = name; }
 	}
+
+	/// <summary>The 3D collider base: the 2D game has none, but code looks for it on components.</summary>
+	public class Collider : Component
+	{
+		public bool enabled = true;
+	}
 }
