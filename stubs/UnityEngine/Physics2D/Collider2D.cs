@@ -134,8 +134,11 @@ namespace UnityEngine
 	{
 		public PhysicsMaterial2D() { }
 		public PhysicsMaterial2D(string name) { this.name = name; }
+	}
 
-		public float friction = 0.4f;
-		public float bounciness;
+	/// <summary>The 3D collider base: the 2D game has none, but code looks for it on components.</summary>
+	public class Collider : Component
+	{
+		public bool enabled = true;
 	}
 }
