@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography;
 using Claunia.PropertyList;
 using MiscUtil.Conversion;
 using Rebar.Util;
@@ -47,5 +48,63 @@ public class CodecTests
 		Assert.Equal(-2, converter.ToInt16(new byte[] { 0xff, 0xfe }, 0));
 		Assert.Equal(-123456789012L, converter.ToInt64(converter.GetBytes(-123456789012L), 0));
 		Assert.Equal(int.MinValue, converter.ToInt32(converter.GetBytes(int.MinValue), 0));
+	}
+
+	[Fact]
+	public void ASN1ReaderReadsADerPublicKey()
+	{
+		using (RSA rsa = RSA.Create(1024))
+		{
+			var key = (object[])ASN1Reader.ReadFully(rsa.ExportSubjectPublicKeyInfo());
+			var algorithm = (object[])key[0];
+			Assert.Equal(Convert.FromHexString("2A864886F70D010101"), algorithm[0]); // rsaEncryption
+			Assert.Null(algorithm[1]);
+
+			var numbers = (object[])ASN1Reader.ReadFully((byte[])key[1]);
+			RSAParameters parameters = rsa.ExportParameters(false);
+			byte[] modulus = (byte[])numbers[0];
+			Assert.Equal(0, modulus[0]); // the sign byte in front of a modulus with its top bit set
+			Assert.Equal(parameters.Modulus, modulus[1..]);
+			Assert.Equal(65537, numbers[1]);
+		}
+		Assert.Throws<FormatException>(() => ASN1Reader.ReadFully(new byte[] { 0x30, 0x05, 0x02, 0x01 }));
+	}
+
+	[Fact]
+	public void TimedListKeepsOnlyItsWindow()
+	{
+		var list = new TimedList<int>(2, 100, 5);
+		for (int i = 1; i <= 50; i++)
+			Assert.True(list.Add(i, i));
+		// It grows while its oldest element is within 5 of the newest, then evicts instead.
+		Assert.Equal(7, list.Count);
+		Assert.Equal(44, list.GetOldestElement());
+		Assert.True(list.Contains(45, 5));
+		Assert.False(list.Contains(44, 5));
+
+		list.Clear();
+		Assert.True(list.Add(99, 1));
+		Assert.Equal(99, list.GetOldestElement());
+		Assert.False(list.Contains(50));
+	}
+
+	[Fact]
+	public void ConcreteDebugKeepsTheLastEntriesOfItsFile()
+	{
+		string path = Path.Combine(Path.GetTempPath(), "codec-debug-" + Guid.NewGuid() + ".log");
+		ConcreteDebug debug = ConcreteDebug.FindOrCreateDebug(path, "codecs");
+		for (int i = 1; i <= 7; i++)
+			debug.AddMessage("entry " + i);
+		Assert.Same(debug, ConcreteDebug.GetDebugForCategory("codecs")[0]);
+		debug.Discard(false);
+
+		// A new object on the same path reads the entries kept in the file.
+		ConcreteDebug reopened = ConcreteDebug.FindOrCreateDebug(path, "codecs");
+		string report = reopened.GetEntriesToReportToServer();
+		Assert.DoesNotContain("entry 2", report);
+		for (int i = 3; i <= 7; i++)
+			Assert.Contains("entry " + i + "\n", report);
+		reopened.Discard(true);
+		Assert.False(File.Exists(path));
 	}
 }
