@@ -236,6 +236,20 @@ namespace UnityEngine
 			return ms.Length > 0 ? ms[0] : null;
 		}
 
+		// A Unity message: without an argument only a method without parameters answers; with one, the
+		// one-parameter form first, else the form without.
+		static MethodInfo PickMessage(Type type, string name, bool withArg)
+		{
+			MethodInfo none = null;
+			foreach (MethodInfo m in Methods(type, name))
+			{
+				int n = m.GetParameters().Length;
+				if (n == 1 && withArg) return m;
+				if (n == 0 && none == null) none = m;
+			}
+			return none;
+		}
+
 		internal static bool HasMethod(object target, string name) { return Methods(target.GetType(), name).Length > 0; }
 
 		// Calls a method by name as SendMessage/Invoke do: the one-parameter form gets the value, the other none.
@@ -276,7 +290,7 @@ namespace UnityEngine
 		// A Unity message: a coroutine if the method returns IEnumerator (Start, OnApplicationPause ...).
 		static void CallMessage(Behaviour b, string name, object arg)
 		{
-			MethodInfo m = Pick(b.GetType(), name, arg != null);
+			MethodInfo m = PickMessage(b.GetType(), name, arg != null);
 			if (m == null) return;
 			StartIfCoroutine(b, Invoke(b, m, arg));
 		}
@@ -308,7 +322,7 @@ namespace UnityEngine
 		{
 			Behaviour[] list = s_Behaviours.ToArray();
 			foreach (Behaviour b in list)
-				if (b.m_Running && b.m_Started && !b.m_Destroyed && Methods(b.GetType(), message).Length > 0)
+				if (b.m_Running && b.m_Started && !b.m_Destroyed && PickMessage(b.GetType(), message, false) != null)
 					CallMessage(b, message, null);
 		}
 
