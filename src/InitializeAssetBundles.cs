@@ -7,6 +7,9 @@ using Rebar.Util.DesignConsole;
 
 public class InitializeAssetBundles : MonoBehaviour
 {
+	// Unity calls Awake when the first scene loads; that is when the start-up steps run.
+	void Awake() { DoInitialization(); }
+
 	void DoInitialization()
 	{
 		// Loads the asset bundle named "local".

@@ -27,6 +27,9 @@ public class InitializeObleVia : MonoBehaviour
     private static ContextVariableGetter GamesPlayedThisMonth;
     private static ContextVariableGetter AchievementsAchievedCount;
 
+	// Unity calls Awake when the first scene loads; that is when the start-up steps run.
+	void Awake() { DoInitialization(); }
+
 	void DoInitialization()
 	{
 		InitializeEvaluatorVariables();

@@ -32,6 +32,9 @@ public class ObleViaLocalNotifications : MonoBehaviour
     /// Clears anything left from an earlier session before hooking up. Reminders are scheduled when
     /// the app pauses or shuts down, and all are cleared again on resume.
     /// </summary>
+    // Unity calls Awake when the first scene loads; that is when the start-up steps run.
+    void Awake() { DoInitialization(); }
+
     private void DoInitialization()
     {
         CancelLocalNotifications();

@@ -21,6 +21,9 @@ namespace Rebar.Saving {
         private static string SavedMessage;
         private static AlertDisplayer SavedMessageDisplayer;
 
+        // Unity calls Awake when the first scene loads; that is when the start-up steps run.
+        void Awake() { DoInitialization(); }
+
         private void DoInitialization() {
             SavedURLFormat = RecoveryURLFormat;
             SavedMessage = HowToLogInMessage;

@@ -17,6 +17,9 @@ namespace Rebar.Util
 
         public bool LocalTexturePreloadSuccess;
 
+        // Unity calls Awake when the first scene loads; that is when the start-up steps run.
+        void Awake() { DoInitialization(); }
+
         private void DoInitialization()
         {
             System.Type type = System.Type.GetType(LocalPreloaderClass);

@@ -1,0 +1,131 @@
+// The host example's input: one event a line, as a player (or the device) would give it.
+//   frames N | seconds S          run N frames / S seconds of game time
+//   call Type.Method [args...]    invoke a handler on the live component of that type (what a button's wiring does)
+//   button Name                   click the button on the active object with that name
+//   trigger Target Other          the engine reports Other's collider entering Target's trigger
+//   collide Target Other          the engine reports Target colliding with Other
+//   gui Label                     click the IMGUI control with that label (the design console)
+//   pause | resume                the app goes to the background / comes back
+//   url URL                       the device opens the app with a deep link
+//   show | quit
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class Commands
+{
+	public void Run(string line)
+	{
+		var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		string rest = line.Substring(words[0].Length).Trim();
+		switch (words[0])
+		{
+			case "frames":
+				Engine.Frames(words.Length > 1 ? int.Parse(words[1]) : 1);
+				break;
+			case "seconds":
+				Engine.Seconds(float.Parse(words[1], CultureInfo.InvariantCulture));
+				break;
+			case "call":
+				Call(words[1], words.Skip(2).ToArray());
+				Engine.Frames(2);
+				break;
+			case "button":
+				var button = Find(rest).GetComponent<Button>();
+				button.onClick.Invoke();
+				Engine.Frames(2);
+				break;
+			case "trigger":
+				Physics2D.DeliverTriggerEnter(Find(words[1]), Find(words[2]).GetComponent<Collider2D>());
+				Engine.Frames(1);
+				break;
+			case "collide":
+				var target = Find(words[1]);
+				var other = Find(words[2]);
+				Physics2D.DeliverCollisionEnter(target, new Collision2D(other.GetComponent<Collider2D>(), target.GetComponent<Collider2D>(), Vector2.zero,
+					new ContactPoint2D(target.transform.position, Vector2.up)));
+				Engine.Frames(1);
+				break;
+			case "gui":
+				GUI.ClickNext(rest);
+				Engine.Frames(2);
+				break;
+			case "pause":
+				Engine.Focus(false);
+				Engine.Pause(true);
+				Engine.Frames(1);
+				break;
+			case "resume":
+				Engine.Pause(false);
+				Engine.Focus(true);
+				Engine.Frames(1);
+				break;
+			case "url":
+				// The device hands the link to the app's Java side and messages the game's URL handler.
+				AndroidJavaObject.DeviceStatics["launchURL"] = rest;
+				foreach (var handler in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.GetType().Name == "AragogBehaviour"))
+				{
+					handler.SendMessage("HandleURL");
+				}
+				Engine.Frames(2);
+				break;
+			case "show":
+				break;
+			case "quit":
+				Engine.Quit();
+				break;
+			default:
+				Console.WriteLine("unknown input: " + words[0]);
+				break;
+		}
+	}
+
+	static GameObject Find(string name)
+	{
+		var found = Engine.RootObjects().SelectMany(go => go.GetComponentsInChildren<Transform>(true)).Select(t => t.gameObject)
+			.Where(go => go.name == name).OrderByDescending(go => go.activeInHierarchy).FirstOrDefault();
+		if (found == null)
+		{
+			throw new ArgumentException("no object named " + name);
+		}
+		return found;
+	}
+
+	static void Call(string target, string[] args)
+	{
+		int dot = target.LastIndexOf('.');
+		var type = Scenes.FindType(target.Substring(0, dot)) ?? throw new ArgumentException("no type " + target.Substring(0, dot));
+		string methodName = target.Substring(dot + 1);
+		var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+			.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
+			?? throw new ArgumentException("no method " + target + " taking " + args.Length + " arguments");
+		object instance = null;
+		if (!method.IsStatic)
+		{
+			instance = UnityEngine.Object.FindObjectOfType(type) ?? throw new ArgumentException("no live " + type.Name);
+		}
+		var parameters = method.GetParameters();
+		var values = parameters.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+		var result = method.Invoke(instance, values);
+		if (result is System.Collections.IEnumerator routine && instance is MonoBehaviour behaviour)
+		{
+			behaviour.StartCoroutine(routine);
+		}
+		else if (method.ReturnType != typeof(void))
+		{
+			Console.WriteLine("= " + result);
+		}
+	}
+
+	static object Convert(string text, Type type)
+	{
+		if (type.IsEnum)
+		{
+			return Enum.Parse(type, text);
+		}
+		return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+	}
+}

@@ -1,0 +1,88 @@
+// The host example's scene builders: for each scene the code loads, the root objects a scene file would
+// hold, with the game's own components (found by name in Assembly-CSharp) and the fields a scene would wire.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Audio;
+
+public static class Scenes
+{
+	public const string First = "MainScene";
+
+	static readonly Assembly Game = Assembly.Load("Assembly-CSharp");
+
+	public static void Register()
+	{
+		Engine.RegisterScene("MainScene", BuildMainScene);
+		Engine.RegisterScene("GameScene", BuildGameScene);
+		Engine.RegisterScene("ConflictScene", BuildConflictScene);
+	}
+
+	static void BuildMainScene()
+	{
+		// The start-up components run their initialization in Awake, in this order.
+		var startup = new GameObject("Startup");
+		Add(startup, "InitializeAssetBundles");
+		Set(Add(startup, "InitializeSounds"), "Mixer", CreateMixer());
+		Set(Add(startup, "DialogInitialization"), "DialogPrefab", Resources.Load<GameObject>("Dialog"));
+		Add(startup, "InitializeObleVia");
+		Add(startup, "ObleViaLocalNotifications");
+		Add(startup, "Rebar.Saving.RecoveryManager");
+		// Its class and method names come from fields a scene would fill; they stay empty, as Unity leaves them.
+		var preloader = Add(startup, "Rebar.Util.TexturePreloader");
+		foreach (var field in new[] { "NativePreloaderClass", "TextureHash", "NativePreloadMethod", "LocalPreloaderClass", "LocalPreloadGetter", "LocalPreloadAvailable", "SuccessVariableName" })
+		{
+			Set(preloader, field, "");
+		}
+		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+		Add(new GameObject("MainMenu", typeof(RectTransform)), "MainSceneController");
+	}
+
+	static void BuildGameScene()
+	{
+		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+		Add(new GameObject("Game", typeof(RectTransform)), "GameSceneController");
+	}
+
+	static void BuildConflictScene()
+	{
+		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+		Add(new GameObject("Conflict", typeof(RectTransform)), "ConflictSceneController");
+	}
+
+	/// <summary>
+	/// The mixer is engine data: the groups, exposed parameters and snapshot that SoundManager names.
+	/// </summary>
+	static AudioMixer CreateMixer()
+	{
+		var groups = new[] { "Music", "UI", "Game", "Environment", "Rider", "Weather", "SledSurface", "Engine" };
+		var exposed = groups.Select(g => g + "Volume").Concat(new[] { "SFXVolume" });
+		return new AudioMixer("Mixer", new[] { "Master" }.Concat(groups.Select(g => "Master/" + g)), new[] { "Normal" }, exposed);
+	}
+
+	public static Type FindType(string name)
+	{
+		return Game.GetType(name) ?? Game.GetTypes().FirstOrDefault(t => t.Name == name);
+	}
+
+	public static Component Add(GameObject go, string typeName)
+	{
+		var type = FindType(typeName);
+		if (type == null)
+		{
+			Console.WriteLine("host: " + typeName + " is not in the build; " + go.name + " goes without it");
+			return null;
+		}
+		return go.AddComponent(type);
+	}
+
+	public static void Set(Component component, string field, object value)
+	{
+		if (component != null)
+		{
+			component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(component, value);
+		}
+	}
+}

@@ -1,0 +1,83 @@
+// The host example's answer after each input: what the scene shows.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class View
+{
+	public static string Describe()
+	{
+		var text = new StringBuilder();
+		text.Append("scene: ").Append(SceneManager.GetActiveScene().name);
+		text.Append(" | frame ").Append(Time.frameCount).AppendLine();
+		text.Append("objects: ").AppendLine(string.Join(", ", Engine.RootObjects().Where(go => go.activeInHierarchy).Select(go => go.name)));
+		var overlays = Live("SceneOverlay").Select(c => c.gameObject.name).ToList();
+		if (overlays.Count > 0)
+		{
+			text.Append("overlays: ").AppendLine(string.Join(", ", overlays));
+		}
+		foreach (var dialog in Live("Dialog"))
+		{
+			text.Append("dialog: ").AppendLine(Member(dialog, "Message") as string);
+		}
+		var labels = UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text))
+			.Select(t => t.gameObject.name + "=\"" + t.text + "\"").Take(30).ToList();
+		if (labels.Count > 0)
+		{
+			text.Append("texts: ").AppendLine(string.Join(", ", labels));
+		}
+		var controls = GUI.Recorded.Select(r => r.ToString()).ToList();
+		if (controls.Count > 0)
+		{
+			text.Append("gui: ").AppendLine(string.Join(", ", controls));
+		}
+		text.Append("coins: ").Append(Coins());
+		return text.ToString();
+	}
+
+	static IEnumerable<Component> Live(string typeName)
+	{
+		var type = Scenes.FindType(typeName);
+		return type == null ? Enumerable.Empty<Component>() : UnityEngine.Object.FindObjectsOfType(type).Cast<Component>();
+	}
+
+	/// <summary>
+	/// The player's coins in the current save, read as the game reads them.
+	/// </summary>
+	static string Coins()
+	{
+		try
+		{
+			var manager = Scenes.FindType("ObleViaSaveManager");
+			var save = Member(manager?.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public)?.GetValue(null), "CurrentSaveGame");
+			var currency = Member(save, "Currency");
+			var premium = Enum.Parse(Scenes.FindType("CurrencyType"), "Premium");
+			var amount = currency?.GetType().GetMethod("GetCurrency")?.Invoke(currency, new[] { premium });
+			return amount == null ? "-" : Convert.ToString(Member(amount, "Amount") ?? amount);
+		}
+		catch (Exception)
+		{
+			return "-";
+		}
+	}
+
+	static object Member(object target, string name)
+	{
+		if (target == null)
+		{
+			return null;
+		}
+		var flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+		var property = target.GetType().GetProperty(name, flags);
+		if (property != null)
+		{
+			return property.GetValue(target);
+		}
+		return target.GetType().GetField(name, flags)?.GetValue(target);
+	}
+}
