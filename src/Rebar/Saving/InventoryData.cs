@@ -28,6 +28,26 @@ namespace Rebar.Saving
 			}
 		}
 
+		/// <summary>
+		/// The default items a new save starts with count as trivial.
+		/// </summary>
+		public override bool HasNontrivialData()
+		{
+			if (Owned.Count > 0 || Spent.Count > 0 || Earned.Count != DefaultItems.Count)
+			{
+				return true;
+			}
+			foreach (KeyValuePair<string, SecureValue> item in Earned)
+			{
+				SecureValue count;
+				if (!DefaultItems.TryGetValue(item.Key, out count) || (int)count != (int)item.Value)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
 		public bool GetOwned(string id)
 		{
 			return Owned.Contains(id);

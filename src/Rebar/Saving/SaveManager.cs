@@ -216,15 +216,25 @@ namespace Rebar.Saving
 			return SaveResult.Success;
 		}
 
+		/// <summary>
+		/// Only the manager in charge saves, so that one replaced by a newer manager never writes
+		/// its old game over the new one.
+		/// </summary>
 		private void SaveForPause()
 		{
-			WillSaveForPause();
-			SaveData(false, false, true);
+			if (abstractInstance == this)
+			{
+				WillSaveForPause();
+				SaveData(false, false, true);
+			}
 		}
 
 		private void SaveForShutdown()
 		{
-			SaveData(false, false, true);
+			if (abstractInstance == this)
+			{
+				SaveData(false, false, true);
+			}
 		}
 
 		// loading
