@@ -306,8 +306,8 @@ namespace Rebar
                 new DialogMessage(GetGameServicesLoginPrompt(reason), "LOG IN", "Log In", "Cancel"),
                 result =>
                 {
-                    // Any result other than Okay leaves onLoginComplete uncalled.
-                    if (result.Result == MessageQueue.MessageResultState.Okay)
+                    // Any result other than Yes leaves onLoginComplete uncalled.
+                    if (result.Result == DialogResult.Yes)
                     {
                         // Runs at once if already signed in. Otherwise it is queued and dropped if
                         // authentication fails.

@@ -73,10 +73,5 @@ namespace Rebar.Analytics
             }
             return formatted;
         }
-
-        public override string ToString()
-        {
-            return string.Format("[EventParameters: {0} {1} action={2} label={3} amount={4} parameters={5}]", Target, EventName, Action, Label, Amount, Parameters == null ? 0 : Parameters.Count);
-        }
     }
 }

@@ -12,8 +12,6 @@ namespace Rebar.Sauron
 	/// </summary>
 	public abstract class AdAdapter
 	{
-		protected readonly Dictionary<string, object> Config;
-
 		/// <summary>
 		/// Set by subclasses when their network has answered a load; BeginListeningForAdsLoading
 		/// fails the load if nothing answered in time.
@@ -27,7 +25,6 @@ namespace Rebar.Sauron
 
 		protected AdAdapter(Dictionary<string, object> config)
 		{
-			Config = config ?? new Dictionary<string, object>();
 		}
 
 		public abstract string Type { get; }
