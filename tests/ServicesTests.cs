@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Facebook.Unity;
+using Rebar.Analytics;
 using Rebar.Saving;
 using Rebar.Util;
 using UnityEngine;
@@ -10,6 +12,13 @@ using Xunit;
 
 public class ServicesTests
 {
+	static string TempDir(string name)
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "services-" + name + "-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		return dir;
+	}
+
 	// J18: Facebook sign-in, profile picture and sign-out.
 	[Fact]
 	public void FacebookSignsInFetchesPicturesAndSignsOut()
@@ -39,6 +48,27 @@ public class ServicesTests
 		Assert.Equal(IdentityProvider.State.NotAuthenticated, facebook.AuthenticationState);
 		FacebookProfilePicture.GetPicture(p => picture = p);
 		Assert.Null(picture);
+	}
+
+	// J20: funnel steps, with the skipped ones sent first, reach Unity Analytics and Facebook.
+	[Fact]
+	public void FunnelStepsReachAnalyticsWithTheirParameters()
+	{
+		Engine.Reset();
+		Engine.DataPath = TempDir("funnel");
+		AnalyticsManager.Initialize();
+		var names = new[] { "Funnel Loading", "Funnel Tutorial", "Funnel Menu" };
+		UserFunnelLogger.SetUserFunnelOrder(new UserFunnelLogger.UserFunnelOrder { names[0], names[1], names[2] });
+
+		UserFunnelLogger.ActivateFunnelEvent(names[2]);
+
+		var sent = UnityEngine.Analytics.Analytics.CustomEvents.Where(e => names.Contains(e.Key)).ToList();
+		Assert.Equal(names, sent.Select(e => e.Key));
+		Assert.Equal(1, sent[0].Value["automatic"]);
+		Assert.Equal(2, sent[1].Value["automatic"]);
+		Assert.False(sent[2].Value.ContainsKey("automatic"));
+		Assert.Equal(names, FB.LoggedAppEvents.Where(e => names.Contains(e.Name)).Select(e => e.Name));
+		Assert.Equal("--complete", File.ReadAllText(Path.Combine(Engine.DataPath, "sentFunnel.txt")));
 	}
 
 	// J22: a run is recorded from game start to game over, with its score.
