@@ -132,9 +132,11 @@ namespace Rebar.Util
 				}
 			}
 
-			private void HandleURL()
+			private void HandleURL( string url )
 			{
-				string lastHandledURL = GetLastHandledURL();
+				// Native code sends an empty string and leaves the URL in the Java static;
+				// SimulateHandleURL sends the URL itself.
+				string lastHandledURL = string.IsNullOrEmpty( url ) ? GetLastHandledURL() : url;
 				if ( lastHandledURL != null )
 				{
 					Debug.Log( "HandleURL(" + lastHandledURL + ")" );
