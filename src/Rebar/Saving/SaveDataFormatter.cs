@@ -218,12 +218,42 @@ namespace Rebar.Saving.SerializationReflection
 				}
 				string name = reader.ReadString();
 				Type type = Type.GetType(name, false);
-				if (type == null)
+				if (type == null || !Allowed(type))
 				{
 					throw new SerializationException("Unknown type in save data: " + name);
 				}
 				types.Add(type);
 				return type;
+			}
+
+			/// <summary>
+			/// Save data may come from elsewhere (recovery data), so only the game's own types, and
+			/// lists, dictionaries and arrays of them and of primitives, are built from it.
+			/// </summary>
+			private static bool Allowed(Type type)
+			{
+				if (type.IsArray)
+				{
+					return Allowed(type.GetElementType());
+				}
+				if (type.IsGenericType && !type.IsGenericTypeDefinition)
+				{
+					Type definition = type.GetGenericTypeDefinition();
+					if (definition == typeof(List<>) || definition == typeof(Dictionary<,>) || definition.Assembly == typeof(SaveDataFormatter).Assembly)
+					{
+						foreach (Type argument in type.GetGenericArguments())
+						{
+							if (!Allowed(argument))
+							{
+								return false;
+							}
+						}
+						return true;
+					}
+					return false;
+				}
+				return type.Assembly == typeof(SaveDataFormatter).Assembly || type.IsPrimitive || type == typeof(string) || type == typeof(object) ||
+					type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(decimal);
 			}
 
 			public object Read()
