@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Rebar.Util;
-using Rebar.Analytics;
 
 namespace Rebar.Sauron
 {
@@ -13,7 +12,7 @@ namespace Rebar.Sauron
 	/// configuration ships with the app as Resources/SauronConfig.json; no server is asked for it.
 	/// The first use of Instance starts everything; SauronBehaviour does that at boot.
 	/// </summary>
-	public class Sauron
+	public partial class Sauron
 	{
 		public const string ConfigurationLoadedNotification = "ConfigurationLoadedNotification";
 		private const string ConfigFileName = "SauronConfig.json";
@@ -28,7 +27,8 @@ namespace Rebar.Sauron
 				{
 					// Set before starting, because the services started here read Instance.
 					instance = new Sauron();
-					instance.Start();
+					instance.config = LoadConfig();
+					instance.StartServices();
 				}
 				return instance;
 			}
@@ -68,16 +68,10 @@ namespace Rebar.Sauron
 		{
 		}
 
-		private void Start()
-		{
-			config = LoadConfig();
-
-			AnalyticsManager.Initialize();
-			AdManager.Initialize();
-			SocialManager.Initialize();
-
-			NotificationCenter.DefaultCenter.PostNotification(ConfigurationLoadedNotification, this);
-		}
+		/// <summary>
+		/// Starts the services that read the configuration (SauronServices.cs).
+		/// </summary>
+		partial void StartServices();
 
 		private static Dictionary<string, object> LoadConfig()
 		{
