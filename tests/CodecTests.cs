@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Security.Cryptography;
 using Claunia.PropertyList;
 using MiscUtil.Conversion;
@@ -106,5 +107,21 @@ public class CodecTests
 			Assert.Contains("entry " + i + "\n", report);
 		reopened.Discard(true);
 		Assert.False(File.Exists(path));
+	}
+
+	[Fact]
+	public void SecureValueRoundTripsAndDetectsTampering()
+	{
+		foreach (int value in new[] { 0, -1, 12345, int.MinValue, int.MaxValue })
+			Assert.Equal(value, (int)(SecureValue)value);
+
+		object boxed = (SecureValue)42;
+		FieldInfo field = typeof(SecureValue).GetField("encodedValue1", BindingFlags.NonPublic | BindingFlags.Instance);
+		field.SetValue(boxed, (uint)field.GetValue(boxed) + 1);
+		var tampered = (SecureValue)boxed;
+		Assert.False(tampered.Validate());
+		Assert.Throws<InvalidOperationException>(() => (int)tampered);
+		Assert.Equal("<corrupt>", tampered.ToString());
+		Assert.False(default(SecureValue).Validate());
 	}
 }
