@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Facebook.Unity;
+using Prime31;
+using Rebar;
 using Rebar.Analytics;
 using Rebar.Saving;
 using Rebar.Util;
@@ -48,6 +50,23 @@ public class ServicesTests
 		Assert.Equal(IdentityProvider.State.NotAuthenticated, facebook.AuthenticationState);
 		FacebookProfilePicture.GetPicture(p => picture = p);
 		Assert.Null(picture);
+	}
+
+	// J18: Play Games signs the local player in; an achievement unlocks once.
+	[Fact]
+	public void PlayGamesSignsInAndUnlocksAnAchievementOnce()
+	{
+		Engine.Reset();
+		PlayGameServices.Achievements.Add(new GPGAchievementMetadata { achievementId = "services-first-run", state = 1 });
+		var unlocked = new List<string>();
+		AchievementsManager.AchievementUnlocked += unlocked.Add;
+
+		GameServices.Authenticate();
+		Assert.True(GameServices.IsLoggedIn());
+		Assert.True(AchievementsManager.UnlockAchievementOnce("services-first-run"));
+		Assert.False(AchievementsManager.UnlockAchievementOnce("services-first-run"));
+		Assert.Equal(new[] { "services-first-run" }, unlocked);
+		AchievementsManager.AchievementUnlocked -= unlocked.Add;
 	}
 
 	// J20: funnel steps, with the skipped ones sent first, reach Unity Analytics and Facebook.
