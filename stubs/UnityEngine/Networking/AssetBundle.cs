@@ -128,6 +128,7 @@ namespace UnityEngine
 			return asset;
 		}
 
+		/// <summary>Unloads the bundle (it then equals null), and with true also the assets loaded from it.</summary>
 		public void Unload(bool unloadAllLoadedObjects)
 		{
 			if (unloadAllLoadedObjects)
@@ -135,6 +136,7 @@ namespace UnityEngine
 					if (asset != null)
 						Object.DestroyImmediate(asset);
 			m_Loaded.Clear();
+			Object.DestroyImmediate(this);
 		}
 	}
 
