@@ -51,7 +51,7 @@ public class ChallengeDisplay : GameMenuController
 			}
 
 			MessageQueue.GameMessages.QueueMessage(new DialogMessage(message, "Skip Challenge", "OK", "CANCEL"), result => {
-				if(result.Result == DialogMessage.Result.Button1) {
+				if(result.Result == DialogResult.Yes) {
 					var skipResult = challengeItem.GetStoreItem().Purchase(GameController.SaveGame, "skipChallenge", 1);
 					// The purchase path passes true. The video and currency paths pass false. The
 					// flag is inverted before it reaches SkipChallenge.
@@ -61,7 +61,7 @@ public class ChallengeDisplay : GameMenuController
 		}
 		else {
 			MessageQueue.GameMessages.QueueMessage(new DialogMessage("Watch a video to skip this challenge?", "Skip Challenge", "OK", "CANCEL"), result => {
-				if(result.Result == DialogMessage.Result.Button1) {
+				if(result.Result == DialogResult.Yes) {
 					// open ad
 					IncentivizedAdLoader.LoadAndShowIncentivizedInterstitial("skip_challenge", adResult => {
 						switch(adResult) {
@@ -76,7 +76,7 @@ public class ChallengeDisplay : GameMenuController
 							
 							if(GameController.SaveGame.Currency.GetCurrency(CurrencyType.Premium).Balance >= skipCost) {
 								MessageQueue.GameMessages.QueueMessage(new DialogMessage("Video Failed\nPay " + skipCost + " Cat Cash to skip this challenge?", "Skip Challenge", "OK", "CANCEL"), payResult => {
-									if(payResult.Result == DialogMessage.Result.Button1) {
+									if(payResult.Result == DialogResult.Yes) {
 										// Spend is checked again because the balance may change
 										// before the player confirms. No skip happens if it fails.
 										if(GameController.SaveGame.Currency.GetCurrency(CurrencyType.Premium).Spend(skipCost, "skipChallenge")) {

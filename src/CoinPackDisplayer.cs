@@ -103,7 +103,7 @@ public class CoinPackDisplayer : MonoBehaviour
 					UIController.AwardedCurrencyDuringUI((int)currency.Amount, this.transform.position);
 	
 					// Add a delay for flying coins
-					MessageQueue.GameMessages.QueueMessage(new Rebar.InvisibleActionMessage(1.575f));
+					MessageQueue.GameMessages.QueueMessage(new InvisibleActionMessage(1.575f));
 				}
 
 				// Show item unlocks

@@ -37,7 +37,7 @@ public class FacebookSignoutFlow
 
     void SwitchAccountDialogCallback(MessageQueue.MessageResult result)
     {
-        if (result.Result == DialogResult.OK)
+        if (result.Result == DialogResult.Yes)
         {
             SaveGameThenSignOut();
         }
@@ -86,7 +86,7 @@ public class FacebookSignoutFlow
                     // unsaved progress, which needs a second confirmation.
                     Queue.QueueMessage(new DialogMessage("An error occurred while saving and your game was not saved.", "Game not saved", "Logout", "Cancel"), (result) =>
                     {
-                        if (result.Result == DialogResult.OK)
+                        if (result.Result == DialogResult.Yes)
                         {
                             Queue.QueueMessage(new ScenePrefabDialogMessage("ConfirmDialog", delegate(GameObject confirmObject)
                             {
@@ -94,7 +94,7 @@ public class FacebookSignoutFlow
                                 dialog.CriticalMessage = "Your unsaved progress will be lost.";
                                 dialog.Message = "Are you sure you want to continue sign out?";
                             }), confirmResult => {
-                                if (confirmResult.Result == DialogResult.OK)
+                                if (confirmResult.Result == DialogResult.Yes)
                                 {
                                     FinishSignOut();
                                 }

@@ -424,7 +424,7 @@ public class GameSceneController : SceneController
 	{
 		// LEFT is the "YES" button.
 		MessageQueue.GameMessages.QueueMessage("Watch a video to fill your gas tank and continue your run?", "Mulligan", result => {
-			if(result.Result == MessageQueue.MessageResult.eResult.LEFT)
+			if(result.Result == DialogResult.Yes)
 			{
 				IncentivizedAdLoader.LoadAndShowIncentivizedInterstitial("gas_mulligan", adResult =>
 				{
@@ -446,7 +446,7 @@ public class GameSceneController : SceneController
 					{
 						MessageQueue.GameMessages.QueueMessage($"Video Failed. Would you like to pay {coinCost} Cat Cash to refill your gas tank?", "Mulligan", r => 
 						{
-							if(r.Result == MessageQueue.MessageResult.eResult.LEFT)
+							if(r.Result == DialogResult.Yes)
 							{
 								currency.Spend(coinCost, "gasMulligan");
 								ActivateGasMulligan();

@@ -44,7 +44,7 @@ public class GearMenuController : SceneOverlay
     {
         MessageQueue.GameMessages.QueueMessage("This will restore characters bought with this Apple ID. Sign in from the main menu to sync other game progress between devices. Contact support@game-studio.example for more help.", "Alert", delegate(MessageQueue.MessageResult result) 
         {
-            if(result.Result == DialogResult.OK) 
+            if(result.Result == DialogResult.Yes) 
             {
                 GearPurchaseRestorer.RestorePurchases();
             }

@@ -152,7 +152,7 @@ public class ItemNotificationManager
         return items.Where(i => ShouldNotifyInventoryItem(i.ID) && inventory[i.ID] > 0);
     }
 
-    public IEnumerable<StoreItem> GetStoreItemsNeedingNotification(string tag, bool affordable)
+    public IEnumerable<StoreItem> GetStoreItemsNeedingNotification(string tag, bool affordable = false)
     {
         var items = Catalog.Instance.Store.GetItems(tag);
         // With affordable false, cost is ignored. Hidden or locked items never get a badge.

@@ -33,10 +33,10 @@ public static class LostIAPConsumer {
             // The list is captured by the callback and granted only on Yes; on No or any other
             // result nothing is applied here.
             MessageQueue.GameMessages.QueueMessage(new DialogMessage(message, "Alert", "YES", "NO", null), new MessageQueue.MessageCallback((MessageQueue.MessageResult result) => {
-                if (result.Result == MessageQueue.MessageResult.ResultType.Yes) {
+                if (result.Result == DialogResult.Yes) {
                     foreach (StoreItem unconsumedStoreItem in unconsumedStoreItems) {
                         // Each pending purchase grants quantity 1.
-                        StoreHandler.PurchaseResult purchaseResult = unconsumedStoreItem.Purchase(saveGame, "PreviousUnconsumedPurchase", 1, null);
+                        IPurchaseResult purchaseResult = unconsumedStoreItem.Purchase(saveGame, "PreviousUnconsumedPurchase", 1, null);
                         purchaseResult.HandlePurchaseResult(saveGame, null, null, null, null);
                     }
                 }
