@@ -21,7 +21,7 @@ public class CodecTests
 		var root = new Dictionary<string, object> {
 			{ "name", "sled" }, { "small", 7 }, { "negative", -5 }, { "big", 5000000000L },
 			{ "half", 1.5 }, { "tenth", 0.1 }, { "when", new DateTime(2016, 3, 4, 5, 6, 7, DateTimeKind.Utc) },
-			{ "data", data }, { "list", new object[] { "a", 1, inner, new object[] { true, false } } }, { "dict", inner },
+			{ "data", data }, { "list", new object[] { inner, new object[] { true, false }, "a", 1 } }, { "dict", inner },
 		};
 		var stream = new MemoryStream();
 		PropertyListWriter.WriteObjectToStream(root, stream);

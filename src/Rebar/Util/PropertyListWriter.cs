@@ -69,8 +69,8 @@ namespace Rebar.Util
 					AppendObjectIfNecessary(value);
 				}
 			}
-			// in collectObject, unlike appendObject, we process the members of lists.
-			else if(o is IList) {
+			// in collectObject, unlike appendObject, we process the members of lists (data is written whole).
+			else if(o is IList && !(o is byte[])) {
 				IList casted = (IList) o;
 				foreach (object child in casted) {
 					AppendObjectIfNecessary(child);
