@@ -5,7 +5,11 @@ using System.Linq;
 using Facebook.Unity;
 using Prime31;
 using Rebar;
+using Rebar.Sauron;
+using TapjoyUnity;
+using UnityEngine.Advertisements;
 using Rebar.Analytics;
+using Rebar.Config;
 using Rebar.Saving;
 using Rebar.Util;
 using UnityEngine;
@@ -19,6 +23,60 @@ public class ServicesTests
 		string dir = Path.Combine(Path.GetTempPath(), "services-" + name + "-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		return dir;
+	}
+
+	// J17: an interstitial and rewarded videos show through AdManager on the ad stand-ins, and their
+	// results reach the callers.
+	[Fact]
+	public void AdManagerShowsInterstitialsAndRewardedVideosAndReportsTheirResults()
+	{
+		Engine.Reset();
+		var ads = Sauron.Instance != null ? AdManager.Instance : null;
+		ads.EnsureInterstitialLoading("new_level");
+		Assert.True(ads.IsInterstitialReady("new_level"));
+		bool closed = false;
+		ads.ShowInterstitial("new_level", () => closed = true, true, true);
+		Assert.True(closed);
+
+		var results = new List<IncentivizedAdResult>();
+		ads.LoadAndShowIncentivizedInterstitial(CurrencyType.Premium, "gas_mulligan", results.Add);
+		Advertisement.NextResult = ShowResult.Skipped;
+		ads.LoadAndShowIncentivizedInterstitial(CurrencyType.Premium, "skip_challenge", results.Add);
+		Advertisement.NextResult = ShowResult.Finished;
+		Advertisement.Ready = false;
+		ads.LoadAndShowIncentivizedInterstitial(CurrencyType.Premium, "ad_ribbon", results.Add);
+		Engine.Seconds(31);
+		Advertisement.Ready = true;
+		Assert.Equal(new[] { IncentivizedAdResult.Completed, IncentivizedAdResult.NotCompleted, IncentivizedAdResult.ContentUnavailable }, results);
+		Assert.Equal(3, Advertisement.Shown.Count);
+
+		bool offersClosed = false;
+		ads.EnsureInterstitialLoading("offerwall");
+		ads.ShowInterstitial("offerwall", () => offersClosed = true, true, true);
+		Assert.True(offersClosed);
+		Assert.Contains("Offerwall", TJPlacement.Shown);
+	}
+
+	// Billing: a coin pack is listed but its purchase is answered unpaid; a purchase the store did
+	// not sign is refused and marked as fraud.
+	[Fact]
+	public void ACoinPackPurchaseIsAnsweredUnpaidAndAnUnsignedOneIsRefused()
+	{
+		Engine.Reset();
+		var packs = new InAppPurchaseDatabase(new List<object> { new Dictionary<string, object> { { "productID", "services.coins" } } });
+		var coins = packs.Get("services.coins");
+		Assert.Equal(InAppPurchaseValidity.Valid, coins.Validity);
+
+		IAPCompletionEventArgs answer = null;
+		Assert.True(coins.Purchase(a => answer = a));
+		Assert.False(answer.Success);
+		Assert.False(string.IsNullOrEmpty(answer.Error));
+
+		Assert.True(coins.Purchase(a => answer = a));
+		GoogleIABManager.DeliverPurchase(new GooglePurchase { productId = "services.coins", developerPayload = "consume", purchaseToken = new string('t', 120), originalJson = "{}", signature = "AAAA" });
+		Assert.False(answer.Success);
+		Assert.True(RequestParameters.Instance.IapFraud);
+		packs.Unload();
 	}
 
 	// J18: Facebook sign-in, profile picture and sign-out.

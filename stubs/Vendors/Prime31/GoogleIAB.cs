@@ -1,8 +1,8 @@
 // Stand-in for the Prime31 Google In-App Billing plug-in (GoogleIAB, GoogleIABManager, GooglePurchase,
 // GoogleSkuInfo). There is no store on this machine: an inventory query answers that nothing is owned
-// and nothing is listed, and every purchase answers unpaid (billing unavailable). Only a test's own call
-// to GoogleIABManager.DeliverPurchase makes a purchase event arrive; the game's signature check still
-// judges it.
+// and lists the asked-for products without a price, and every purchase answers unpaid (billing
+// unavailable). Only a test's own call to GoogleIABManager.DeliverPurchase makes a purchase event
+// arrive; the game's signature check still judges it.
 using System;
 using System.Collections.Generic;
 
@@ -82,9 +82,18 @@ namespace Prime31
 			PublicKey = publicKey;
 		}
 
+		/// <summary>
+		/// Nothing is owned; each asked-for product is listed with its ID as title and no price
+		/// ("Unavailable"), since no store says what it costs.
+		/// </summary>
 		public static void queryInventory(string[] skus)
 		{
-			GoogleIABManager.QueryInventorySucceeded(new List<GooglePurchase>(), new List<GoogleSkuInfo>());
+			var listed = new List<GoogleSkuInfo>();
+			foreach (var sku in skus ?? new string[0])
+			{
+				listed.Add(new GoogleSkuInfo { productId = sku, title = sku, description = "", price = "Unavailable", priceCurrencyCode = "", type = "inapp" });
+			}
+			GoogleIABManager.QueryInventorySucceeded(new List<GooglePurchase>(), listed);
 		}
 
 		public static void purchaseProduct(string sku, string developerPayload)
