@@ -82,6 +82,7 @@ public class CodecTests
 		Assert.Equal(44, list.GetOldestElement());
 		Assert.True(list.Contains(45, 5));
 		Assert.False(list.Contains(44, 5));
+		Assert.Equal(0, list.GetOldestElement(5, 60)); // nothing within 5 of time 60
 
 		list.Clear();
 		Assert.True(list.Add(99, 1));

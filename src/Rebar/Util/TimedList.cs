@@ -253,7 +253,7 @@ namespace Rebar.Util
             int oldestIndex = -1;
             Iterate(maximumAllowedTimePassedSinceReferenceTime,
                 referenceTime,
-                delegate(int index) { oldestIndex = index; }, 
+                null,
                 delegate(int index) { oldestIndex = index; return true; });
             // The walk goes from newest to oldest, so the last index visited is the oldest inside
             // the window. When nothing is visited, the result is default with time 0.
