@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Easyception;
 using Rebar;
 using Rebar.Config;
-using Rebar.IAP;
 using Rebar.Sauron;
 using Rebar.Util;
 using Rebar.Saving;
