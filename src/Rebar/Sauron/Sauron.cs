@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using Rebar.Util;
 
@@ -8,14 +7,14 @@ namespace Rebar.Sauron
 {
 	/// <summary>
 	/// The studio's app-services client: holds the app configuration (ads and app settings), the app
-	/// instance (which store it came from), and starts the services that read the configuration. The
-	/// configuration ships with the app as Resources/SauronConfig.json; no server is asked for it.
-	/// The first use of Instance starts everything; SauronBehaviour does that at boot.
+	/// instance (which store it came from), and starts the services that read the configuration.
+	/// The configuration ships with the app as the resource SauronConfig (a JSON text); no server is
+	/// asked for it. The first use of Instance starts everything; SauronBehaviour does that at boot.
 	/// </summary>
 	public partial class Sauron
 	{
 		public const string ConfigurationLoadedNotification = "ConfigurationLoadedNotification";
-		private const string ConfigFileName = "SauronConfig.json";
+		private const string ConfigResourceName = "SauronConfig";
 
 		private static Sauron instance;
 
@@ -75,12 +74,12 @@ namespace Rebar.Sauron
 
 		private static Dictionary<string, object> LoadConfig()
 		{
-			var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", ConfigFileName);
-			if (!File.Exists(path))
+			var asset = Resources.Load<TextAsset>(ConfigResourceName);
+			if (asset == null)
 			{
 				return null;
 			}
-			return JSONObject.Parse(File.ReadAllText(path)).ToDictionary();
+			return JSONObject.Parse(asset.text).ToDictionary();
 		}
 
 		/// <summary>
