@@ -58,27 +58,29 @@ namespace UnityEngine
 			}
 		}
 
+		// Played to the end of the clip (unless looping) or to the scheduled end.
+		bool Ended
+		{
+			get { return AudioSettings.dspTime >= m_EndDsp || (!loop && Elapsed >= clip.length); }
+		}
+
 		/// <summary>Playing from Play until Stop, the clip's end (unless looping) or a scheduled end.</summary>
 		public bool isPlaying
 		{
-			get
-			{
-				if (!m_Playing || clip == null || AudioSettings.dspTime >= m_EndDsp)
-					return false;
-				return loop || Elapsed < clip.length;
-			}
+			get { return m_Playing && clip != null && !Ended; }
 		}
 
+		/// <summary>The play position; back at 0 once the clip has played to its end, as in the engine.</summary>
 		public float time
 		{
 			get
 			{
 				if (!m_Playing || clip == null)
 					return m_Offset;
+				if (Ended)
+					return 0f;
 				float elapsed = Elapsed;
-				if (loop && clip.length > 0f)
-					return elapsed % clip.length;
-				return Mathf.Min(elapsed, clip.length);
+				return loop && clip.length > 0f ? elapsed % clip.length : elapsed;
 			}
 			set
 			{
@@ -100,6 +102,8 @@ namespace UnityEngine
 
 		public void PlayScheduled(double dspStartTime)
 		{
+			if (m_Playing && clip != null && Ended)
+				m_Offset = 0f;
 			m_Playing = true;
 			m_StartDsp = dspStartTime;
 			m_EndDsp = double.PositiveInfinity;

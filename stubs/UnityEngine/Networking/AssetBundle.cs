@@ -4,7 +4,7 @@
 // A bundle file is UTF-8 text:
 //   AssetBundle <bundle name>
 //   == asset <asset path>            the lines up to the next "==" are a prefab in the stand-in's
-//   <prefab text>                    prefab format (as Resources.Load<GameObject> reads it)
+//   <prefab text>                    prefab format (the JSON of Prefab.cs, as Resources.Load<GameObject> reads it)
 //   == scene <scene path>            a scene the bundle carries (built by the builder the host registers)
 //   == manifest                      lines "<bundle name> <32 hex digit hash>" (the AssetBundleManifest asset)
 // An asset of another type (Sprite, AudioClip, Texture2D, Material ...) listed with "== asset" and no
