@@ -75,7 +75,7 @@ namespace UnityEngine
 			{
 				if (m_Enabled == value) return;
 				m_Enabled = value;
-				if (m_GameObject != null) Engine.UpdateState(this, false);
+				if (m_GameObject != null) Engine.UpdateState(this);
 			}
 		}
 

@@ -169,11 +169,12 @@ namespace UnityEngine
 			for (int i = 0; i < n; i++) Frame(deltaTime);
 		}
 
-		// Runs frames until the scaled time has moved on by the given seconds.
+		// Runs frames until the scaled time has moved on by the given seconds (it stops early if time stands:
+		// Time.timeScale 0).
 		public static void Seconds(float seconds, float deltaTime = 1f / 60f)
 		{
 			float end = Time.s_Time + seconds;
-			while (Time.s_Time < end - 1e-5f) Frame(deltaTime);
+			while (Time.s_Time < end - 1e-5f && Time.timeScale > 0f) Frame(deltaTime);
 		}
 
 		// Calls OnGUI on the running behaviours that have it (one IMGUI pass).
@@ -401,7 +402,7 @@ namespace UnityEngine
 			Component c = AddComponentRaw(go, type);
 			Serializer.FillDefaults(c);
 			Behaviour b = c as Behaviour;
-			if (b != null && !go.m_Template && !s_DeferredSet.Contains(b)) UpdateState(b, false);
+			if (b != null && !go.m_Template && !s_DeferredSet.Contains(b)) UpdateState(b);
 			return c;
 		}
 
@@ -452,7 +453,7 @@ namespace UnityEngine
 			Behaviour[] list = s_Deferred.ToArray();
 			s_Deferred.Clear();
 			s_DeferredSet.Clear();
-			foreach (Behaviour b in list) UpdateState(b, false);
+			foreach (Behaviour b in list) UpdateState(b);
 		}
 
 		internal static void BeginTemplate() { s_TemplateDepth++; }
@@ -460,7 +461,7 @@ namespace UnityEngine
 
 		// Brings a behaviour's messages in line with its state: Awake when its object is first active,
 		// OnEnable/OnDisable when "enabled and active in hierarchy" changes.
-		internal static void UpdateState(Behaviour b, bool unused)
+		internal static void UpdateState(Behaviour b)
 		{
 			GameObject go = b.m_GameObject;
 			if (go == null || go.m_Template || b.m_Destroyed || go.m_Destroyed || s_DeferredSet.Contains(b)) return;
@@ -493,7 +494,7 @@ namespace UnityEngine
 			foreach (Component c in go.m_Components.ToArray())
 			{
 				Behaviour b = c as Behaviour;
-				if (b != null) UpdateState(b, false);
+				if (b != null) UpdateState(b);
 			}
 			foreach (Transform child in go.transform.m_Children.ToArray())
 				UpdateTree(child.m_GameObject);
@@ -555,7 +556,6 @@ namespace UnityEngine
 		{
 			List<GameObject> tree = new List<GameObject>();
 			Collect(go, tree);
-			foreach (GameObject g in tree) g.m_Destroyed = false;
 			// OnDisable for the whole tree, then OnDestroy, as Unity does
 			foreach (GameObject g in tree)
 				foreach (Component c in g.m_Components.ToArray())
