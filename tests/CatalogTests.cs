@@ -14,6 +14,34 @@ using Xunit;
 
 public class CatalogTests
 {
+	// J2: the bundled catalog loads into every database.
+	[Fact]
+	public void BundledCatalogLoadsIntoItsDatabases()
+	{
+		Engine.Reset();
+		Engine.DataPath = TempDir();
+		Catalog catalog = Catalog.Instance;
+
+		Assert.NotNull(catalog);
+		Assert.Same(catalog, ConfigurationFile.Instance);
+		Assert.Contains(catalog.Inventory.GetItems<Level>(), l => l.IsTutorial);
+		Assert.Contains(catalog.Inventory.GetItems<Level>(), l => !string.IsNullOrEmpty(l.AssetBundleName));
+		Assert.Equal(3, catalog.Inventory.GetItems<Sled>().Length);
+		Assert.Equal(3, catalog.Inventory.Get<Sled>("Lynx2000Sled").SpeedUpgrades.Count);
+		Assert.NotEmpty(catalog.Inventory.GetItems<SledSkin>());
+		Assert.Contains(catalog.Inventory.GetItems<Gear>(), g => g.ID == Gear.DefaultGearID);
+		Assert.Contains(catalog.Challenges, c => c.Boss);
+		Assert.NotEmpty(catalog.Boosts);
+		Assert.NotEmpty(catalog.Achievements);
+		Assert.Equal(1000, catalog.Store.Get("M6000SESled").Price);
+		Assert.Equal("M6000SESled", catalog.Inventory.Get("M6000SESled").GetStoreItem().ID);
+		Assert.Same(catalog.InAppPurchases.Get("coins_trust_fund"), catalog.Store.Get("CoinPackTrustFund").Product);
+		Assert.IsType<DurationItem>(catalog.Expirables.Get("DoubleCoinsDay"));
+		Assert.NotNull(catalog.UniversalCodes.Get("welcome"));
+		Assert.Equal(100, catalog.GetValue("SkipChallengeCoinCost", null, 0));
+		Assert.Equal(7, catalog.GetIntValue("Missing.Value", null, 7));
+	}
+
 	public class TestFile : ConfigurationFile
 	{
 		public TestFile(Dictionary<string, object> root) : base(root) { }
@@ -32,13 +60,7 @@ public class CatalogTests
 		// Nothing cached, nothing served: the bundled catalog.
 		var loader = NewLoader(down, down);
 		loader.InitializeConfigurationFile();
-		ConfigurationFile bundled = loader.Instance;
-		Assert.NotNull(bundled.Inventory.Get("Lynx2000Sled"));
-		Assert.Equal(1000, bundled.Store.Get("M6000SESled").Price);
-		Assert.Same(bundled.InAppPurchases.Get("coins_trust_fund"), bundled.Store.Get("CoinPackTrustFund").Product);
-		Assert.IsType<DurationItem>(bundled.Expirables.Get("DoubleCoinsDay"));
-		Assert.NotNull(bundled.UniversalCodes.Get("welcome"));
-		Assert.Equal(100, bundled.GetValue("SkipChallengeCoinCost", null, 0));
+		Assert.NotNull(loader.Instance.Inventory.Get("Lynx2000Sled"));
 		Assert.Equal(0, Source(loader));
 
 		// A cached copy with a changed byte is refused: the bundled catalog again.
