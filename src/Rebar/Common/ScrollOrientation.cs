@@ -1,0 +1,8 @@
+namespace Rebar.Common
+{
+	public enum ScrollOrientation
+	{
+		horizontal,
+		vertical
+	}
+}
