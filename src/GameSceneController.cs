@@ -497,7 +497,7 @@ public class GameSceneController : SceneController
 	{
 		// Saved before the tutorial return, so tutorial runs persist without entering GameOver or
 		// posting analytics.
-		ObleViaSaveManager.Instance.SaveData();
+		ObleViaSaveManager.Instance.SaveData(false);
 
 		if(IsTutorialLocation)
 			return;
