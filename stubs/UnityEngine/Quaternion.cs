@@ -143,7 +143,7 @@ namespace UnityEngine
 		{
 			a %= 360f;
 			if (a < 0f) a += 360f;
-			return a;
+			return a + 0f;
 		}
 
 		public static Quaternion operator *(Quaternion a, Quaternion b)
