@@ -227,8 +227,9 @@ namespace Rebar.Saving.SerializationReflection
 			}
 
 			/// <summary>
-			/// Save data may come from elsewhere (recovery data), so only the game's own types, and
-			/// lists, dictionaries and arrays of them and of primitives, are built from it.
+			/// Save data may come from elsewhere (recovery data), so only the game's own types (of
+			/// this assembly or one built over it), and lists, dictionaries and arrays of them and of
+			/// primitives, are built from it.
 			/// </summary>
 			private static bool Allowed(Type type)
 			{
@@ -239,7 +240,7 @@ namespace Rebar.Saving.SerializationReflection
 				if (type.IsGenericType && !type.IsGenericTypeDefinition)
 				{
 					Type definition = type.GetGenericTypeDefinition();
-					if (definition == typeof(List<>) || definition == typeof(Dictionary<,>) || definition.Assembly == typeof(SaveDataFormatter).Assembly)
+					if (definition == typeof(List<>) || definition == typeof(Dictionary<,>) || GameAssembly(definition.Assembly))
 					{
 						foreach (Type argument in type.GetGenericArguments())
 						{
@@ -252,8 +253,17 @@ namespace Rebar.Saving.SerializationReflection
 					}
 					return false;
 				}
-				return type.Assembly == typeof(SaveDataFormatter).Assembly || type.IsPrimitive || type == typeof(string) || type == typeof(object) ||
+				return GameAssembly(type.Assembly) || type.IsPrimitive || type == typeof(string) || type == typeof(object) ||
 					type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(decimal);
+			}
+
+			/// <summary>
+			/// This assembly, or one built over it.
+			/// </summary>
+			private static bool GameAssembly(Assembly assembly)
+			{
+				Assembly game = typeof(SaveDataFormatter).Assembly;
+				return assembly == game || Array.Exists(assembly.GetReferencedAssemblies(), a => a.Name == game.GetName().Name);
 			}
 
 			public object Read()
