@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Security.Cryptography;
 using Claunia.PropertyList;
 using MiscUtil.Conversion;
@@ -20,7 +21,7 @@ public class CodecTests
 		var root = new Dictionary<string, object> {
 			{ "name", "sled" }, { "small", 7 }, { "negative", -5 }, { "big", 5000000000L },
 			{ "half", 1.5 }, { "tenth", 0.1 }, { "when", new DateTime(2016, 3, 4, 5, 6, 7, DateTimeKind.Utc) },
-			{ "data", data }, { "list", new object[] { "a", 1, inner, new object[] { true, false } } }, { "dict", inner },
+			{ "data", data }, { "list", new object[] { inner, new object[] { true, false }, "a", 1 } }, { "dict", inner },
 		};
 		var stream = new MemoryStream();
 		PropertyListWriter.WriteObjectToStream(root, stream);
@@ -106,5 +107,21 @@ public class CodecTests
 			Assert.Contains("entry " + i + "\n", report);
 		reopened.Discard(true);
 		Assert.False(File.Exists(path));
+	}
+
+	[Fact]
+	public void SecureValueRoundTripsAndDetectsTampering()
+	{
+		foreach (int value in new[] { 0, -1, 12345, int.MinValue, int.MaxValue })
+			Assert.Equal(value, (int)(SecureValue)value);
+
+		object boxed = (SecureValue)42;
+		FieldInfo field = typeof(SecureValue).GetField("encodedValue1", BindingFlags.NonPublic | BindingFlags.Instance);
+		field.SetValue(boxed, (uint)field.GetValue(boxed) + 1);
+		var tampered = (SecureValue)boxed;
+		Assert.False(tampered.Validate());
+		Assert.Throws<InvalidOperationException>(() => (int)tampered);
+		Assert.Equal("<corrupt>", tampered.ToString());
+		Assert.False(default(SecureValue).Validate());
 	}
 }

@@ -3,7 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Facebook.Unity;
+using Prime31;
+using Rebar;
+using Rebar.Sauron;
+using TapjoyUnity;
+using UnityEngine.Advertisements;
 using Rebar.Analytics;
+using Rebar.Config;
 using Rebar.Saving;
 using Rebar.Util;
 using UnityEngine;
@@ -17,6 +23,60 @@ public class ServicesTests
 		string dir = Path.Combine(Path.GetTempPath(), "services-" + name + "-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		return dir;
+	}
+
+	// J17: an interstitial and rewarded videos show through AdManager on the ad stand-ins, and their
+	// results reach the callers.
+	[Fact]
+	public void AdManagerShowsInterstitialsAndRewardedVideosAndReportsTheirResults()
+	{
+		Engine.Reset();
+		var ads = Sauron.Instance != null ? AdManager.Instance : null;
+		ads.EnsureInterstitialLoading("new_level");
+		Assert.True(ads.IsInterstitialReady("new_level"));
+		bool closed = false;
+		ads.ShowInterstitial("new_level", () => closed = true, true, true);
+		Assert.True(closed);
+
+		var results = new List<IncentivizedAdResult>();
+		ads.LoadAndShowIncentivizedInterstitial(CurrencyType.Premium, "gas_mulligan", results.Add);
+		Advertisement.NextResult = ShowResult.Skipped;
+		ads.LoadAndShowIncentivizedInterstitial(CurrencyType.Premium, "skip_challenge", results.Add);
+		Advertisement.NextResult = ShowResult.Finished;
+		Advertisement.Ready = false;
+		ads.LoadAndShowIncentivizedInterstitial(CurrencyType.Premium, "ad_ribbon", results.Add);
+		Engine.Seconds(31);
+		Advertisement.Ready = true;
+		Assert.Equal(new[] { IncentivizedAdResult.Completed, IncentivizedAdResult.NotCompleted, IncentivizedAdResult.ContentUnavailable }, results);
+		Assert.Equal(3, Advertisement.Shown.Count);
+
+		bool offersClosed = false;
+		ads.EnsureInterstitialLoading("offerwall");
+		ads.ShowInterstitial("offerwall", () => offersClosed = true, true, true);
+		Assert.True(offersClosed);
+		Assert.Contains("Offerwall", TJPlacement.Shown);
+	}
+
+	// Billing: a coin pack is listed but its purchase is answered unpaid; a purchase the store did
+	// not sign is refused and marked as fraud.
+	[Fact]
+	public void ACoinPackPurchaseIsAnsweredUnpaidAndAnUnsignedOneIsRefused()
+	{
+		Engine.Reset();
+		var packs = new InAppPurchaseDatabase(new List<object> { new Dictionary<string, object> { { "productID", "services.coins" } } });
+		var coins = packs.Get("services.coins");
+		Assert.Equal(InAppPurchaseValidity.Valid, coins.Validity);
+
+		IAPCompletionEventArgs answer = null;
+		Assert.True(coins.Purchase(a => answer = a));
+		Assert.False(answer.Success);
+		Assert.False(string.IsNullOrEmpty(answer.Error));
+
+		Assert.True(coins.Purchase(a => answer = a));
+		GoogleIABManager.DeliverPurchase(new GooglePurchase { productId = "services.coins", developerPayload = "consume", purchaseToken = new string('t', 120), originalJson = "{}", signature = "AAAA" });
+		Assert.False(answer.Success);
+		Assert.True(RequestParameters.Instance.IapFraud);
+		packs.Unload();
 	}
 
 	// J18: Facebook sign-in, profile picture and sign-out.
@@ -48,6 +108,23 @@ public class ServicesTests
 		Assert.Equal(IdentityProvider.State.NotAuthenticated, facebook.AuthenticationState);
 		FacebookProfilePicture.GetPicture(p => picture = p);
 		Assert.Null(picture);
+	}
+
+	// J18: Play Games signs the local player in; an achievement unlocks once.
+	[Fact]
+	public void PlayGamesSignsInAndUnlocksAnAchievementOnce()
+	{
+		Engine.Reset();
+		PlayGameServices.Achievements.Add(new GPGAchievementMetadata { achievementId = "services-first-run", state = 1 });
+		var unlocked = new List<string>();
+		AchievementsManager.AchievementUnlocked += unlocked.Add;
+
+		GameServices.Authenticate();
+		Assert.True(GameServices.IsLoggedIn());
+		Assert.True(AchievementsManager.UnlockAchievementOnce("services-first-run"));
+		Assert.False(AchievementsManager.UnlockAchievementOnce("services-first-run"));
+		Assert.Equal(new[] { "services-first-run" }, unlocked);
+		AchievementsManager.AchievementUnlocked -= unlocked.Add;
 	}
 
 	// J20: funnel steps, with the skipped ones sent first, reach Unity Analytics and Facebook.
