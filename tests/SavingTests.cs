@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
 using DaveyM69.Components;
@@ -53,7 +54,7 @@ public class SavingTestSaveManager : SaveManager<SavingTestMainData, SavingTestS
 	protected override bool ShouldReplaceCurrentGameWithGame(SavingTestSaveGame current, SavingTestSaveGame game) { return game.GameData.DiffersFrom(current.GameData); }
 }
 
-public class SavingTests
+public class SavingTests : IDisposable
 {
 	const string Config = @"{""inventory"": [{""id"": ""Sled1""}, {""id"": ""Snowglobe""}],
 		""store"": [{""type"": ""bundle"", ""id"": ""Sled1"", ""price"": ""¢1000"", ""contents"": {""Sled1"": 1}}],
@@ -66,17 +67,25 @@ public class SavingTests
 	}
 
 	/// <summary>
-	/// The data folder is kept for the whole run (ApplicationUtils keeps the first one it sees), so
-	/// each test starts by removing the save.
+	/// ApplicationUtils keeps the first data folder it is asked for; each test here starts from a
+	/// new one and leaves none kept for the tests after it.
 	/// </summary>
-	static void NoSave()
+	static void ForgetDataFolder()
 	{
+		typeof(ApplicationUtils).GetField("path", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+	}
+
+	public SavingTests()
+	{
+		Engine.DataPath = Path.Combine(Path.GetTempPath(), "saving-tests-" + Guid.NewGuid().ToString("N"));
 		Engine.Reset();
-		if (File.Exists(SaveFile))
-		{
-			File.Delete(SaveFile);
-		}
+		ForgetDataFolder();
 		ConfigurationFile.Instance = new ConfigurationFile(JSONObject.Parse(Config).ToDictionary());
+	}
+
+	public void Dispose()
+	{
+		ForgetDataFolder();
 	}
 
 	// J12: a new save is written at start-up; coins earned and spent, an item bought and a stat
@@ -84,7 +93,6 @@ public class SavingTests
 	[Fact]
 	public void ChangesAreReadBackAfterARestart()
 	{
-		NoSave();
 		SavingTestSaveManager manager = new SavingTestSaveManager();
 		Assert.True(File.Exists(SaveFile));
 
@@ -113,7 +121,6 @@ public class SavingTests
 	[Fact]
 	public void ConflictingRecoveryDataIsPutToThePlayer()
 	{
-		NoSave();
 		SavingTestSaveManager manager = new SavingTestSaveManager();
 		manager.CurrentSaveGame.GameData.Stats.GamesPlayedCount = 7;
 		manager.SaveData(false);
@@ -141,18 +148,20 @@ public class SavingTests
 	[Fact]
 	public void PromoCodePaysOnce()
 	{
-		NoSave();
 		using (NtpResponder ntp = new NtpResponder(0))
 		{
 			ntp.Start();
 			SNTPClient.ServerOverride = "127.0.0.1:" + ntp.Port;
 			TimeManager.UnitTestResetInstance();
+			bool received = false;
+			object token = NotificationCenter.DefaultCenter.AddObserver(note => received = true, TimeUtil.ServerTimeReceivedNotification);
 			TimeUtil.NeedAccurateTime();
-			for (int i = 0; i < 300 && !TimeUtil.HasServerTime; i++)
+			for (int i = 0; i < 300 && !received; i++)
 			{
 				Engine.Frame();
 				Thread.Sleep(10);
 			}
+			NotificationCenter.DefaultCenter.RemoveObserver(token);
 		}
 
 		SavingTestSaveGame game = new SavingTestSaveManager().CurrentSaveGame;
@@ -174,7 +183,6 @@ public class SavingTests
 	[Fact]
 	public void SpendingMoreThanTheBalanceTakesNothing()
 	{
-		NoSave();
 		SavingTestSaveGame game = new SavingTestSaveGame();
 		Currency coins = game.Currency.GetCurrency(CurrencyType.Premium);
 		coins.AwardInGame(100, "gift");
@@ -192,7 +200,6 @@ public class SavingTests
 	[Fact]
 	public void TrustFundPaysByDate()
 	{
-		NoSave();
 		SavingTestSaveGame game = new SavingTestSaveGame();
 		AwardData pack = AwardDataParser.Instance.ConstructFromDictionary(new Dictionary<string, object>
 		{
