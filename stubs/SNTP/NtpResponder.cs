@@ -29,7 +29,6 @@ namespace Stubs.Ntp
 		/// <summary>The stratum answered (1 primary, 2-15 secondary).</summary>
 		public byte StratumNumber { get; set; }
 		public int RequestCount { get { return requestCount; } }
-		public bool Running { get { return udp != null; } }
 
 		public void Start()
 		{

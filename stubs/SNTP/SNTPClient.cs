@@ -34,12 +34,6 @@ namespace DaveyM69.Components
 			Timeout = 3000;
 		}
 
-		/// <summary>The host name of the server asked next.</summary>
-		public string CurrentServer
-		{
-			get { lock (lockObject) return servers[serverIndex]; }
-		}
-
 		/// <summary>
 		/// Queries the current server on a background thread and raises QueryServerCompleted there.
 		/// A handler that sets SkipServer moves the next query to the next server.
@@ -118,10 +112,7 @@ namespace DaveyM69.Components.SNTP
 
 		/// <summary>Seconds to add to this machine's clock to get the server's time.</summary>
 		public double LocalClockOffset { get; private set; }
-		/// <summary>Seconds the request and answer spent travelling.</summary>
-		public double RoundTripDelay { get; private set; }
 		public Stratum Stratum { get; private set; }
-		public DateTime TransmitDateTime { get; private set; }
 
 		/// <summary>
 		/// The data of a server answer to request, or null when it is no valid answer to it.
@@ -141,9 +132,7 @@ namespace DaveyM69.Components.SNTP
 			return new SNTPData
 			{
 				LocalClockOffset = ((serverReceived - sent) + (serverSent - received)).TotalSeconds / 2,
-				RoundTripDelay = ((received - sent) - (serverSent - serverReceived)).TotalSeconds,
 				Stratum = stratum == 0 ? Stratum.Unspecified : stratum == 1 ? Stratum.Primary : stratum < 16 ? Stratum.Secondary : Stratum.Reserved,
-				TransmitDateTime = serverSent,
 			};
 		}
 

@@ -25,7 +25,6 @@ namespace Rebar.Util
 		}
 
 		public IConstants Constants { get; private set; }
-		public int SaveSlot { get; private set; }
 
 		/// <summary>
 		/// When set, reported by ApplicationUtils.InternetReachability in place of the platform's.
@@ -40,7 +39,6 @@ namespace Rebar.Util
 		{
 			T constants = (T)new T().ResetToDefaults();
 			instance.Constants = constants;
-			instance.SaveSlot = saveSlot;
 			return constants;
 		}
 

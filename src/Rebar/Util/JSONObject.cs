@@ -89,8 +89,6 @@ namespace Rebar.Util
 		public static implicit operator JSONValue( string str ) { return new JSONValue( str ); }
 		public static implicit operator JSONValue( double number ) { return new JSONValue( number ); }
 		public static implicit operator JSONValue( JSONObject obj ) { return new JSONValue( obj ); }
-		public static implicit operator JSONValue( JSONArray array ) { return new JSONValue( array ); }
-		public static implicit operator JSONValue( bool boolean ) { return new JSONValue( boolean ); }
 
 		/// <summary>
 		/// The plain .NET form: string, double, bool, null, Dictionary&lt;string, object&gt; or List&lt;object&gt;.
@@ -174,17 +172,6 @@ namespace Rebar.Util
 	{
 		private readonly List<JSONValue> values = new List<JSONValue>();
 
-		public JSONValue this[int index]
-		{
-			get { return values[index]; }
-			set { values[index] = value ?? JSONValue.Null; }
-		}
-
-		public int Length
-		{
-			get { return values.Count; }
-		}
-
 		public void Add( JSONValue value )
 		{
 			values.Add( value ?? JSONValue.Null );
@@ -254,27 +241,9 @@ namespace Rebar.Util
 			}
 		}
 
-		public int Count
-		{
-			get { return keys.Count; }
-		}
-
-		public bool ContainsKey( string key )
+( string key )
 		{
 			return values.ContainsKey( key );
-		}
-
-		public void Add( string key, JSONValue value )
-		{
-			this[key] = value;
-		}
-
-		public void Remove( string key )
-		{
-			if ( values.Remove( key ) )
-			{
-				keys.Remove( key );
-			}
 		}
 
 		/// <summary>
@@ -309,18 +278,6 @@ namespace Rebar.Util
 		{
 			JSONValue value = GetValue( key );
 			return value != null ? value.Obj : null;
-		}
-
-		public JSONArray GetArray( string key )
-		{
-			JSONValue value = GetValue( key );
-			return value != null ? value.Array : null;
-		}
-
-		public bool GetBoolean( string key )
-		{
-			JSONValue value = GetValue( key );
-			return value != null && value.Boolean;
 		}
 
 		/// <summary>

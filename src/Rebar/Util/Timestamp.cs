@@ -44,10 +44,5 @@ namespace Rebar.Util
 		{
 			return new Timestamp( referenceActualMillis + ( TimestampMillis - referenceMillis ), type );
 		}
-
-		public override string ToString()
-		{
-			return TimeType + ":" + TimestampMillis;
-		}
 	}
 }
