@@ -241,7 +241,7 @@ namespace Rebar.Util
 			}
 		}
 
-( string key )
+		public bool ContainsKey( string key )
 		{
 			return values.ContainsKey( key );
 		}
