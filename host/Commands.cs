@@ -64,11 +64,10 @@ public class Commands
 				Engine.Frames(1);
 				break;
 			case "url":
-				// The device hands the link to the app's Java side and messages the game's URL handler.
-				AndroidJavaObject.DeviceStatics["launchURL"] = rest;
+				// The device messages the game's URL handler with the link it was opened with.
 				foreach (var handler in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.GetType().Name == "AragogBehaviour"))
 				{
-					handler.SendMessage("HandleURL");
+					handler.SendMessage("HandleURL", rest);
 				}
 				Engine.Frames(2);
 				break;

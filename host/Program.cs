@@ -20,6 +20,10 @@ public static class Program
 			}
 		}
 		Directory.CreateDirectory(data);
+		// The replacement servers the code's clients are pointed at on this machine.
+		var ntp = new Stubs.Ntp.NtpResponder(0);
+		ntp.Start();
+		DaveyM69.Components.SNTPClient.ServerOverride = "127.0.0.1:" + ntp.Port;
 		Engine.DataPath = data;
 		Scenes.Register();
 		Engine.LoadScene(Scenes.First);
@@ -50,6 +54,7 @@ public static class Program
 			}
 		}
 		Engine.Quit();
+		ntp.Stop();
 		return 0;
 	}
 }

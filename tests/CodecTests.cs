@@ -1,17 +1,15 @@
+using System.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;
-using Claunia.PropertyList;
 using MiscUtil.Conversion;
 using Rebar.Util;
 using Xunit;
 
 public class CodecTests
 {
-	// PropertyList, the reader beside the writer, stays out of the build (it needs the encrypted form's
-	// decoder, which is not in the code), so the written list is read back with plist-cil.
 	[Fact]
 	public void PropertyListWriterOutputReadsBackEqual()
 	{
@@ -25,7 +23,32 @@ public class CodecTests
 		};
 		var stream = new MemoryStream();
 		PropertyListWriter.WriteObjectToStream(root, stream);
-		Assert.Equal(root, PropertyListParser.Parse(stream.ToArray()).ToObject());
+		var bytes = stream.ToArray();
+		var read = new PropertyList(bytes, 0, bytes.Length, false).RootObject;
+		Assert.Equal(Printed(root), Printed(read));
+	}
+
+	// A canonical text of a property-list value, so that the reader's number and collection types
+	// compare with the written ones.
+	static string Printed(object value)
+	{
+		switch (value)
+		{
+			case IDictionary<string, object> dict:
+				return "{" + string.Join(",", dict.Keys.OrderBy(k => k, StringComparer.Ordinal).Select(k => k + ":" + Printed(dict[k]))) + "}";
+			case byte[] bytes:
+				return Convert.ToHexString(bytes);
+			case string text:
+				return "'" + text + "'";
+			case System.Collections.IEnumerable list:
+				return "[" + string.Join(",", list.Cast<object>().Select(Printed)) + "]";
+			case DateTime date:
+				return date.ToUniversalTime().ToString("o");
+			case float or double:
+				return Convert.ToDouble(value).ToString("R", System.Globalization.CultureInfo.InvariantCulture);
+			default:
+				return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+		}
 	}
 
 	[Fact]

@@ -6,6 +6,15 @@ namespace Rebar.Util
 	public static class EncryptionUtil
 	{
 		/// <summary>
+		/// The format of encrypted property lists is not in the code, so nothing is decrypted: the
+		/// call refuses, and PropertyList falls back to reading the data as it is.
+		/// </summary>
+		public static byte[] DecryptThenDecompressData( byte[] data, string encryptionKey )
+		{
+			throw new NotSupportedException( "The encrypted data format is not available" );
+		}
+
+		/// <summary>
 		/// Checks a Google Play billing signature: RSA PKCS#1 v1.5 with SHA-1 over data, against the
 		/// app's public key given as DER X.509 SubjectPublicKeyInfo. False for any bad input.
 		/// </summary>

@@ -1,8 +1,6 @@
 // The engine stand-in: the Android Java bridge, answering as off-device: objects are made, every
-// call and field read answers null/false/0, nothing throws. The device's own static fields (e.g. the URL the
-// app was opened with) are those the host sets in DeviceStatics, by field name.
+// call and field read answers null/false/0, nothing throws.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -12,13 +10,7 @@ namespace UnityEngine
 
 		public ReturnType Call<ReturnType>(string methodName, params object[] args) { return default(ReturnType); }
 		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return default(ReturnType); }
-		public FieldType GetStatic<FieldType>(string fieldName)
-		{
-			object value;
-			return DeviceStatics.TryGetValue(fieldName, out value) ? (FieldType)value : default(FieldType);
-		}
-
-		public static readonly Dictionary<string, object> DeviceStatics = new Dictionary<string, object>();
+		public FieldType GetStatic<FieldType>(string fieldName) { return default(FieldType); }
 
 		public void Dispose() { }
 	}
