@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.UI;
 
 public static class Scenes
 {
@@ -43,7 +44,58 @@ public static class Scenes
 	static void BuildGameScene()
 	{
 		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
-		Add(new GameObject("Game", typeof(RectTransform)), "GameSceneController");
+		// The roots wake once their wiring is done, as a loaded scene's objects do.
+		var camera = Inactive(new GameObject("Main Camera", typeof(Camera)));
+		camera.tag = "MainCamera";
+		camera.transform.position = new Vector3(0, 0, -10);
+		var follow = Add(camera, "FollowObject");
+		Set(follow, "Mask", new Vector3(1, 1, 0));
+		Set(follow, "Offset", new Vector3(0, 0, -10));
+		Set(follow, "Followed", camera.transform);
+		var content = new GameObject("GameContent");
+		var sled = Inactive(new GameObject("Snowmobile"));
+		sled.transform.position = new Vector3(5, 5, 0);
+		var sledController = Add(sled, "SnowmobileController");
+		foreach (var name in new[] { "Forward", "Reverse" })
+		{
+			var button = new GameObject(name + "Button", typeof(RectTransform));
+			button.transform.SetParent(sled.transform, false);
+			Set(sledController, name + "Button", Add(button, "HoldButton"));
+		}
+		var stats = Inactive(new GameObject("Stats"));
+		var statsController = Add(stats, "StatsController");
+		var distance = new GameObject("Distance", typeof(Text));
+		distance.transform.SetParent(stats.transform, false);
+		Set(statsController, "DistanceText", distance.GetComponent<Text>());
+		var challenges = Inactive(new GameObject("Challenges"));
+		var variables = Add(challenges, "ChallengeVariableController");
+		var game = Inactive(new GameObject("Game", typeof(RectTransform)));
+		var states = game.AddComponent<Animator>();
+		foreach (var state in new[] { "Play", "Done", "Pause", "NoCoins", "TutorialLocation", "RepeatTutorial" })
+		{
+			states.AddParameter(state, AnimatorControllerParameterType.Bool);
+		}
+		var controller = Add(game, "GameSceneController");
+		Set(controller, "CameraController", follow);
+		Set(controller, "GameContent", content.transform);
+		Set(controller, "SnowmobileController", sledController);
+		Set(controller, "StatsDisplay", statsController);
+		Set(controller, "ChallengeVariableController", variables);
+		Set(controller, "GameStateAnimators", new List<Animator> { states });
+		Set(controller, "FollowsRider", Activator.CreateInstance(controller.GetType().GetField("FollowsRider").FieldType));
+		Set(sledController, "GameController", controller);
+		Set(statsController, "Controller", controller);
+		Set(variables, "Controller", controller);
+		foreach (var root in new[] { camera, sled, stats, challenges, game })
+		{
+			root.SetActive(true);
+		}
+	}
+
+	static GameObject Inactive(GameObject go)
+	{
+		go.SetActive(false);
+		return go;
 	}
 
 	static void BuildConflictScene()

@@ -25,6 +25,9 @@ public class SnowmobileController : MonoBehaviour
 	public SaveGame SaveGame;
 	public GameSceneController GameController;
 
+	// The screen's hold buttons: gas (forward) and brake (reverse).
+	public HoldButton ForwardButton;
+	public HoldButton ReverseButton;
 	public bool ForwardInput;
 	public bool ReverseInput;
 
@@ -108,6 +111,8 @@ public class SnowmobileController : MonoBehaviour
 
 			TrickRider = CurrentData.Rider.GetComponent<Trickster>() ?? CurrentData.Rider.AddComponent<Trickster>();
 			TrickRider.SaveGame = SaveGame;
+			if(GameController.CameraController != null)
+				GameController.CameraController.Followed = CurrentData.Chasis.transform;
 		});
 
 		sled.GetStats(SaveGame, out acceleration, out maxSpeed, out torque, out maxSpin, out treadSize, out angleFactor, out fuelCapacity);
@@ -204,6 +209,14 @@ public class SnowmobileController : MonoBehaviour
 	{
 		yield return new WaitForSeconds(GameOverDelay);
 		GameController.GameOver(reason);
+	}
+
+	void Update()
+	{
+		if(ForwardButton != null)
+			ForwardInput = ForwardButton.IsDown;
+		if(ReverseButton != null)
+			ReverseInput = ReverseButton.IsDown;
 	}
 
 	void FixedUpdate()
