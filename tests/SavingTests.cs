@@ -10,57 +10,11 @@ using Rebar.Saving;
 using Rebar.Util;
 using Stubs.Ntp;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
-
-// The game's SaveGame needs the whole game to build; these tests run the save framework through a
-// save type of the same shape (game data, transactions, promo codes) over the game's own data classes.
-[Serializable]
-public class SavingTestGameData : GameDataBase
-{
-	public StatsData Stats = new StatsData();
-	public AchievementsData Achievements = new AchievementsData();
-}
-
-[Serializable]
-public class SavingTestMainData : MainDataBase<SavingTestGameData, MergedTransactionDataBase>
-{
-	public SavingTestMainData(SerializationInfo info, StreamingContext context) : base(info, context) { }
-	public SavingTestMainData(SavingTestSaveGame game, Metadata meta) : base(game.Identity, meta, game.GameData, game.Transactions) { }
-}
-
-public class SavingTestPromoCodes : PromoCodeRedeemer
-{
-	protected override string PromoCodeURLPrefix { get { return "test://codes?"; } }
-	protected override void ClaimPromoCodes() { }
-	protected override void DisplayErrorMesssage(PromoCodeResult result) { }
-}
-
-public class SavingTestSaveGame : SaveGameBase<SavingTestMainData, SavingTestGameData, MergedTransactionDataBase, SavingTestPromoCodes>
-{
-	public SavingTestSaveGame(SavingTestMainData data) : base(data) { }
-	public SavingTestSaveGame() : base(new SavingTestGameData(), new IdentityData(), new MergedTransactionDataBase()) { }
-}
-
-public class SavingTestSaveManager : SaveManager<SavingTestMainData, SavingTestSaveGame, SavingTestGameData, MergedTransactionDataBase, SavingTestPromoCodes>
-{
-	public string ConflictKey;
-	public SavingTestSaveManager() : base(false, 2, 1) { }
-	protected override SavingTestSaveGame CreateNewSaveGame() { return new SavingTestSaveGame(); }
-	protected override SavingTestMainData CreateDataFromSaveGame(SavingTestSaveGame game, Metadata meta) { return new SavingTestMainData(game, meta); }
-	protected override SavingTestSaveGame CreateSaveGameFromData(SavingTestMainData data) { return new SavingTestSaveGame(data); }
-	protected override bool ConflictResolutionRequiresUserAction(SavingTestMainData local, SavingTestMainData remote) { return local.GameData.DiffersFrom(remote.GameData); }
-	protected override void PresentConflictToUser(SavingTestMainData local, SavingTestMainData remote, string key) { ConflictKey = key; }
-	protected override bool IsNonmergeableDataTrivial(SavingTestMainData data) { return !data.GameData.HasNontrivialData(); }
-	protected override bool ShouldReplaceCurrentGameWithGame(SavingTestSaveGame current, SavingTestSaveGame game) { return game.GameData.DiffersFrom(current.GameData); }
-}
 
 public class SavingTests : IDisposable
 {
-	const string Config = @"{""inventory"": [{""id"": ""Sled1""}, {""id"": ""Snowglobe""}],
-		""store"": [{""type"": ""bundle"", ""id"": ""Sled1"", ""price"": ""¢1000"", ""contents"": {""Sled1"": 1}}],
-		""universalCodes"": [{""id"": ""WELCOME"", ""start"": ""2020-01-01T00:00:00Z"", ""end"": ""2099-12-31T23:59:59Z"", ""contents"": {""prm"": 500, ""Snowglobe"": 2}},
-			{""id"": ""OLD"", ""start"": ""2016-01-01T00:00:00Z"", ""end"": ""2016-03-31T23:59:59Z"", ""contents"": {""prm"": 500}}]}";
-
 	static string SaveFile
 	{
 		get { return Path.Combine(ApplicationUtils.PersistentDataPath, "FakeCognito", "Main", "Main"); }
@@ -80,7 +34,7 @@ public class SavingTests : IDisposable
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "saving-tests-" + Guid.NewGuid().ToString("N"));
 		Engine.Reset();
 		ForgetDataFolder();
-		ConfigurationFile.Instance = new ConfigurationFile(JSONObject.Parse(Config).ToDictionary());
+		Catalog.Reinitialize();
 	}
 
 	public void Dispose()
@@ -88,52 +42,67 @@ public class SavingTests : IDisposable
 		ForgetDataFolder();
 	}
 
-	// J12: a new save is written at start-up; coins earned and spent, an item bought and a stat
+	static SaveGame EmptyGame()
+	{
+		return new SaveGame(new GameData(), new PreferencesData(), new IdentityData(), new MergedTransactionDataBase());
+	}
+
+	// J12: a new save is written at start-up; coins earned and spent, a sled bought and a stat
 	// change are read back the same by the next start in the same data folder.
 	[Fact]
 	public void ChangesAreReadBackAfterARestart()
 	{
-		SavingTestSaveManager manager = new SavingTestSaveManager();
+		ObleViaSaveManager manager = new ObleViaSaveManager(false);
 		Assert.True(File.Exists(SaveFile));
 
-		SavingTestSaveGame game = manager.CurrentSaveGame;
+		SaveGame game = manager.CurrentSaveGame;
 		Currency coins = game.Currency.GetCurrency(CurrencyType.Premium);
 		coins.AwardInGame(1500, "collectInGame");
 		Assert.True(coins.Spend(200, "gasMulligan"));
-		ConfigurationFile.Instance.Store.Get("Sled1").Purchase(game, "test");
-		game.GameData.Stats.CoinsCollected += 42;
+		Catalog.Instance.Store.Get("M6000SESled").Purchase(game, "test");
+		game.Stats.Data.CoinsCollected += 42;
+		game.PreferencesData.CurrentSled = "M6000SESled";
 		game.GameData.Achievements.Achieve(3);
 		Assert.Equal(AbstractSaveManager.SaveResult.Success, manager.SaveData(false));
 		Assert.Equal(AbstractSaveManager.SaveResult.NotRequired, manager.SaveData(false));
 
-		SavingTestSaveGame loaded = new SavingTestSaveManager().CurrentSaveGame;
+		SaveGame loaded = new ObleViaSaveManager(false).CurrentSaveGame;
 		Assert.NotSame(game, loaded);
 		Assert.Equal(300, loaded.Currency.GetCurrency(CurrencyType.Premium).Balance);
-		Assert.Equal(1, loaded.Inventory["Sled1"]);
+		Assert.Equal(1, loaded.Inventory["M6000SESled"]);
 		Assert.Equal(42, loaded.GameData.Stats.CoinsCollected);
+		Assert.Equal("M6000SESled", loaded.PreferencesData.CurrentSled);
 		Assert.Equal(1, loaded.GameData.Achievements.GetUnlockedCount(3));
 		Assert.False(loaded.GameData.DiffersFrom(game.GameData));
 	}
 
-	// J12: recovery data whose progress differs from the local game's is put to the player; the
-	// recovered game, once chosen, is kept after a restart. Other accounts' and unreadable data
-	// are refused.
+	// J12: recovery data whose progress differs from the local game's opens the conflict scene;
+	// the recovered game, once chosen there, is kept after a restart. Other accounts' and
+	// unreadable data are refused.
 	[Fact]
-	public void ConflictingRecoveryDataIsPutToThePlayer()
+	public void ConflictingRecoveryDataOpensTheConflictScene()
 	{
-		SavingTestSaveManager manager = new SavingTestSaveManager();
+		ObleViaSaveManager manager = new ObleViaSaveManager(false);
 		manager.CurrentSaveGame.GameData.Stats.GamesPlayedCount = 7;
 		manager.SaveData(false);
 		string recovered = File.ReadAllText(SaveFile);
 		manager.CurrentSaveGame.GameData.Stats.GamesPlayedCount = 2;
 		manager.SaveData(false);
 
+		Engine.RegisterScene("MainScene", () => { });
+		Engine.RegisterScene("ConflictScene", () => new GameObject("ConflictScene").AddComponent<ConflictSceneController>());
 		Assert.Equal(ErrorCode.NoError, manager.LoadRecoveryData(recovered, false).Code);
-		Assert.NotNull(manager.ConflictKey);
+		Engine.Frame();
+		ConflictSceneController controller = UnityEngine.Object.FindObjectOfType<ConflictSceneController>();
+		Assert.NotNull(controller);
 		Assert.Equal(2, manager.CurrentSaveGame.GameData.Stats.GamesPlayedCount);
-		manager.ResolveConflict(manager.ConflictKey, ConflictResolution.RemoteResolution);
+
+		controller.KeepRemote();
+		Engine.Frame();
+		Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
 		Assert.Equal(7, manager.CurrentSaveGame.GameData.Stats.GamesPlayedCount);
-		Assert.Equal(7, new SavingTestSaveManager().CurrentSaveGame.GameData.Stats.GamesPlayedCount);
+		manager = new ObleViaSaveManager(false);
+		Assert.Equal(7, manager.CurrentSaveGame.GameData.Stats.GamesPlayedCount);
 
 		Assert.Equal(ErrorCode.CorruptData, manager.LoadRecoveryData("not a save", false).Code);
 		manager.CurrentSaveGame.Identity.ID = "someone";
@@ -164,32 +133,35 @@ public class SavingTests : IDisposable
 			NotificationCenter.DefaultCenter.RemoveObserver(token);
 		}
 
-		SavingTestSaveGame game = new SavingTestSaveManager().CurrentSaveGame;
-		PromoCodeResult result = PromoCodeResult.InvalidCode;
-		game.PromoCodes.HandleCode("Welcome", r => result = r);
-		Assert.Equal(PromoCodeResult.Success, result);
-		Assert.Equal(0, game.Currency.GetCurrency(CurrencyType.Premium).Balance);
-		game.Transactions.ClaimTransaction(game.Transactions.GetUnclaimedTransactions()[0]);
-		Assert.Equal(500, game.Currency.GetCurrency(CurrencyType.Premium).Balance);
-		Assert.Equal(2, game.Inventory["Snowglobe"]);
+		SaveGame game = new ObleViaSaveManager(false).CurrentSaveGame;
+		Currency coins = game.Currency.GetCurrency(CurrencyType.Premium);
+		AndroidJavaObject.DeviceStatics["launchURL"] = "oblevia://codes?WELCOME";
+		Aragog.Instance.SimulateHandleURL(null);
+		Assert.Equal(0, coins.Balance);
+		// Closing the "You got" alert claims the code's contents.
+		TransactionData redeemed = Assert.Single(game.Transactions.GetUnclaimedTransactions());
+		game.Transactions.ClaimTransaction(redeemed);
+		Assert.Equal(500, coins.Balance);
 
-		game.PromoCodes.HandleCode("WELCOME", r => result = r);
+		PromoCodeResult result = PromoCodeResult.Success;
+		game.PromoCodes.HandleCode("welcome", r => result = r);
 		Assert.Equal(PromoCodeResult.AlreadyRedeemedLocally, result);
-		game.PromoCodes.HandleCode("old", r => result = r);
+		game.PromoCodes.HandleCode("WINTER2016", r => result = r);
 		Assert.Equal(PromoCodeResult.Expired, result);
-		Assert.Equal(500, game.Currency.GetCurrency(CurrencyType.Premium).Balance);
+		Assert.Equal(500, coins.Balance);
+		Assert.Equal(500, new ObleViaSaveManager(false).CurrentSaveGame.Currency.GetCurrency(CurrencyType.Premium).Balance);
 	}
 
 	[Fact]
 	public void SpendingMoreThanTheBalanceTakesNothing()
 	{
-		SavingTestSaveGame game = new SavingTestSaveGame();
+		SaveGame game = EmptyGame();
 		Currency coins = game.Currency.GetCurrency(CurrencyType.Premium);
 		coins.AwardInGame(100, "gift");
 		Assert.False(coins.Spend(150, "shop"));
 		Assert.Equal(100, coins.Balance);
-		ConfigurationFile.Instance.Store.Get("Sled1").Purchase(game, "shop");
-		Assert.Equal(0, game.Inventory["Sled1"]);
+		Catalog.Instance.Store.Get("M6000SESled").Purchase(game, "shop");
+		Assert.Equal(0, game.Inventory["M6000SESled"]);
 		Assert.Equal(100, coins.Balance);
 		Assert.True(coins.Spend(100, "shop"));
 		Assert.Equal(0, coins.Balance);
@@ -200,7 +172,7 @@ public class SavingTests : IDisposable
 	[Fact]
 	public void TrustFundPaysByDate()
 	{
-		SavingTestSaveGame game = new SavingTestSaveGame();
+		SaveGame game = EmptyGame();
 		AwardData pack = AwardDataParser.Instance.ConstructFromDictionary(new Dictionary<string, object>
 		{
 			{ "trustFund", new Dictionary<string, object> { { "prm", new Dictionary<string, object> { { "amount", 3000 }, { "perDay", 300 } } } } }
