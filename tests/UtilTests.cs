@@ -26,6 +26,8 @@ public class UtilTests
 			object token = NotificationCenter.DefaultCenter.AddObserver(note => received = true, TimeUtil.ServerTimeReceivedNotification);
 
 			TimeUtil.NeedAccurateTime();
+			// A fetch begun by an earlier test (start-up) leaves NeedAccurateTime waiting on it.
+			TimeManager.Instance.StartNTPTimeUpdates();
 			for (int i = 0; i < 300 && !received; i++)
 			{
 				Engine.Frame();
