@@ -135,15 +135,15 @@ public class SavingTests : IDisposable
 
 		SaveGame game = new ObleViaSaveManager(false).CurrentSaveGame;
 		Currency coins = game.Currency.GetCurrency(CurrencyType.Premium);
-		AndroidJavaObject.DeviceStatics["launchURL"] = "oblevia://codes?WELCOME";
-		Aragog.Instance.SimulateHandleURL(null);
+		PromoCodeResult result = PromoCodeResult.InvalidCode;
+		game.PromoCodes.HandleCode("Welcome", r => result = r);
+		Assert.Equal(PromoCodeResult.Success, result);
 		Assert.Equal(0, coins.Balance);
 		// Closing the "You got" alert claims the code's contents.
 		TransactionData redeemed = Assert.Single(game.Transactions.GetUnclaimedTransactions());
 		game.Transactions.ClaimTransaction(redeemed);
 		Assert.Equal(500, coins.Balance);
 
-		PromoCodeResult result = PromoCodeResult.Success;
 		game.PromoCodes.HandleCode("welcome", r => result = r);
 		Assert.Equal(PromoCodeResult.AlreadyRedeemedLocally, result);
 		game.PromoCodes.HandleCode("WINTER2016", r => result = r);
