@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using DeviceNotifications;
 using Facebook.Unity;
 using Prime31;
 using Rebar;
@@ -18,10 +20,15 @@ using Xunit;
 
 public class ServicesTests
 {
-	static string TempDir(string name)
+	/// <summary>
+	/// A new data folder; ApplicationUtils keeps the first one it is asked for, so that is forgotten.
+	/// </summary>
+	static string UseNewDataFolder(string name)
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "services-" + name + "-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
+		Engine.DataPath = dir;
+		typeof(ApplicationUtils).GetField("path", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		return dir;
 	}
 
@@ -127,12 +134,29 @@ public class ServicesTests
 		AchievementsManager.AchievementUnlocked -= unlocked.Add;
 	}
 
+	// J19: pausing schedules the reminders for the current save; resuming cancels them.
+	[Fact]
+	public void PausingSchedulesLocalNotificationsAndResumingCancelsThem()
+	{
+		Engine.Reset();
+		UseNewDataFolder("notes");
+		new ObleViaSaveManager(false);
+		var notes = new GameObject("Notifications").AddComponent<ObleViaLocalNotifications>();
+		notes.SendMessage("DoInitialization");
+
+		Engine.Pause(true);
+		Assert.Contains(NotificationService.Scheduled, n => n.Body == "Hello? Hello?" && n.FireDate > DateTime.Now.AddHours(59));
+		Assert.Contains(NotificationService.Scheduled, n => n.Body == "Play your first game!");
+		Engine.Pause(false);
+		Assert.Empty(NotificationService.Scheduled);
+	}
+
 	// J20: funnel steps, with the skipped ones sent first, reach Unity Analytics and Facebook.
 	[Fact]
 	public void FunnelStepsReachAnalyticsWithTheirParameters()
 	{
 		Engine.Reset();
-		Engine.DataPath = TempDir("funnel");
+		UseNewDataFolder("funnel");
 		AnalyticsManager.Initialize();
 		var names = new[] { "Funnel Loading", "Funnel Tutorial", "Funnel Menu" };
 		UserFunnelLogger.SetUserFunnelOrder(new UserFunnelLogger.UserFunnelOrder { names[0], names[1], names[2] });
@@ -145,7 +169,7 @@ public class ServicesTests
 		Assert.Equal(2, sent[1].Value["automatic"]);
 		Assert.False(sent[2].Value.ContainsKey("automatic"));
 		Assert.Equal(names, FB.LoggedAppEvents.Where(e => names.Contains(e.Name)).Select(e => e.Name));
-		Assert.Equal("--complete", File.ReadAllText(Path.Combine(Engine.DataPath, "sentFunnel.txt")));
+		Assert.Equal("--complete", File.ReadAllText(Path.Combine(ApplicationUtils.PersistentDataPath, "sentFunnel.txt")));
 	}
 
 	// J22: a run is recorded from game start to game over, with its score.
