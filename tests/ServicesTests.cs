@@ -139,6 +139,8 @@ public class ServicesTests
 	public void PausingSchedulesLocalNotificationsAndResumingCancelsThem()
 	{
 		Engine.Reset();
+		// Aragog makes its lifecycle receiver once, on first use; an earlier test's reset destroyed it.
+		typeof(Aragog).GetMethod("InitializeAragogBehaviour", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Aragog.Instance, null);
 		UseNewDataFolder("notes");
 		new ObleViaSaveManager(false);
 		var notes = new GameObject("Notifications").AddComponent<ObleViaLocalNotifications>();
