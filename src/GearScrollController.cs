@@ -94,7 +94,7 @@ public class GearScrollController : GameMenuScrollController
 			{
 				buyText = "GO!";
 			}
-			Buy.GetComponentInChildren<Text>().text = buyText;
+			Buy.GetComponentInChildren<Text>(true).text = buyText;
 			// With no price and no coin-store entry, buyText stays null and the Buy button is
 			// hidden.
 			Buy.SetActive(!string.IsNullOrEmpty(buyText));

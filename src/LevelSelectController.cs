@@ -385,7 +385,7 @@ public class LevelSelectController : GameMenuScrollController
         }
         else
         {
-            var handler = c.Purchase(saveGame);
+            var handler = c.Purchase(saveGame, "LevelSelect");
             handler.HandlePurchaseResult(saveGame, () =>
             {
                 //purchase is successful! so reset all our icons
