@@ -5,6 +5,8 @@ using UnityEngine;
 
 public class DesignConsoleCatalogScreen : DesignConsoleConfigurationFileScreen<Catalog>
 {
+	private const string ConfigFileName = "catalog";
+
 	public DesignConsoleCatalogScreen()
 		: base( ConfigFileName, "catalog" ) { }
 	

@@ -44,6 +44,15 @@ public partial class DesignConsoleEditDateTimeScreen : DesignConsoleScreen
 		FinishInitialize();
 	}
 
+	/// <summary>
+	/// Edits the field that getReference hands over by ref, read and written in place.
+	/// </summary>
+	public DesignConsoleEditDateTimeScreen( Action<DateTimeReferenceCallback> getReference, string title )
+		: this( () => { DateTime read = default( DateTime ); getReference( ( ref DateTime value ) => read = value ); return read; },
+			written => getReference( ( ref DateTime value ) => value = written ), title )
+	{
+	}
+
 	public static DesignConsoleButtonControl.ClickWithParameters PushEditDateTimeScreen( Action<DateTimeReferenceCallback> getReference, string title = "Edit DateTime" )
 	{
 	    // The edit screen is created on each click, not when the button is built.
