@@ -32,7 +32,16 @@ namespace Rebar.Util.DesignConsole
 		{
 			foreach ( DesignConsoleControl control in Controls.ToArray() )
 			{
-				control.OnGUI( displayer );
+				// A control that fails (e.g. over a game object that is not there) shows its error
+				// in place, and the rest of the screen still draws.
+				try
+				{
+					control.OnGUI( displayer );
+				}
+				catch ( Exception e )
+				{
+					DesignConsoleTextControl.DisplayOnce( "<color=red>" + e.Message + "</color>" );
+				}
 			}
 		}
 
