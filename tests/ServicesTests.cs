@@ -7,14 +7,14 @@ using DeviceNotifications;
 using Facebook.Unity;
 using Prime31;
 using Rebar;
-using Rebar.Sauron;
-using TapjoyUnity;
-using UnityEngine.Advertisements;
 using Rebar.Analytics;
 using Rebar.Config;
+using Rebar.Sauron;
 using Rebar.Saving;
 using Rebar.Util;
+using TapjoyUnity;
 using UnityEngine;
+using UnityEngine.Advertisements;
 using UnityEngine.UI;
 using Xunit;
 
@@ -38,7 +38,8 @@ public class ServicesTests
 	public void AdManagerShowsInterstitialsAndRewardedVideosAndReportsTheirResults()
 	{
 		Engine.Reset();
-		var ads = Sauron.Instance != null ? AdManager.Instance : null;
+		var sauron = Sauron.Instance; // starts the ad manager
+		var ads = AdManager.Instance;
 		ads.EnsureInterstitialLoading("new_level");
 		Assert.True(ads.IsInterstitialReady("new_level"));
 		bool closed = false;
