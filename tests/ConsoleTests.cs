@@ -49,5 +49,23 @@ public class ConsoleTests
 		GUI.ClickNext("Back");
 		Engine.Frames(2);
 		Assert.IsType<DesignConsoleObleViaMainScreen>(displayer.CurrentScreen);
+		GameplayConfigurationConstants.Instance.MasterVolume = 0f;
+	}
+
+	// The date-time editor built from a by-ref callback writes the saved game's own field.
+	[Fact]
+	public void ScheduleScreenEditsTheNextFreeGiftTimeInPlace()
+	{
+		Engine.DataPath = Path.Combine(Path.GetTempPath(), "console-tests-" + Guid.NewGuid().ToString("N"));
+		Engine.Reset();
+		var game = new SaveGame(new GameData(), new PreferencesData(), new Rebar.Saving.IdentityData(), new Rebar.Saving.MergedTransactionDataBase());
+		var displayer = new GameObject("DesignConsole").AddComponent<DesignConsoleDisplayer>();
+		displayer.PushScreen(new DesignConsoleBrowseScheduleDataScreen(game));
+
+		GUI.ClickNext("Edit Next Free Gift Time");
+		Engine.Frames(2);
+		GUI.ClickNext("Set to 1 day from now");
+		Engine.Frames(2);
+		Assert.Equal(Rebar.Util.GameTime.Now.AddDays(1), game.GameData.ScheduleData.NextFreeGiftTime, TimeSpan.FromMinutes(1));
 	}
 }
