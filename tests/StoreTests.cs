@@ -28,6 +28,8 @@ public class StoreTests : IDisposable
 		game = new ObleViaSaveManager(false).CurrentSaveGame;
 		root = new GameObject("Screen").AddComponent<ScreenRoot>();
 		root.SaveGame = game;
+		Dialog.InitializeWithDialogPrefab(Resources.Load<GameObject>("Dialog"));
+		new GameObject("Dialogs").AddComponent<DialogRoot>();
 		Engine.Frames(2);
 	}
 
@@ -77,5 +79,77 @@ public class StoreTests : IDisposable
 		Open<TrialOverlay>("EndTrial").Accept();
 		Assert.Equal("MagnetGear", game.Prefs.CurrentGear);
 		Assert.Equal(1, Catalog.Instance.GetValue("Currency.Multiplier", null), 6);
+	}
+
+	static Dialog Answer(string expected, bool yes = true)
+	{
+		var dialog = UnityEngine.Object.FindObjectOfType<Dialog>();
+		Assert.Contains(expected, dialog.Message);
+		if (yes) dialog.Yes(); else dialog.No();
+		Engine.Frames(30);
+		return dialog;
+	}
+
+	// J7: a sled is bought with coins and equipped; with too few coins the shortage dialog opens
+	// the coin store.
+	[Fact]
+	public void SledIsBoughtAndTooFewCoinsOpenTheCoinStore()
+	{
+		StoreItem sled = Catalog.Instance.Store.Get("M6000SESled");
+		sled.Purchase(game, "sledStore").HandlePurchaseResult(game);
+		Answer("enough Cat Cash");
+		Assert.IsType<CoinPacksMenuController>(root.CurrentSceneOverlay);
+		Assert.Equal(0, game.Inventory["M6000SESled"]);
+
+		Coins.AwardInGame(1200, "test");
+		sled.Purchase(game, "sledStore").HandlePurchaseResult(game, () => game.PreferencesData.CurrentSled = "M6000SESled");
+		Assert.Equal(200, Coins.Balance);
+		Assert.Equal(1, game.Inventory["M6000SESled2017Skin"]);
+		Assert.Equal("M6000SESled", game.PreferencesData.CurrentSled);
+	}
+
+	// J9: the list holds the owned levels and the one for sale; buying spends the coins.
+	[Fact]
+	public void LevelSelectListsAndBuysLevels()
+	{
+		var menu = Open<LevelSelectMenuController>("LevelSelectMenu");
+		var list = menu.GetComponentInChildren<LevelSelectController>();
+		list.Scrolled(new Vector2(1, 0));
+		Assert.Equal("Glacier", list.LevelName.text);
+		Coins.AwardInGame(2500, "test");
+		list.BuyLevel();
+		Assert.Equal(500, Coins.Balance);
+		Assert.Equal(1, game.Inventory["GlacierLevel"]);
+	}
+
+	// J10: billing answers unpaid, so a pack ends in the store error; paid (a test's own switch),
+	// the trust fund pays out day by day through the money tree.
+	[Fact]
+	public void CoinPacksAnswerUnpaidAndTrustFundPaysOverDays()
+	{
+		var store = Open<CoinPacksMenuController>(ScreenRoot.CoinStoreOverlayName);
+		var packs = store.GetComponentsInChildren<CoinPackDisplayer>();
+		packs[0].Buy();
+		Engine.Frames(2);
+		Answer("Billing");
+		Assert.Equal(0, Coins.Balance);
+
+		Prime31.GoogleIAB.PaidForTests = true;
+		try
+		{
+			packs[2].Buy();
+			Rebar.IAP.restoreCompletedTransactions();
+		}
+		finally
+		{
+			Prime31.GoogleIAB.PaidForTests = false;
+		}
+		Engine.Frames(2);
+		var tree = UnityEngine.Object.FindObjectOfType<MoneyTreeDialog>();
+		Assert.Equal("300", tree.Withdrawal.text);
+		tree.Claim();
+		tree.Yes();
+		Assert.Equal(300, Coins.Balance);
+		Assert.Equal(600, game.Transactions.GetWithdrawableCurrency(Rebar.Util.GameTime.Now.AddDays(2), CurrencyType.Premium));
 	}
 }

@@ -245,6 +245,10 @@ namespace Rebar
 		/// </summary>
 		public static void restoreCompletedTransactions()
 		{
+			// Google keeps what was bought in the inventory: asking for it again reports the owned
+			// purchases anew.
+			IsUnconsumedPurchasesInitialized = false;
+			Prime31.GoogleIAB.queryInventory(new List<string>(ReceivedProducts.Keys).ToArray());
 		}
 	}
 }

@@ -2,7 +2,7 @@
 // GoogleSkuInfo). There is no store on this machine: an inventory query answers that nothing is owned
 // and lists the asked-for products without a price, and every purchase answers unpaid (billing
 // unavailable). Only a test's own call to GoogleIABManager.DeliverPurchase makes a purchase event
-// arrive; the game's signature check still judges it.
+// arrive; the game's signature check still judges it. A test may also set GoogleIAB.PaidForTests.
 using System;
 using System.Collections.Generic;
 
@@ -53,6 +53,12 @@ namespace Prime31
 				purchaseFailedEvent(error, response);
 		}
 
+		internal static void ConsumeSucceeded(GooglePurchase purchase)
+		{
+			if (consumePurchaseSucceededEvent != null)
+				consumePurchaseSucceededEvent(purchase);
+		}
+
 		internal static void ConsumeFailed(string error)
 		{
 			if (consumePurchaseFailedEvent != null)
@@ -77,6 +83,13 @@ namespace Prime31
 		public static string PublicKey { get; private set; }
 		public static readonly List<string> PurchaseRequests = new List<string>();
 
+		/// <summary>
+		/// For tests only: a purchase is paid; its answer is lost, as happens on a device, and the
+		/// store reports it as owned on the next inventory query, until it is consumed.
+		/// </summary>
+		public static bool PaidForTests;
+		static readonly List<GooglePurchase> owned = new List<GooglePurchase>();
+
 		public static void init(string publicKey)
 		{
 			PublicKey = publicKey;
@@ -93,17 +106,29 @@ namespace Prime31
 			{
 				listed.Add(new GoogleSkuInfo { productId = sku, title = sku, description = "", price = "Unavailable", priceCurrencyCode = "", type = "inapp" });
 			}
-			GoogleIABManager.QueryInventorySucceeded(new List<GooglePurchase>(), listed);
+			GoogleIABManager.QueryInventorySucceeded(new List<GooglePurchase>(owned), listed);
 		}
 
 		public static void purchaseProduct(string sku, string developerPayload)
 		{
 			PurchaseRequests.Add(sku);
+			if (PaidForTests)
+			{
+				owned.Add(new GooglePurchase { productId = sku, orderId = "test." + PurchaseRequests.Count, developerPayload = developerPayload, purchaseState = 0 });
+				return;
+			}
 			GoogleIABManager.PurchaseFailed("Billing service unavailable on device. (response: 3:Billing Unavailable)", BillingUnavailable);
 		}
 
 		public static void consumeProduct(string sku)
 		{
+			var purchase = owned.Find(p => p.productId == sku);
+			if (purchase != null)
+			{
+				owned.Remove(purchase);
+				GoogleIABManager.ConsumeSucceeded(purchase);
+				return;
+			}
 			GoogleIABManager.ConsumeFailed("Item not owned: " + sku);
 		}
 	}
