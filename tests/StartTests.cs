@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Reflection;
+using DaveyM69.Components;
 using Rebar.Saving;
+using Stubs.Ntp;
 using Rebar.Util;
 using UnityEngine;
 using Xunit;
@@ -24,12 +26,18 @@ public class StartTests
 	public void FirstSceneStartsTheGameAndASecondStartFindsTheSave()
 	{
 		string data = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
+		// The host starts the NTP replacement before the first scene; so does this test.
+		using var ntp = new NtpResponder(0);
+		ntp.Start();
+		SNTPClient.ServerOverride = "127.0.0.1:" + ntp.Port;
+		TimeManager.UnitTestResetInstance();
 		StartGame(data);
 		Assert.True(EvaluatorVariables.Instance.HasVariable("OutingsSinceLastBoost"));
 		Assert.NotNull(UnityEngine.Object.FindObjectOfType<MainSceneController>().SaveGame);
 		var coins = ObleViaSaveManager.Instance.CurrentSaveGame.Currency.GetCurrency(CurrencyType.Premium);
 		coins.AwardInGame(123, "test");
 		int balance = coins.Balance;
+		ObleViaSaveManager.Instance.SaveData(false);
 		Engine.Quit();
 
 		StartGame(data);
