@@ -1,6 +1,7 @@
 // The host example's input: one event a line, as a player (or the device) would give it.
 //   frames N | seconds S          run N frames / S seconds of game time
-//   call Type.Method [args...]    invoke a handler on the live component of that type (what a button's wiring does)
+//   call Type.Method [args...]    invoke a handler on the live component of that type (what a button's wiring does);
+//                                 a Vector2 argument is written x,y
 //   button Name                   click the button on the active object with that name
 //   trigger Target Other          the engine reports Other's collider entering Target's trigger
 //   collide Target Other          the engine reports Target colliding with Other
@@ -124,6 +125,11 @@ public class Commands
 		if (type.IsEnum)
 		{
 			return Enum.Parse(type, text);
+		}
+		if (type == typeof(Vector2))
+		{
+			var xy = text.Split(',');
+			return new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
 		}
 		return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 	}

@@ -39,11 +39,13 @@ public static class Scenes
 		}
 		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
 		Add(new GameObject("MainMenu", typeof(RectTransform)), "MainSceneController");
+		Add(new GameObject("Dialogs", typeof(RectTransform)), "DialogRoot");
 	}
 
 	static void BuildGameScene()
 	{
 		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+		Add(new GameObject("Dialogs", typeof(RectTransform)), "DialogRoot");
 		// The roots wake once their wiring is done, as a loaded scene's objects do.
 		var camera = Inactive(new GameObject("Main Camera", typeof(Camera)));
 		camera.tag = "MainCamera";

@@ -58,7 +58,7 @@ public static class View
 			var currency = Member(save, "Currency");
 			var premium = Enum.Parse(Scenes.FindType("CurrencyType"), "Premium");
 			var amount = currency?.GetType().GetMethod("GetCurrency")?.Invoke(currency, new[] { premium });
-			return amount == null ? "-" : Convert.ToString(Member(amount, "Amount") ?? amount);
+			return amount == null ? "-" : Convert.ToString(Member(amount, "Balance") ?? amount);
 		}
 		catch (Exception)
 		{
