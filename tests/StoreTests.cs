@@ -28,6 +28,8 @@ public class StoreTests : IDisposable
 		game = new ObleViaSaveManager(false).CurrentSaveGame;
 		root = new GameObject("Screen").AddComponent<ScreenRoot>();
 		root.SaveGame = game;
+		MessageQueue.GameMessages.Clear();
+		MessageQueue.SystemMessages.Clear();
 		Dialog.InitializeWithDialogPrefab(Resources.Load<GameObject>("Dialog"));
 		new GameObject("Dialogs").AddComponent<DialogRoot>();
 		Engine.Frames(2);
