@@ -57,6 +57,14 @@ namespace Rebar.Util.DesignConsole
 					}
 					var screen = new DesignConsoleEditorScreen( name );
 					screen.AddFields( value );
+					// Collections (lists, dictionaries) show their entries.
+					if ( value is System.Collections.IEnumerable )
+					{
+						foreach ( object element in (System.Collections.IEnumerable)value )
+						{
+							screen.AddText( StringUtil.SafeToString( element ), false );
+						}
+					}
 					// A struct is edited as a boxed copy, so it is written back whole when left.
 					if ( type.IsValueType )
 					{
