@@ -7,6 +7,7 @@
 //   gui Label                     click the IMGUI control with that label (the design console)
 //   pause | resume                the app goes to the background / comes back
 //   url URL                       the device opens the app with a deep link
+//   server NAME stop|start        take a replacement server (config, studio) down or up again
 //   show | quit
 using System;
 using System.Globalization;
@@ -70,6 +71,16 @@ public class Commands
 					handler.SendMessage("HandleURL", rest);
 				}
 				Engine.Frames(2);
+				break;
+			case "server":
+				if (words[2] == "stop")
+				{
+					Program.Servers[words[1]].Stop();
+				}
+				else
+				{
+					Program.Servers[words[1]].Start();
+				}
 				break;
 			case "show":
 				break;

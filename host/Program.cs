@@ -4,11 +4,19 @@
 // game's own components, found by name in Assembly-CSharp (a component that is not in the build yet is
 // reported, not faked).
 using System;
+using System.Collections.Generic;
 using System.IO;
+using Stubs.Servers;
 using UnityEngine;
+using UnityEngine.Networking;
 
 public static class Program
 {
+	/// <summary>
+	/// The replacement servers by name ("config", "studio"), for the input "server NAME stop|start".
+	/// </summary>
+	public static readonly Dictionary<string, ReplacementServer> Servers = new Dictionary<string, ReplacementServer>();
+
 	public static int Main(string[] args)
 	{
 		string data = Path.Combine(Directory.GetCurrentDirectory(), "data");
@@ -24,6 +32,18 @@ public static class Program
 		var ntp = new Stubs.Ntp.NtpResponder(0);
 		ntp.Start();
 		DaveyM69.Components.SNTPClient.ServerOverride = "127.0.0.1:" + ntp.Port;
+		// The catalog's URL and mirror, and the studio's server (content and recovery), answer from
+		// ServerData next to the host; their hosts are mapped here, the URLs stay as the code writes them.
+		string serverData = Path.Combine(AppContext.BaseDirectory, "ServerData");
+		Servers["config"] = new ConfigServer(Path.Combine(serverData, "config"));
+		Servers["studio"] = new StudioServer(Path.Combine(serverData, "studio"));
+		foreach (var server in Servers.Values)
+		{
+			server.Start();
+		}
+		HostMap.Map("config.example", Servers["config"].Address);
+		HostMap.Map("s3.amazonaws.com", Servers["config"].Address);
+		HostMap.Map(Rebar.Sauron.Sauron.HostName, Servers["studio"].Address);
 		Engine.DataPath = data;
 		Scenes.Register();
 		Engine.LoadScene(Scenes.First);
@@ -55,6 +75,10 @@ public static class Program
 		}
 		Engine.Quit();
 		ntp.Stop();
+		foreach (var server in Servers.Values)
+		{
+			server.Stop();
+		}
 		return 0;
 	}
 }

@@ -23,20 +23,25 @@ public static class Scenes
 
 	static void BuildMainScene()
 	{
-		// The start-up components run their initialization in Awake, in this order.
-		var startup = new GameObject("Startup");
+		// The start-up components run their initialization in Awake, in this order, once their
+		// fields are wired, as a loaded scene's objects do.
+		var startup = Inactive(new GameObject("Startup"));
 		Add(startup, "InitializeAssetBundles");
 		Set(Add(startup, "InitializeSounds"), "Mixer", CreateMixer());
 		Set(Add(startup, "DialogInitialization"), "DialogPrefab", Resources.Load<GameObject>("Dialog"));
 		Add(startup, "InitializeObleVia");
 		Add(startup, "ObleViaLocalNotifications");
-		Add(startup, "Rebar.Saving.RecoveryManager");
+		// Recovery links use the scheme the design console gives out; alerts show as native alerts.
+		var recovery = Add(startup, "Rebar.Saving.RecoveryManager");
+		Set(recovery, "RecoveryURLFormat", "oblevia://recovery?");
+		Set(recovery, "MessageDisplayer", startup.AddComponent<Rebar.Util.NativeAlertDisplayer>());
 		// Its class and method names come from fields a scene would fill; they stay empty, as Unity leaves them.
 		var preloader = Add(startup, "Rebar.Util.TexturePreloader");
 		foreach (var field in new[] { "NativePreloaderClass", "TextureHash", "NativePreloadMethod", "LocalPreloaderClass", "LocalPreloadGetter", "LocalPreloadAvailable", "SuccessVariableName" })
 		{
 			Set(preloader, field, "");
 		}
+		startup.SetActive(true);
 		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
 		Add(new GameObject("MainMenu", typeof(RectTransform)), "MainSceneController");
 	}
