@@ -1,6 +1,8 @@
 // The host example's input: one event a line, as a player (or the device) would give it.
 //   frames N | seconds S          run N frames / S seconds of game time
-//   call Type.Method [args...]    invoke a handler on the live component of that type (what a button's wiring does)
+//   wait S                        run frames for S seconds of real time, 60 a second (e.g. while a download runs)
+//   call Type.Method [args...]    invoke a handler on the live component of that type (what a button's wiring does);
+//                                 a Vector2 argument is written x,y
 //   button Name                   click the button on the active object with that name
 //   trigger Target Other          the engine reports Other's collider entering Target's trigger
 //   collide Target Other          the engine reports Target colliding with Other
@@ -29,6 +31,15 @@ public class Commands
 				break;
 			case "seconds":
 				Engine.Seconds(float.Parse(words[1], CultureInfo.InvariantCulture));
+				break;
+			case "wait":
+				var watch = System.Diagnostics.Stopwatch.StartNew();
+				double wait = double.Parse(words[1], CultureInfo.InvariantCulture);
+				while (watch.Elapsed.TotalSeconds < wait)
+				{
+					Engine.Frame();
+					System.Threading.Thread.Sleep(16);
+				}
 				break;
 			case "call":
 				Call(words[1], words.Skip(2).ToArray());
@@ -135,6 +146,11 @@ public class Commands
 		if (type.IsEnum)
 		{
 			return Enum.Parse(type, text);
+		}
+		if (type == typeof(Vector2))
+		{
+			var xy = text.Split(',');
+			return new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
 		}
 		return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 	}

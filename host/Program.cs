@@ -20,11 +20,17 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		string data = Path.Combine(Directory.GetCurrentDirectory(), "data");
+		var down = new List<string>();
 		for (int i = 0; i < args.Length - 1; i++)
 		{
 			if (args[i] == "--data")
 			{
 				data = Path.GetFullPath(args[i + 1]);
+			}
+			else if (args[i] == "--down")
+			{
+				// Replacement servers that stay down from the start: "config", "studio".
+				down.AddRange(args[i + 1].Split(','));
 			}
 		}
 		Directory.CreateDirectory(data);
@@ -37,9 +43,12 @@ public static class Program
 		string serverData = Path.Combine(AppContext.BaseDirectory, "ServerData");
 		Servers["config"] = new ConfigServer(Path.Combine(serverData, "config"));
 		Servers["studio"] = new StudioServer(Path.Combine(serverData, "studio"));
-		foreach (var server in Servers.Values)
+		foreach (var server in Servers)
 		{
-			server.Start();
+			if (!down.Contains(server.Key))
+			{
+				server.Value.Start();
+			}
 		}
 		HostMap.Map("config.example", Servers["config"].Address);
 		HostMap.Map("s3.amazonaws.com", Servers["config"].Address);

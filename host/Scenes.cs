@@ -44,6 +44,8 @@ public static class Scenes
 		startup.SetActive(true);
 		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
 		Add(new GameObject("MainMenu", typeof(RectTransform)), "MainSceneController");
+		// The canvas the message queue shows its dialogs under.
+		Add(new GameObject("Dialogs", typeof(RectTransform)), "DialogRoot");
 	}
 
 	static void BuildGameScene()

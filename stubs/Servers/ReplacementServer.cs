@@ -1,5 +1,6 @@
 // The common part of the replacement servers in this folder: an HTTP server on 127.0.0.1 that
-// answers from a folder of files. Port 0 picks a free port, read back from Port. Started by the
+// answers from a folder of files. Port 0 picks a free port, read back from Port
+// (and Address) before Start. Started by the
 // host or a test; Stop (or Dispose) takes it down, and the game's clients then see it unreachable.
 using System;
 using System.IO;
@@ -17,6 +18,13 @@ namespace Stubs.Servers
 		{
 			Folder = folder;
 			Port = port;
+			if (Port == 0)
+			{
+				var probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+				probe.Stop();
+			}
 		}
 
 		/// <summary>The folder the answers come from.</summary>
@@ -27,13 +35,6 @@ namespace Stubs.Servers
 
 		public void Start()
 		{
-			if (Port == 0)
-			{
-				var probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-			}
 			listener = new HttpListener();
 			listener.Prefixes.Add("http://" + Address + "/");
 			listener.Start();
