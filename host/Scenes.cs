@@ -44,6 +44,7 @@ public static class Scenes
 	static void BuildGameScene()
 	{
 		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+		Add(new GameObject("Dialogs", typeof(RectTransform)), "DialogRoot");
 		// The roots wake once their wiring is done, as a loaded scene's objects do.
 		var camera = Inactive(new GameObject("Main Camera", typeof(Camera)));
 		camera.tag = "MainCamera";

@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Rebar.Config;
+using Rebar.Saving;
+using Rebar.Util;
+using UnityEngine;
+using UnityEngine.Advertisements;
+using UnityEngine.Audio;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class RunTests
+{
+	GameSceneController game;
+	SnowmobileController sled;
+
+	/// <summary>
+	/// A new save in a new data folder, and the play scene as the host builds it: camera, sled
+	/// with its hold buttons, stats, challenge variables and the scene controller.
+	/// </summary>
+	void StartGameScene()
+	{
+		Engine.DataPath = Path.Combine(Path.GetTempPath(), "run-tests-" + Guid.NewGuid().ToString("N"));
+		Engine.Reset();
+		typeof(ApplicationUtils).GetField("path", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		Catalog.Reinitialize();
+		new ObleViaSaveManager(false).CurrentSaveGame.PreferencesData.CurrentLevel = "ThiefRiverFallsLevel";
+		Dialog.InitializeWithDialogPrefab(Resources.Load<GameObject>("Dialog"));
+		// The engine's reset destroyed the sound players that the sound and music managers keep.
+		((System.Collections.IList)typeof(SoundManager).GetField("createdSources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		typeof(MusicManager).GetField("PlayingMusicSource", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		string[] groups = { "Music", "UI", "Game", "Environment", "Rider", "Weather", "SledSurface", "Engine" };
+		SoundManager.Initialize(new AudioMixer("Mixer", new[] { "Master" }.Concat(groups.Select(g => "Master/" + g)), new[] { "Normal" }, groups.Select(g => g + "Volume").Concat(new[] { "SFXVolume" })));
+		Engine.RegisterScene("GameScene", () =>
+		{
+			GameObject camera = new GameObject("Main Camera", typeof(Camera));
+			camera.tag = "MainCamera";
+			FollowObject follow = camera.AddComponent<FollowObject>();
+			follow.Followed = camera.transform;
+			follow.Mask = new Vector3(1, 1, 0);
+			new GameObject("Dialogs", typeof(RectTransform)).AddComponent<DialogRoot>();
+			GameObject root = new GameObject("Game");
+			root.SetActive(false);
+			sled = new GameObject("Snowmobile").AddComponent<SnowmobileController>();
+			sled.transform.SetParent(root.transform);
+			sled.transform.position = new Vector3(5, 5, 0);
+			sled.ForwardButton = new GameObject("Gas").AddComponent<HoldButton>();
+			StatsController stats = root.AddComponent<StatsController>();
+			ChallengeVariableController variables = root.AddComponent<ChallengeVariableController>();
+			Animator states = root.AddComponent<Animator>();
+			states.AddParameter("Play", AnimatorControllerParameterType.Bool);
+			game = root.AddComponent<GameSceneController>();
+			game.CameraController = follow;
+			game.GameContent = new GameObject("GameContent").transform;
+			game.SnowmobileController = sled;
+			game.StatsDisplay = stats;
+			game.ChallengeVariableController = variables;
+			game.GameStateAnimators = new List<Animator> { states };
+			game.FollowsRider = new List<SimpleFollowObject>();
+			sled.GameController = stats.Controller = variables.Controller = game;
+			root.SetActive(true);
+		});
+		SceneManager.LoadScene("GameScene");
+		Engine.Frames(3);
+	}
+
+	Collider2D Chassis
+	{
+		get { return sled.CurrentData.Chasis.GetComponent<Collider2D>(); }
+	}
+
+	static void AnswerDialog(bool yes)
+	{
+		Engine.Frames(2);
+		Dialog dialog = UnityEngine.Object.FindObjectsOfType<Dialog>().First(d => !d.Dismissed);
+		if (yes) dialog.Yes(); else dialog.No();
+		Engine.Frames(2);
+	}
+
+	// J3: the level builds its first chunks from the node graph; driving on gas brings chunks in
+	// ahead and drops them behind; a coin and a gas tank are collected; landing on the roof
+	// crashes the sled, and the run ends in game over with the distance in the stats.
+	[Fact]
+	public void ARunDrivesCollectsAndEndsInACrash()
+	{
+		StartGameScene();
+		Assert.True(UnityEngine.Object.FindObjectsOfType<ChunkGameObject>().Length >= 2);
+		game.StartGame();
+		Assert.Equal(GameSceneController.GameState.Play, game.State);
+
+		var destroyed = new List<ChunkGameObject>();
+		NotificationCenter.DefaultCenter.AddObserver(n => destroyed.AddRange((List<ChunkGameObject>)n.UserInfo[ObleViaLevel.ChunksKey]), ObleViaLevel.ChunksDestroyedNotification);
+		sled.ForwardButton.OnPointerDown(null);
+		Engine.Seconds(30);
+		Vector2 position = sled.ChassisPhysics.position;
+		Assert.True(position.x > 300, "the sled drove to " + position);
+		Assert.NotEmpty(destroyed);
+		Assert.True(UnityEngine.Object.FindObjectsOfType<ChunkGameObject>().Max(c => c.transform.position.x) > position.x);
+		Assert.True(sled.FuelRemaining < sled.FuelCapacity);
+
+		Currency coins = game.SaveGame.Currency.GetCurrency(CurrencyType.Premium);
+		int before = coins.Balance;
+		CatCash coin = UnityEngine.Object.FindObjectsOfType<CatCash>().First(c => !c.SuperCoin);
+		Physics2D.DeliverTriggerEnter(coin.gameObject, Chassis);
+		Assert.Equal(before + 1, coins.Balance);
+		Physics2D.DeliverTriggerEnter(UnityEngine.Object.FindObjectOfType<GasTank>().gameObject, Chassis);
+		Assert.Equal(sled.FuelCapacity, sled.FuelRemaining);
+
+		sled.ChassisPhysics.rotation = 180;
+		Engine.Seconds(3);
+		Assert.Equal(GameSceneController.GameState.GameOver, game.State);
+		Assert.True(game.SaveGame.Stats.Data.DistanceX > 300);
+		Assert.Equal(game.StatsDisplay.FarthestX, (int)game.SaveGame.Stats.CurrentLocationStats.FarthestX);
+	}
+
+	// J4: the first empty tank offers a refill; a video that is not watched to the end offers it
+	// for coins, which pays and lets the run go on. The next empty tank ends the run.
+	[Fact]
+	public void AnEmptyTankIsRefilledOnceForCoins()
+	{
+		StartGameScene();
+		game.StartGame();
+		Currency coins = game.SaveGame.Currency.GetCurrency(CurrencyType.Premium);
+		coins.AwardInGame(150, "test");
+		int before = coins.Balance;
+		GameplayConfigurationConstants.Instance.SledGasUsageWhileIdling = 1000;
+		Engine.Seconds(3);
+		Assert.Equal(GameSceneController.GameState.OutOfGas, game.State);
+
+		Assert.NotNull(Rebar.Sauron.Sauron.Instance);
+		Advertisement.NextResult = ShowResult.Skipped;
+		AnswerDialog(true);
+		GameplayConfigurationConstants.Instance.SledGasUsageWhileIdling = 0;
+		AnswerDialog(true);
+		Assert.Equal(GameSceneController.GameState.Play, game.State);
+		Assert.Equal(sled.FuelCapacity, sled.FuelRemaining);
+		Assert.Equal(before - 100, coins.Balance);
+
+		GameplayConfigurationConstants.Instance.SledGasUsageWhileIdling = 1000;
+		Engine.Seconds(3);
+		Assert.Equal(GameSceneController.GameState.GameOver, game.State);
+		GameplayConfigurationConstants.Instance.SledGasUsageWhileIdling = 0.5f;
+		Advertisement.NextResult = ShowResult.Finished;
+	}
+}
