@@ -39,6 +39,7 @@ public static class Scenes
 		}
 		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
 		Add(new GameObject("MainMenu", typeof(RectTransform)), "MainSceneController");
+		Add(new GameObject("Dialogs", typeof(RectTransform)), "DialogRoot");
 	}
 
 	static void BuildGameScene()
