@@ -1,5 +1,6 @@
 // The host example's input: one event a line, as a player (or the device) would give it.
 //   frames N | seconds S          run N frames / S seconds of game time
+//   wait S                        run frames for S seconds of real time, 60 a second (e.g. while a download runs)
 //   call Type.Method [args...]    invoke a handler on the live component of that type (what a button's wiring does);
 //                                 a Vector2 argument is written x,y
 //   button Name                   click the button on the active object with that name
@@ -8,6 +9,7 @@
 //   gui Label                     click the IMGUI control with that label (the design console)
 //   pause | resume                the app goes to the background / comes back
 //   url URL                       the device opens the app with a deep link
+//   server NAME stop|start        take a replacement server (config, studio) down or up again
 //   show | quit
 using System;
 using System.Globalization;
@@ -29,6 +31,15 @@ public class Commands
 				break;
 			case "seconds":
 				Engine.Seconds(float.Parse(words[1], CultureInfo.InvariantCulture));
+				break;
+			case "wait":
+				var watch = System.Diagnostics.Stopwatch.StartNew();
+				double wait = double.Parse(words[1], CultureInfo.InvariantCulture);
+				while (watch.Elapsed.TotalSeconds < wait)
+				{
+					Engine.Frame();
+					System.Threading.Thread.Sleep(16);
+				}
 				break;
 			case "call":
 				Call(words[1], words.Skip(2).ToArray());
@@ -71,6 +82,16 @@ public class Commands
 					handler.SendMessage("HandleURL", rest);
 				}
 				Engine.Frames(2);
+				break;
+			case "server":
+				if (words[2] == "stop")
+				{
+					Program.Servers[words[1]].Stop();
+				}
+				else
+				{
+					Program.Servers[words[1]].Start();
+				}
 				break;
 			case "show":
 				break;
