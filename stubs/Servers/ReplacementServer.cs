@@ -1,7 +1,7 @@
 // The common part of the replacement servers in this folder: an HTTP server on 127.0.0.1 that
-// answers from a folder of files. Port 0 picks a free port, read back from Port
-// (and Address) before Start. Started by the
-// host or a test; Stop (or Dispose) takes it down, and the game's clients then see it unreachable.
+// answers from a folder of files. Port 0 picks a free port, read back from Port (and Address) before
+// Start. Started by the host or a test; Stop (or Dispose) takes it down, and the game's clients then
+// find it unreachable; Start brings it up again on the same port.
 using System;
 using System.IO;
 using System.Net;
