@@ -41,6 +41,9 @@ public class ServersTests : IDisposable
 
 	public void Dispose()
 	{
+		// The catalog update leaves its question queued; later tests start with no message showing.
+		MessageQueue.SystemMessages.Clear();
+		typeof(MessageQueue).GetField("currentMessage", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		Engine.LogWriter = Console.Out;
 		ForgetDataFolder();
 		KeepHostsLocal();
