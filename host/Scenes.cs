@@ -80,6 +80,9 @@ public static class Scenes
 		var controller = Add(game, "GameSceneController");
 		Set(controller, "CameraController", follow);
 		Set(controller, "GameContent", content.transform);
+		var gui = new GameObject("GUI", typeof(RectTransform), typeof(Canvas)).GetComponent<Canvas>();
+		gui.worldCamera = camera.GetComponent<Camera>();
+		Set(controller, "GUICanvas", gui);
 		Set(controller, "SnowmobileController", sledController);
 		Set(controller, "StatsDisplay", statsController);
 		Set(controller, "ChallengeVariableController", variables);

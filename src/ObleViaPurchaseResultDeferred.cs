@@ -18,9 +18,9 @@ public class ObleViaPurchaseResultDeferred : PurchaseResultDeferred
 				{
 					ErrorMessage = "Check Internet Connection";
 				}
-				MessageQueue.SystemMessages.QueueMessage(new DialogMessage(ErrorMessage, "Store Error", "OK"));
+				MessageQueue.SystemMessages.QueueMessage(new DialogMessage(ErrorMessage, "Store Error", "OK", null));
 			} else {
-				MessageQueue.SystemMessages.QueueMessage(new DialogMessage("Error trying to complete purchase. Try again later.", "Store Error", "OK"));
+				MessageQueue.SystemMessages.QueueMessage(new DialogMessage("Error trying to complete purchase. Try again later.", "Store Error", "OK", null));
 			}
 		}
 		// Runs for every state, after any dialog has been queued.
