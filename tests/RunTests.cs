@@ -77,7 +77,7 @@ public class RunTests
 		Engine.Frames(2);
 		Dialog dialog = UnityEngine.Object.FindObjectsOfType<Dialog>().First(d => !d.Dismissed);
 		if (yes) dialog.Yes(); else dialog.No();
-		Engine.Frames(2);
+		Engine.Seconds(1);
 	}
 
 	// J3: the level builds its first chunks from the node graph; driving on gas brings chunks in

@@ -23,7 +23,7 @@ public class StoreTests : IDisposable
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N"));
 		Engine.Reset();
 		ForgetDataFolder();
-		var groups = new[] { "Master", "Master/Music", "Master/UI", "Master/Game" };
+		var groups = new[] { "Master", "Master/Music", "Master/UI", "Master/Game", "Master/Environment", "Master/Rider", "Master/Weather", "Master/SledSurface", "Master/Engine" };
 		SoundManager.Initialize(new UnityEngine.Audio.AudioMixer("Mixer", groups, new[] { "Normal" }, new string[0]));
 		game = new ObleViaSaveManager(false).CurrentSaveGame;
 		root = new GameObject("Screen").AddComponent<ScreenRoot>();
@@ -85,10 +85,11 @@ public class StoreTests : IDisposable
 
 	static Dialog Answer(string expected, bool yes = true)
 	{
+		Engine.Seconds(1);
 		var dialog = UnityEngine.Object.FindObjectOfType<Dialog>();
 		Assert.Contains(expected, dialog.Message);
 		if (yes) dialog.Yes(); else dialog.No();
-		Engine.Frames(30);
+		Engine.Seconds(1);
 		return dialog;
 	}
 
