@@ -129,7 +129,7 @@ public class ChallengeManager
         {
             CompleteOrSkipChallengeAndApplyAward(skippedChallenge, incrementChallengeLevel);
         }
-        else if (!incrementChallengeLevel)
+        else if (incrementChallengeLevel)
         {
             IncrementChallengeLevel(skippedChallenge.ID, skippedChallenge.Location);
         }

@@ -37,6 +37,7 @@ public class GearController : MonoBehaviour
 		string gearId = saveGame.Prefs.CurrentGear;
 		// The cast assumes the current gear ID maps to a Gear item.
 		SelectedGear = (Gear)Catalog.Instance.Inventory.Get(gearId);
+		SoundOverrideManager.GearOverrides = SelectedGear.Sounds;
 		GearPrefab resources = SelectedGear.GameResources.GetPrefabComponent<GearPrefab>();
 		
 		Head.sprite = resources.Helmet;

@@ -88,6 +88,7 @@ public class SnowmobileController : MonoBehaviour
 	public void RefreshSled()
 	{
 		Sled sled = (Sled)Catalog.Instance.Inventory.Get(SaveGame.PreferencesData.CurrentSled);
+		SoundOverrideManager.SledOverrides = sled.Sounds;
 		if(CurrentData != null)
 			Destroy(CurrentData.gameObject);
 

@@ -65,7 +65,7 @@ public class Stats
 		if (!PlayingTutorial)
 		{
 			Data.SnowmenDestroyed += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_SNOWMEN_DESTROYED", amount);
+            Game.Quests.IncrementEvent(GameQuests.SnowmanDeaths, amount);
 		}
         LocalSnowmenDestroyed += amount;
 	}
@@ -75,7 +75,7 @@ public class Stats
 		if (!PlayingTutorial)
 		{
 			Data.ScarecrowsDestroyed += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_SCARECROWS_DESTROYED", amount);
+            Game.Quests.IncrementEvent(GameQuests.ScarecrowDeaths, amount);
 		}
         LocalScarecrowsDestroyed += amount;
 	}
@@ -85,7 +85,7 @@ public class Stats
 		if (!PlayingTutorial)
 		{
 			Data.HayBalesDestroyed += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_HAY_BALES_DESTROYED", amount);
+            Game.Quests.IncrementEvent(GameQuests.HayBalesDestroyed, amount);
 		}
         LocalHayBalesDestroyed += amount;
 	}
@@ -95,7 +95,7 @@ public class Stats
 		if (!PlayingTutorial)
 		{
 			Data.BarrelsDestroyed += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_BARRELS_DESTROYED", amount);
+            Game.Quests.IncrementEvent(GameQuests.BarrelsDestroyed, amount);
 		}
         LocalBarrelsDestroyed += amount;
 	}
@@ -138,7 +138,7 @@ public class Stats
             Data.SnowmanHeadCarryDistance += amount;
             // The cast truncates each call. For example, 0.6 per call sends 0 every time, so small
             // steps never advance the quest.
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_SNOWMAN_HEAD_CARRY_DISTANCE", (int)amount);
+            Game.Quests.IncrementEvent(GameQuests.SnowmanHeadCarryDistance, (int)amount);
         }
         LocalSnowmanHeadCarryDistance += amount;
 	}
@@ -148,7 +148,7 @@ public class Stats
         if (!PlayingTutorial)
         {
             Data.ScarecrowHeadCarryDistance += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_SCARECROW_HEAD_CARRY_DISTANCE", (int)amount);
+            Game.Quests.IncrementEvent(GameQuests.ScarecrowHeadCarryDistance, (int)amount);
         }
         LocalScarecrowHeadCarryDistance += amount;
     }
@@ -158,7 +158,7 @@ public class Stats
         if (!PlayingTutorial)
         {
             Data.Hangtime += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_HANGTIME_SECONDS", (int)amount);
+            Game.Quests.IncrementEvent(GameQuests.Hangtime, (int)amount);
         }
         LocalHangtime += amount;
 	}
@@ -184,7 +184,7 @@ public class Stats
             // Example: three calls of 0.4 give 0, 0, then 1 with 0.2 kept. Calls below a whole
             // unit send an event of 0.
             int fullAmount = (int)partialQuestDistanceXProgress;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_DISTANCE", fullAmount);
+            Game.Quests.IncrementEvent(GameQuests.DistanceX, fullAmount);
             partialQuestDistanceXProgress -= fullAmount;
         }
         LocalDistanceX += amount;
@@ -198,7 +198,7 @@ public class Stats
             return;
         }
 
-        Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_GAMES_PLAYED", 1);
+        Game.Quests.IncrementEvent(GameQuests.GamesPlayed, 1);
         Data.GamesPlayedCount++;
         CurrentLocationStats.GamesPlayed++;
         
@@ -263,7 +263,7 @@ public class Stats
         LocalTrickCount += amount;
 		if (!PlayingTutorial)
 		{
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_TRICKS_PERFORMED", amount);
+            Game.Quests.IncrementEvent(GameQuests.TrickCount, amount);
 			Data.TrickCount += amount;
         
             // Track consecutive days of tricks performed.
@@ -303,7 +303,7 @@ public class Stats
         if (!PlayingTutorial)
         {
             Data.TrickCoins += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_TRICK_COINS", amount);
+            Game.Quests.IncrementEvent(GameQuests.TrickCoins, amount);
         }
         LocalTrickCoins += amount;
     }
@@ -313,7 +313,7 @@ public class Stats
         if (!PlayingTutorial)
         {
             Data.CoinsCollected += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_COINS_COLLECTED", amount);
+            Game.Quests.IncrementEvent(GameQuests.CoinsCollected, amount);
         }
         LocalCoinsCollected += amount;
     }
@@ -323,7 +323,7 @@ public class Stats
 		if (!PlayingTutorial)
 		{
 			Data.GoatsCollected += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_GOATS_COLLECTED", amount);
+            Game.Quests.IncrementEvent(GameQuests.GoatsCollected, amount);
 		}
         LocalGoatsCollected += amount;
     }
@@ -333,7 +333,7 @@ public class Stats
         if (!PlayingTutorial)
         {
             Data.PersonalRecordBreaks += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_PERSONAL_RECORD_BREAKS", amount);
+            Game.Quests.IncrementEvent(GameQuests.PersonalRecordsBroken, amount);
         }
         LocalPersonalRecordBreaks += amount;
     }
@@ -343,7 +343,7 @@ public class Stats
         if (!PlayingTutorial)
         {
             Data.FriendRecordBreaks += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_FRIEND_RECORD_BREAKS", amount);
+            Game.Quests.IncrementEvent(GameQuests.FriendRecordsBroken, amount);
         }
         LocalFriendRecordBreaks += amount;
     }
@@ -353,7 +353,7 @@ public class Stats
 		if (!PlayingTutorial)
 		{
 			Data.PitFalls += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_PIT_FALLS", amount);
+            Game.Quests.IncrementEvent(GameQuests.Pitfalls, amount);
 		}
         LocalPitFalls += amount;
 	}
@@ -381,7 +381,7 @@ public class Stats
 		if (!PlayingTutorial)
 		{
 			Data.SlideDistance += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_SLIDE_DISTANCE", amount);
+            Game.Quests.IncrementEvent(GameQuests.SlideDistance, amount);
 		}
         LocalSlideDistance += amount;
 	}
@@ -400,7 +400,7 @@ public class Stats
 		if (!PlayingTutorial)
 		{
 			Data.FuelCans += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_FUEL_CANS", amount);
+            Game.Quests.IncrementEvent(GameQuests.FuelCans, amount);
 		}
         LocalFuelCans += amount;
 	}
@@ -413,7 +413,7 @@ public class Stats
 		if (!PlayingTutorial)
 		{
 			Data.HayBalesAvoided += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_HAY_BALES_AVOIDED", amount);
+            Game.Quests.IncrementEvent(GameQuests.HayBalesAvoided, amount);
 		}
         LocalHayBalesAvoided += amount;
 	}
@@ -423,7 +423,7 @@ public class Stats
 		if (!PlayingTutorial)
 		{
 			Data.BarrelsAvoided += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_BARRELS_AVOIDED", amount);
+            Game.Quests.IncrementEvent(GameQuests.BarrelsAvoided, amount);
 		}
         LocalBarrelsAvoided += amount;
 	}
@@ -433,7 +433,7 @@ public class Stats
 		if (!PlayingTutorial)
 		{
 			Data.SnowmenAvoided += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_SNOWMEN_AVOIDED", amount);
+            Game.Quests.IncrementEvent(GameQuests.SnowmenAvoided, amount);
 		}
         LocalSnowmenAvoided += amount;
 	}
@@ -443,7 +443,7 @@ public class Stats
 		if (!PlayingTutorial)
 		{
 			Data.ScarecrowsAvoided += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_SCARECROWS_AVOIDED", amount);
+            Game.Quests.IncrementEvent(GameQuests.ScarecrowsAvoided, amount);
 		}
         LocalScarecrowsAvoided += amount;
 	}
@@ -453,7 +453,7 @@ public class Stats
 		if (!PlayingTutorial)
 		{
 			Data.HayBaleStacksAvoided += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_HAY_BALE_STACKS_AVOIDED", amount);
+            Game.Quests.IncrementEvent(GameQuests.HayBaleStacksAvoided, amount);
 		}
         LocalHayBaleStacksAvoided += amount;
 	}
@@ -463,7 +463,7 @@ public class Stats
 		if (!PlayingTutorial)
 		{
 			Data.CampfiresAvoided += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_CAMPFIRES_AVOIDED", amount);
+            Game.Quests.IncrementEvent(GameQuests.CampfiresAvoided, amount);
 		}
         LocalCampfiresAvoided += amount;
 	}
@@ -473,7 +473,7 @@ public class Stats
 		if (!PlayingTutorial)
 		{
 			Data.SpringyTreeTrapsAvoided += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_SPRINGY_TREE_TRAPS_AVOIDED", amount);
+            Game.Quests.IncrementEvent(GameQuests.SpringyTreeTrapsAvoided, amount);
 		}
         LocalSpringyTreeTrapsAvoided += amount;
 	}
@@ -483,7 +483,7 @@ public class Stats
         if (!PlayingTutorial)
         {
             Data.VolcanoesAvoided += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_VOLCANOES_AVOIDED", amount);
+            Game.Quests.IncrementEvent(GameQuests.VolcanoesAvoided, amount);
         }
         LocalVolcanoesAvoided += amount;
     }
@@ -493,7 +493,7 @@ public class Stats
         if (!PlayingTutorial)
         {
             Data.GeysersAvoided += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_GEYSERS_AVOIDED", amount);
+            Game.Quests.IncrementEvent(GameQuests.AvoidGeyser, amount);
         }
         LocalGeysersAvoided += amount;
     }
@@ -503,7 +503,7 @@ public class Stats
         if (!PlayingTutorial)
         {
             Data.GeysersUsed += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_GEYSERS_USED", amount);
+            Game.Quests.IncrementEvent(GameQuests.UseGeyser, amount);
         }
         LocalGeysersUsed += amount;
     }
@@ -513,7 +513,7 @@ public class Stats
         if (!PlayingTutorial)
         {
             Data.LakesCrossed += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_LAKES_CROSSED", amount);
+            Game.Quests.IncrementEvent(GameQuests.LakesCrossed, amount);
         }
         LocalLakesCrossed += amount;
     }
@@ -523,7 +523,7 @@ public class Stats
         if (!PlayingTutorial)
         {
             Data.IcebergsCrossed += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_ICEBERGS_CROSSED", amount);
+            Game.Quests.IncrementEvent(GameQuests.IcebergsCrossed, amount);
         }
         LocalIcebergsCrossed += amount;
     }
@@ -533,7 +533,7 @@ public class Stats
         if (!PlayingTutorial)
         {
             Data.RocksRidden += amount;
-            Game.Quests.IncrementEvent("PLAY_GAMES_EVENT_ID_ROCKS_RIDDEN", amount);
+            Game.Quests.IncrementEvent(GameQuests.RocksRidden, amount);
         }
         LocalRocksRidden += amount;
     }

@@ -1,0 +1,158 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Prime31;
+using Rebar;
+using Rebar.Saving;
+using Rebar.Util;
+using UnityEngine;
+using UnityEngine.Audio;
+using Xunit;
+
+// Challenges, achievements, quests, tutorials, rewards over time and sound, over the bundled
+// catalog and a new save.
+public class RewardsTests : IDisposable
+{
+	readonly SaveGame game;
+	readonly AudioMixer mixer;
+
+	static void ForgetDataFolder()
+	{
+		typeof(ApplicationUtils).GetField("path", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+	}
+
+	public RewardsTests()
+	{
+		Engine.DataPath = Path.Combine(Path.GetTempPath(), "rewards-tests-" + Guid.NewGuid().ToString("N"));
+		Engine.Reset();
+		ForgetDataFolder();
+		var groups = Enum.GetNames(typeof(SoundCategory));
+		mixer = new AudioMixer("Mixer", new[] { "Master" }.Concat(groups.Select(g => "Master/" + g)), new[] { "Normal" },
+			groups.Select(g => g + "Volume").Concat(new[] { "SFXVolume" }));
+		SoundManager.Initialize(mixer);
+		game = new ObleViaSaveManager(false).CurrentSaveGame;
+		MessageQueue.DialogRoot = new GameObject("Dialogs");
+		Engine.Frames(2);
+	}
+
+	public void Dispose()
+	{
+		ForgetDataFolder();
+		PlayGameServices.Achievements.Clear();
+		PlayGameServices.Quests.Clear();
+		SoundOverrideManager.LocationOverrides = SoundOverrideManager.SledOverrides = SoundOverrideManager.GearOverrides = null;
+	}
+
+	Currency Coins
+	{
+		get { return game.Currency.GetCurrency(CurrencyType.Premium); }
+	}
+
+	// J5: a location's challenge is met by the run's variables, pays its reward and is replaced;
+	// a skipped one raises its level and is replaced too.
+	[Fact]
+	public void ChallengeIsMetPaidAndReplacedAndSkipRaisesItsLevel()
+	{
+		const string location = "GlacierLevel";
+		var challenge = game.Challenges.GetActiveChallenges(location).Single();
+		challenge.SetActive(game.Variables.LocalContext, true);
+		var increment = typeof(Stats).GetMethod("Increment" + challenge.Challenge.Variable);
+		increment.Invoke(game.Stats, new[] { Convert.ChangeType(challenge.GoalAmount, increment.GetParameters()[0].ParameterType) });
+		Assert.True(challenge.CheckCompleted(game.Variables.LocalContext));
+		int level = game.Challenges.GetChallengeLevel(challenge.ID, location);
+		var award = game.Challenges.CompleteChallengeAndApplyAward(challenge);
+		Assert.Equal(award.GetCurrency(CurrencyType.Premium).Amount, Coins.Balance);
+		Assert.True(Coins.Balance > 0);
+		Assert.Equal(level + 1, game.Challenges.GetChallengeLevel(challenge.ID, location));
+		challenge.Completed = true;
+		game.Challenges.ReplaceChallenge(challenge);
+		var active = game.Challenges.GetActiveChallenges(location);
+		Assert.Equal(2, active.Length);
+		Assert.DoesNotContain(challenge, active);
+
+		var skipped = active[0];
+		level = game.Challenges.GetChallengeLevel(skipped.ID, location);
+		game.Challenges.SkipChallenge(skipped, true);
+		Assert.Equal(level + 1, game.Challenges.GetChallengeLevel(skipped.ID, location));
+		Assert.DoesNotContain(skipped, game.Challenges.GetActiveChallenges(location));
+	}
+
+	// J6: a run's coins unlock an achievement tier in the save and at Play Games; an accepted quest
+	// on the same coins completes and its claim pays the award.
+	[Fact]
+	public void AchievementTierUnlocksAndQuestIsClaimed()
+	{
+		PlayGameServices.Achievements.Add(new GPGAchievementMetadata { achievementId = "ach_coins_1", state = 1 });
+		PlayGameServices.Quests.Add(new GPGQuest { questId = "q1", name = "Coins", state = (int)GPGQuestState.ACCEPTED,
+			currentMilestone = new GPGQuestMilestone { questId = "q1", questMilestoneId = "m1", eventId = GameQuests.CoinsCollected,
+				targetCount = 50, rewardData = "{\"awd\":{\"prm\":40}}" } });
+		GameServices.Authenticate();
+		QuestsManager.RefreshQuests();
+		game.Achievements.BecomeCurrentGame();
+
+		game.Stats.IncrementCoinsCollected(50);
+		game.Achievements.UpdateAchievements();
+		Assert.True(game.GameData.Achievements[3]);
+		Assert.Equal(0, PlayGameServices.Achievements.Single(a => a.achievementId == "ach_coins_1").state);
+		QuestsManager.ClaimQuestReward("q1");
+		Assert.Equal(40, Coins.Balance);
+	}
+
+	// J11 and J14: the free gift tutorial starts when the gift is there and ends when the gift is
+	// claimed; each claim pays and waits longer for the next. Offer-wall currency reaches the save.
+	[Fact]
+	public void FreeGiftTutorialAndGiftWaitsGrow()
+	{
+		game.Tutorials.Step(TutorialStep.FreeGiftAvailable);
+		Engine.Frames(1);
+		Assert.Equal(Tutorial.FreeGift, game.Tutorials.ActiveTutorial);
+		game.Tutorials.Step(TutorialStep.FreeGiftOpened);
+		Assert.Equal(TutorialStep.FreeGiftOpened, game.Tutorials.LastStep);
+		var root = new GameObject("Screen").AddComponent<ScreenRoot>();
+		root.SaveGame = game;
+		root.OpenOverlay("Gift");
+		Engine.Frames(2);
+		((GiftOverlay)root.CurrentSceneOverlay).Claim();
+		Assert.Equal(100, Coins.Balance);
+		Assert.True(game.Tutorials.HasSeenTutorial(Tutorial.FreeGift));
+		Assert.Null(game.Tutorials.ActiveTutorial);
+		var first = game.Gifts.NextGiftTime - GameTime.Now;
+		Assert.False(game.Gifts.GiftAvailable);
+		game.GameData.ScheduleData.NextFreeGiftTime = DateTime.MinValue;
+		game.Gifts.ClaimGift();
+		Assert.True(game.Gifts.NextGiftTime - GameTime.Now > first);
+
+		TapjoyUnity.Tapjoy.Connect();
+		TapjoyUnity.Tapjoy.CurrencyBalance = 30;
+		TapjoyUnity.Tapjoy.GetCurrencyBalance();
+		Assert.Equal(230, Coins.Balance);
+		TapjoyUnity.Tapjoy.CurrencyBalance = 0;
+		TapjoyUnity.Tapjoy.GetCurrencyBalance();
+	}
+
+	// J16: effects play through their groups with gear over sled over location, the menu starts
+	// the music, and turning sounds off takes the effects to -80 dB.
+	[Fact]
+	public void SoundsFollowOverridesMusicAndSettings()
+	{
+		var inventory = Catalog.Instance.Inventory;
+		SoundOverrideManager.LocationOverrides = inventory.Get<Level>("ThiefRiverFallsLevel").Sounds;
+		SoundOverrideManager.SledOverrides = inventory.Get<Sled>("Yeti900Sled").Sounds;
+		SoundOverrideManager.GearOverrides = inventory.Get<Gear>("MagnetGear").Sounds;
+		var gas = SoundManager.PlaySound(SoundEffect.GameplayCollectGas);
+		Assert.Equal("Game", gas.outputAudioMixerGroup.name);
+		Assert.Equal(0.5f, gas.volume);
+		Assert.Equal(0.7f, SoundManager.PlaySound(SoundEffect.GameplaySledIdle).volume);
+		Assert.Equal(0.8f, SoundManager.PlaySound(SoundEffect.GameplayLandedSafely).volume);
+
+		MusicManager.Situation = MusicSituation.Menu;
+		var music = UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(s => s.isPlaying && s.clip.name == "MUS_Menu");
+		Assert.Equal("Music", music.outputAudioMixerGroup.name);
+		game.PreferencesData.SoundsDisabled = true;
+		SoundManager.SetSoundsEnabled(game);
+		float volume;
+		mixer.GetFloat("SFXVolume", out volume);
+		Assert.Equal(GameplayConfigurationConstants.Instance.MasterVolume - 80, volume);
+	}
+}
