@@ -32,7 +32,7 @@ public class RewardsTests : IDisposable
 			groups.Select(g => g + "Volume").Concat(new[] { "SFXVolume" }));
 		SoundManager.Initialize(mixer);
 		game = new ObleViaSaveManager(false).CurrentSaveGame;
-		MessageQueue.DialogRoot = new GameObject("Dialogs");
+		new GameObject("Dialogs").AddComponent<DialogRoot>();
 		Engine.Frames(2);
 	}
 
