@@ -146,6 +146,7 @@ public class RewardsTests : IDisposable
 		Assert.Equal(0.7f, SoundManager.PlaySound(SoundEffect.GameplaySledIdle).volume);
 		Assert.Equal(0.8f, SoundManager.PlaySound(SoundEffect.GameplayLandedSafely).volume);
 
+		typeof(MusicManager).GetField("situation", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, MusicSituation.None);
 		MusicManager.Situation = MusicSituation.Menu;
 		var music = UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(s => s.isPlaying && s.clip.name == "MUS_Menu");
 		Assert.Equal("Music", music.outputAudioMixerGroup.name);
