@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Rebar.Saving;
 using Rebar.Util;
 
@@ -25,7 +26,8 @@ public class BoostManager
         }
 
         ActiveBoost = boost;
-        foreach (ValueOverride valueOverride in boost.ValueOverrides)
+        // A boost without values has null ValueOverrides and overrides nothing.
+        foreach (ValueOverride valueOverride in boost.ValueOverrides ?? new List<ValueOverride>())
         {
             SaveGame.ValueOverrideManager.AddOverride(valueOverride);
         }
@@ -41,7 +43,7 @@ public class BoostManager
     {
         if (ActiveBoost != null)
         {
-            foreach (ValueOverride valueOverride in ActiveBoost.ValueOverrides)
+            foreach (ValueOverride valueOverride in ActiveBoost.ValueOverrides ?? new List<ValueOverride>())
             {
                 SaveGame.ValueOverrideManager.RemoveOverride(valueOverride);
             }

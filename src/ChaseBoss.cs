@@ -227,7 +227,6 @@ public class ChaseBoss : MonoBehaviour, IAcceptsGameSceneController
         {
             var offset = firstSampleNumber - sample;
             firstSampleNumber -= offset;
-            int oldFirstIndex = firstSampleIndex;
             // C# % keeps the sign of the dividend, so a negative slot is wrapped back into range.
             firstSampleIndex = (firstSampleIndex - offset) % resultCache.Length;
             if (firstSampleIndex < 0)
@@ -236,24 +235,28 @@ public class ChaseBoss : MonoBehaviour, IAcceptsGameSceneController
             }
             index = firstSampleIndex;
 
-            // At most the whole ring is cleared, however far the window jumps.
+            // The slots now at the window's start held the samples that left its far end. At most
+            // the whole ring is cleared, however far the window jumps.
             var count = Mathf.Min(offset, resultCache.Length);
             for (int i = 0; i < count; i++)
             {
-                int j = (oldFirstIndex + i) % resultCache.Length;
+                int j = (firstSampleIndex + i) % resultCache.Length;
                 resultCache[j].Valid = false;
             }
 
         }
-        else if (sample > firstSampleNumber + resultCache.Length)
+        else if (sample >= firstSampleNumber + resultCache.Length)
         {
-            int offset = sample - firstSampleNumber - resultCache.Length;
+            // The window moves so that sample is its last slot, the one before the new first.
+            int offset = sample - firstSampleNumber - resultCache.Length + 1;
             firstSampleNumber += offset;
-            index = firstSampleIndex; firstSampleIndex = (firstSampleIndex + offset) % resultCache.Length;
+            int oldFirstIndex = firstSampleIndex;
+            firstSampleIndex = (firstSampleIndex + offset) % resultCache.Length;
+            index = (firstSampleIndex + resultCache.Length - 1) % resultCache.Length;
             var count = Mathf.Min(offset, resultCache.Length);
-            for (int i = 1; i < count; i++)
+            for (int i = 0; i < count; i++)
             {
-                int j = (index + i) % resultCache.Length;
+                int j = (oldFirstIndex + i) % resultCache.Length;
                 resultCache[j].Valid = false;
             }
         }

@@ -109,6 +109,7 @@ public class ChunkDataPool {
 				}
 				continue;
 			}
+			tooManyExceptionsInARow = 0;
 			Monitor.Enter(monitor);
 			data.Add(next);
 			Monitor.PulseAll(monitor);

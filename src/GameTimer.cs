@@ -15,10 +15,11 @@ public class GameTimer {
 	public void Update() {
 		if(!paused) {
 			long currentTimestamp = TimeManager.GetElapsedRealtime();
-			// Milliseconds to whole seconds; 2500 ms adds 2.
-			SaveGame.PreferencesData.TotalPlayTime += (int) ((currentTimestamp - loadTimestamp) * 0.001);
+			// Milliseconds to whole seconds; 2500 ms adds 2 and the other 500 ms carry over.
+			int seconds = (int) ((currentTimestamp - loadTimestamp) * 0.001);
+			SaveGame.PreferencesData.TotalPlayTime += seconds;
 			
-			loadTimestamp = currentTimestamp;
+			loadTimestamp += seconds * 1000L;
 		}
 	}
 	

@@ -145,4 +145,53 @@ public class RunTests
 		GameplayConfigurationConstants.Instance.SledGasUsageWhileIdling = 0.5f;
 		Advertisement.NextResult = ShowResult.Finished;
 	}
+
+	static NodeConnection Connect(GameObject graph, NodeData source, string sourceMember, NodeData destination, string destinationMember)
+	{
+		NodeConnection connection = graph.AddComponent<NodeConnection>();
+		connection.SourceData = source;
+		connection.SourceMember = sourceMember;
+		connection.DestinationData = destination;
+		connection.DestinationMember = destinationMember;
+		return connection;
+	}
+
+	// The rule the terrain rests on: evaluating a node first evaluates the nodes feeding it and
+	// copies each source member into its destination, then evaluates the nodes it holds (a level's
+	// land pieces); UpdateNodes draws the next values, and a seeded reset repeats them.
+	[Fact]
+	public void TheNodeGraphFeedsInputsBeforeTheyAreRead()
+	{
+		Engine.Reset();
+		GameObject graph = new GameObject("Graph");
+		NodePrefab prefab = graph.AddComponent<NodePrefab>();
+		RandomNumberNodeData random = new GameObject("Random").AddComponent<RandomNumberNodeData>();
+		random.MinFloat = 1;
+		random.MaxFloat = 2;
+		AdditionNodeData sum = new GameObject("Sum").AddComponent<AdditionNodeData>();
+		sum.FloatB = 10;
+		LandNodeData land = new GameObject("Land").AddComponent<LandNodeData>();
+		LevelGeneratorNodeData level = new GameObject("Level").AddComponent<LevelGeneratorNodeData>();
+		level.LandData = new NodeData[] { land };
+		foreach (NodeData node in new NodeData[] { random, sum, land, level })
+			node.transform.SetParent(graph.transform);
+		Connect(graph, sum, "FloatResult", land, "TextureScaleX");
+		Connect(graph, random, "RandomFloat", sum, "FloatA");
+
+		NodeEvaluator evaluator = new NodeEvaluator(prefab);
+		evaluator.ResetNodes(new System.Random(3));
+		evaluator.Evaluate(level);
+		float first = land.TextureScaleX;
+		Assert.Equal(random.RandomFloat + 10, first);
+		Assert.InRange(first, 11, 12);
+
+		evaluator.UpdateNodes();
+		evaluator.Evaluate(level);
+		Assert.NotEqual(first, land.TextureScaleX);
+		Assert.Equal(random.RandomFloat + 10, land.TextureScaleX);
+
+		evaluator.ResetNodes(new System.Random(3));
+		evaluator.Evaluate(level);
+		Assert.Equal(first, land.TextureScaleX);
+	}
 }
