@@ -29,6 +29,8 @@ public class RunTests
 		Catalog.Reinitialize();
 		new ObleViaSaveManager(false).CurrentSaveGame.PreferencesData.CurrentLevel = "ThiefRiverFallsLevel";
 		Dialog.InitializeWithDialogPrefab(Resources.Load<GameObject>("Dialog"));
+		MessageQueue.GameMessages.Clear();
+		MessageQueue.SystemMessages.Clear();
 		// The engine's reset destroyed the sound players that the sound and music managers keep.
 		((System.Collections.IList)typeof(SoundManager).GetField("createdSources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		typeof(MusicManager).GetField("PlayingMusicSource", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -131,6 +133,7 @@ public class RunTests
 		Assert.Equal(GameSceneController.GameState.OutOfGas, game.State);
 
 		Assert.NotNull(Rebar.Sauron.Sauron.Instance);
+		Advertisement.Ready = true;
 		Advertisement.NextResult = ShowResult.Skipped;
 		AnswerDialog(true);
 		GameplayConfigurationConstants.Instance.SledGasUsageWhileIdling = 0;
