@@ -29,6 +29,8 @@ public class RunTests
 		Catalog.Reinitialize();
 		new ObleViaSaveManager(false).CurrentSaveGame.PreferencesData.CurrentLevel = "ThiefRiverFallsLevel";
 		Dialog.InitializeWithDialogPrefab(Resources.Load<GameObject>("Dialog"));
+		MessageQueue.GameMessages.Clear();
+		MessageQueue.SystemMessages.Clear();
 		// The engine's reset destroyed the sound players that the sound and music managers keep.
 		((System.Collections.IList)typeof(SoundManager).GetField("createdSources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		typeof(MusicManager).GetField("PlayingMusicSource", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -77,7 +79,7 @@ public class RunTests
 		Engine.Frames(2);
 		Dialog dialog = UnityEngine.Object.FindObjectsOfType<Dialog>().First(d => !d.Dismissed);
 		if (yes) dialog.Yes(); else dialog.No();
-		Engine.Frames(2);
+		Engine.Seconds(1);
 	}
 
 	// J3: the level builds its first chunks from the node graph; driving on gas brings chunks in
@@ -131,6 +133,7 @@ public class RunTests
 		Assert.Equal(GameSceneController.GameState.OutOfGas, game.State);
 
 		Assert.NotNull(Rebar.Sauron.Sauron.Instance);
+		Advertisement.Ready = true;
 		Advertisement.NextResult = ShowResult.Skipped;
 		AnswerDialog(true);
 		GameplayConfigurationConstants.Instance.SledGasUsageWhileIdling = 0;
@@ -144,5 +147,54 @@ public class RunTests
 		Assert.Equal(GameSceneController.GameState.GameOver, game.State);
 		GameplayConfigurationConstants.Instance.SledGasUsageWhileIdling = 0.5f;
 		Advertisement.NextResult = ShowResult.Finished;
+	}
+
+	static NodeConnection Connect(GameObject graph, NodeData source, string sourceMember, NodeData destination, string destinationMember)
+	{
+		NodeConnection connection = graph.AddComponent<NodeConnection>();
+		connection.SourceData = source;
+		connection.SourceMember = sourceMember;
+		connection.DestinationData = destination;
+		connection.DestinationMember = destinationMember;
+		return connection;
+	}
+
+	// The rule the terrain rests on: evaluating a node first evaluates the nodes feeding it and
+	// copies each source member into its destination, then evaluates the nodes it holds (a level's
+	// land pieces); UpdateNodes draws the next values, and a seeded reset repeats them.
+	[Fact]
+	public void TheNodeGraphFeedsInputsBeforeTheyAreRead()
+	{
+		Engine.Reset();
+		GameObject graph = new GameObject("Graph");
+		NodePrefab prefab = graph.AddComponent<NodePrefab>();
+		RandomNumberNodeData random = new GameObject("Random").AddComponent<RandomNumberNodeData>();
+		random.MinFloat = 1;
+		random.MaxFloat = 2;
+		AdditionNodeData sum = new GameObject("Sum").AddComponent<AdditionNodeData>();
+		sum.FloatB = 10;
+		LandNodeData land = new GameObject("Land").AddComponent<LandNodeData>();
+		LevelGeneratorNodeData level = new GameObject("Level").AddComponent<LevelGeneratorNodeData>();
+		level.LandData = new NodeData[] { land };
+		foreach (NodeData node in new NodeData[] { random, sum, land, level })
+			node.transform.SetParent(graph.transform);
+		Connect(graph, sum, "FloatResult", land, "TextureScaleX");
+		Connect(graph, random, "RandomFloat", sum, "FloatA");
+
+		NodeEvaluator evaluator = new NodeEvaluator(prefab);
+		evaluator.ResetNodes(new System.Random(3));
+		evaluator.Evaluate(level);
+		float first = land.TextureScaleX;
+		Assert.Equal(random.RandomFloat + 10, first);
+		Assert.InRange(first, 11, 12);
+
+		evaluator.UpdateNodes();
+		evaluator.Evaluate(level);
+		Assert.NotEqual(first, land.TextureScaleX);
+		Assert.Equal(random.RandomFloat + 10, land.TextureScaleX);
+
+		evaluator.ResetNodes(new System.Random(3));
+		evaluator.Evaluate(level);
+		Assert.Equal(first, land.TextureScaleX);
 	}
 }
