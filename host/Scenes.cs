@@ -42,6 +42,11 @@ public static class Scenes
 			Set(preloader, field, "");
 		}
 		startup.SetActive(true);
+		// Starts the studio's services (ads, analytics, social); it outlives the scene, so a reload keeps the first.
+		if (UnityEngine.Object.FindObjectOfType(FindType("Rebar.Sauron.SauronBehaviour")) == null)
+		{
+			Add(new GameObject("Sauron"), "Rebar.Sauron.SauronBehaviour");
+		}
 		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
 		Add(new GameObject("MainMenu", typeof(RectTransform)), "MainSceneController");
 		// The canvas the message queue shows its dialogs under.
