@@ -83,7 +83,8 @@ public class RunTests
 	}
 
 	// J3: the level builds its first chunks from the node graph; driving on gas brings chunks in
-	// ahead and drops them behind; a coin and a gas tank are collected; landing on the roof
+	// ahead and drops them behind; a coin and a gas tank are collected, a snowman is broken;
+	// landing on the roof
 	// crashes the sled, and the run ends in game over with the distance in the stats.
 	[Fact]
 	public void ARunDrivesCollectsAndEndsInACrash()
@@ -110,6 +111,10 @@ public class RunTests
 		Assert.Equal(before + 1, coins.Balance);
 		Physics2D.DeliverTriggerEnter(UnityEngine.Object.FindObjectOfType<GasTank>().gameObject, Chassis);
 		Assert.Equal(sled.FuelCapacity, sled.FuelRemaining);
+
+		SnowmanRootPart snowman = UnityEngine.Object.FindObjectsOfType<SnowmanRootPart>().First();
+		Physics2D.DeliverCollisionEnter(snowman.gameObject, new Collision2D(Chassis, snowman.GetComponent<Collider2D>(), Vector2.right * 10));
+		Assert.Equal(1, game.SaveGame.Stats.LocalSnowmenDestroyed);
 
 		sled.ChassisPhysics.rotation = 180;
 		Engine.Seconds(3);
