@@ -30,6 +30,7 @@ public class StoreTests : IDisposable
 		root.SaveGame = game;
 		MessageQueue.GameMessages.Clear();
 		MessageQueue.SystemMessages.Clear();
+		typeof(MessageQueue).GetField("currentMessage", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		Dialog.InitializeWithDialogPrefab(Resources.Load<GameObject>("Dialog"));
 		new GameObject("Dialogs").AddComponent<DialogRoot>();
 		Engine.Frames(2);
