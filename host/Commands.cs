@@ -4,6 +4,7 @@
 //   call Type.Method [args...]    invoke a handler on the live component of that type (what a button's wiring does);
 //                                 a Vector2 argument is written x,y
 //   button Name                   click the button on the active object with that name
+//   press Name | release Name     hold down / let go of the hold button on the object with that name
 //   trigger Target Other          the engine reports Other's collider entering Target's trigger
 //   collide Target Other          the engine reports Target colliding with Other
 //   gui Label                     click the IMGUI control with that label (the design console)
@@ -49,6 +50,14 @@ public class Commands
 				var button = Find(rest).GetComponent<Button>();
 				button.onClick.Invoke();
 				Engine.Frames(2);
+				break;
+			case "press":
+				Find(rest).SendMessage("OnPointerDown", new UnityEngine.EventSystems.PointerEventData(null));
+				Engine.Frames(1);
+				break;
+			case "release":
+				Find(rest).SendMessage("OnPointerUp", new UnityEngine.EventSystems.PointerEventData(null));
+				Engine.Frames(1);
 				break;
 			case "trigger":
 				Physics2D.DeliverTriggerEnter(Find(words[1]), Find(words[2]).GetComponent<Collider2D>());
