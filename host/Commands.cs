@@ -44,7 +44,8 @@ public class Commands
 				break;
 			case "call":
 				Call(words[1], words.Skip(2).ToArray());
-				Engine.Frames(2);
+				// Half a second, so that what the call starts (a dialog closing, a scene loading) is done.
+				Engine.Frames(30);
 				break;
 			case "button":
 				var button = Find(rest).GetComponent<Button>();
@@ -135,7 +136,8 @@ public class Commands
 		object instance = null;
 		if (!method.IsStatic)
 		{
-			instance = UnityEngine.Object.FindObjectOfType(type) ?? throw new ArgumentException("no live " + type.Name);
+			// The newest live one: the dialog on top, the overlay opened last.
+			instance = UnityEngine.Object.FindObjectsOfType(type).LastOrDefault() ?? throw new ArgumentException("no live " + type.Name);
 		}
 		var parameters = method.GetParameters();
 		var values = parameters.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
