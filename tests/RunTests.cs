@@ -117,7 +117,11 @@ public class RunTests
 		Assert.Equal(1, game.SaveGame.Stats.LocalSnowmenDestroyed);
 
 		sled.ChassisPhysics.rotation = 180;
-		Engine.Seconds(3);
+		// The roof meets the ground wherever the random hills put it: give it up to ten seconds.
+		for (int i = 0; i < 20 && game.State != GameSceneController.GameState.GameOver; i++)
+		{
+			Engine.Seconds(0.5f);
+		}
 		Assert.Equal(GameSceneController.GameState.GameOver, game.State);
 		Assert.True(game.SaveGame.Stats.Data.DistanceX > 300);
 		Assert.Equal(game.StatsDisplay.FarthestX, (int)game.SaveGame.Stats.CurrentLocationStats.FarthestX);

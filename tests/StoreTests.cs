@@ -23,6 +23,7 @@ public class StoreTests : IDisposable
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N"));
 		Engine.Reset();
 		ForgetDataFolder();
+		Catalog.Reinitialize();
 		var groups = new[] { "Master", "Master/Music", "Master/UI", "Master/Game", "Master/Environment", "Master/Rider", "Master/Weather", "Master/SledSurface", "Master/Engine" };
 		SoundManager.Initialize(new UnityEngine.Audio.AudioMixer("Mixer", groups, new[] { "Normal" }, new string[0]));
 		game = new ObleViaSaveManager(false).CurrentSaveGame;
@@ -87,6 +88,10 @@ public class StoreTests : IDisposable
 	static Dialog Answer(string expected, bool yes = true)
 	{
 		Engine.Seconds(1);
+		for (int i = 0; i < 120 && UnityEngine.Object.FindObjectOfType<Dialog>() == null; i++)
+		{
+			Engine.Frame();
+		}
 		var dialog = UnityEngine.Object.FindObjectOfType<Dialog>();
 		Assert.Contains(expected, dialog.Message);
 		if (yes) dialog.Yes(); else dialog.No();
