@@ -31,6 +31,12 @@ public static class View
 		{
 			text.Append("texts: ").AppendLine(string.Join(", ", labels));
 		}
+		var sounds = UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying && a.clip != null)
+			.Select(a => a.clip.name + (a.outputAudioMixerGroup != null ? "@" + a.outputAudioMixerGroup.name : "")).ToList();
+		if (sounds.Count > 0)
+		{
+			text.Append("playing: ").AppendLine(string.Join(", ", sounds));
+		}
 		var controls = GUI.Recorded.Select(r => r.ToString()).ToList();
 		if (controls.Count > 0)
 		{
