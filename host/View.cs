@@ -42,6 +42,7 @@ public static class View
 		{
 			text.Append("gui: ").AppendLine(string.Join(", ", controls));
 		}
+		text.Append("notes: ").Append(DeviceNotifications.NotificationService.Scheduled.Count).Append(" | ads: ").Append(UnityEngine.Advertisements.Advertisement.Shown.Count).Append(" | event: ").AppendLine(UnityEngine.Analytics.Analytics.CustomEvents.LastOrDefault().Key);
 		text.Append("coins: ").Append(Coins());
 		return text.ToString();
 	}
