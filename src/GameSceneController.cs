@@ -180,6 +180,16 @@ public class GameSceneController : SceneController
 			startedEventOverDialog = true;
 			OpenOverlay("EndTrial", null);
 		}
+		else if(!SaveGame.Tutorials.HasSeenTutorial(Tutorial.SignIn))
+		{
+			// Offered once after the tutorial location; either answer counts as seen.
+			startedEventOverDialog = true;
+			FacebookSigninDialogManager.DisplayFacebookDialog(SaveGame, MessageQueue.GameMessages, () =>
+			{
+				SaveGame.Tutorials.SetHasSeenTutorial(Tutorial.SignIn);
+				UserFunnel.TutorialFinished(IdentityProviderFacebook.Instance.Authenticated);
+			});
+		}
 
 		if(IAP.IsUnconsumedPurchasesInitialized)
 		{

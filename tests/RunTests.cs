@@ -15,19 +15,22 @@ using Xunit;
 public class RunTests
 {
 	GameSceneController game;
+	SaveGame save;
 	SnowmobileController sled;
 
 	/// <summary>
 	/// A new save in a new data folder, and the play scene as the host builds it: camera, sled
 	/// with its hold buttons, stats, challenge variables and the scene controller.
 	/// </summary>
-	void StartGameScene()
+	void StartGameScene(bool signInOffered = true)
 	{
 		Engine.DataPath = Path.Combine(Path.GetTempPath(), "run-tests-" + Guid.NewGuid().ToString("N"));
 		Engine.Reset();
 		typeof(ApplicationUtils).GetField("path", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		Catalog.Reinitialize();
-		new ObleViaSaveManager(false).CurrentSaveGame.PreferencesData.CurrentLevel = "ThiefRiverFallsLevel";
+		save = new ObleViaSaveManager(false).CurrentSaveGame;
+		save.PreferencesData.CurrentLevel = "ThiefRiverFallsLevel";
+		save.Tutorials.SetHasSeenTutorial(Tutorial.SignIn, signInOffered);
 		Dialog.InitializeWithDialogPrefab(Resources.Load<GameObject>("Dialog"));
 		MessageQueue.GameMessages.Clear();
 		MessageQueue.SystemMessages.Clear();
@@ -80,6 +83,20 @@ public class RunTests
 		Dialog dialog = UnityEngine.Object.FindObjectsOfType<Dialog>().First(d => !d.Dismissed);
 		if (yes) dialog.Yes(); else dialog.No();
 		Engine.Seconds(1);
+	}
+
+	// The first run after the tutorial offers sign-in once; declining it counts as offered, so
+	// the gear trial can come.
+	[Fact]
+	public void SignInIsOfferedOnceThenTheTrialCanCome()
+	{
+		UserFunnel.Initialize();
+		StartGameScene(false);
+		Assert.False(save.Trial.Ready());
+		AnswerDialog(false);
+		Assert.True(save.Tutorials.HasSeenTutorial(Tutorial.SignIn));
+		save.GameData.Stats.GamesPlayedCount = 2;
+		Assert.True(save.Trial.Ready());
 	}
 
 	// J3: the level builds its first chunks from the node graph; driving on gas brings chunks in
