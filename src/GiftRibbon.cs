@@ -1,4 +1,5 @@
 using System;
+using Rebar.Util;
 
 public class GiftRibbon : CountdownRibbon 
 {
@@ -8,6 +9,16 @@ public class GiftRibbon : CountdownRibbon
         { 
             return Controller.SaveGame.Gifts.NextGiftTime;
         } 
+    }
+
+    protected override void Refresh()
+    {
+        base.Refresh();
+        // A gift ready to open starts the free gift tutorial.
+        if (GameTime.Now > CountdownTarget)
+        {
+            Controller.SaveGame.Tutorials.Step(TutorialStep.FreeGiftAvailable);
+        }
     }
 
     public void ClickButton()

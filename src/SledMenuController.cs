@@ -29,6 +29,11 @@ public class SledMenuController : SceneOverlay
 		}
 	}
 	
+	protected override void DidAppear()
+	{
+		SaveGame.Tutorials.Step(TutorialStep.SledShopDisplayed);
+	}
+	
 	protected override void OverlayWillAppear(SceneOverlay overlay)
 	{
 		// Only the upgrade and skin overlays zoom the sled, but any overlay that closes unzooms

@@ -104,6 +104,8 @@ public class SledScrollController : GameMenuScrollController
 				ScrollToItem(index);
 				PreloadItemsAtAndAroundIndex(index);
 				QueueLoadOfSledAtIndex(index);
+				// Before the notifications clear below, which the sleds tip still needs.
+				this.ScreenRoot.SaveGame.Tutorials.Step(TutorialStep.SledShopSledDisplayed);
 			}
 			else
 			{
