@@ -7,6 +7,11 @@ public class LevelSelectMenuController : SceneOverlay
 {
     public Button BackButton;
 
+    protected override void DidAppear()
+    {
+        SaveGame.Tutorials.Step(TutorialStep.NextLevelLevelsDisplayed);
+    }
+
     public override void NavigateBack()
     {
         base.NavigateBack();
