@@ -160,6 +160,12 @@ public class ServicesTests
 	{
 		Engine.Reset();
 		UseNewDataFolder("funnel");
+		// The funnel keeps what it sent (and whether it is complete) for the process; this test
+		// starts a new player's funnel in its new data folder.
+		foreach (var field in new[] { "Complete", "SentEvents" })
+		{
+			typeof(UserFunnelLogger).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, field == "Complete" ? (object)false : null);
+		}
 		AnalyticsManager.Initialize();
 		var names = new[] { "Funnel Loading", "Funnel Tutorial", "Funnel Menu" };
 		UserFunnelLogger.SetUserFunnelOrder(new UserFunnelLogger.UserFunnelOrder { names[0], names[1], names[2] });
