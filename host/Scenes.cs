@@ -82,6 +82,9 @@ public static class Scenes
 		Set(statsController, "DistanceText", distance.GetComponent<Text>());
 		var challenges = Inactive(new GameObject("Challenges"));
 		var variables = Add(challenges, "ChallengeVariableController");
+		var challengeController = Add(challenges, "ChallengeController");
+		// Records each run for replays.
+		Add(new GameObject("Recording"), "RecordingController");
 		var game = Inactive(new GameObject("Game", typeof(RectTransform)));
 		var states = game.AddComponent<Animator>();
 		foreach (var state in new[] { "Play", "Done", "Pause", "NoCoins", "TutorialLocation", "RepeatTutorial" })
@@ -97,6 +100,7 @@ public static class Scenes
 		Set(controller, "SnowmobileController", sledController);
 		Set(controller, "StatsDisplay", statsController);
 		Set(controller, "ChallengeVariableController", variables);
+		Set(controller, "ChallengeController", challengeController);
 		Set(controller, "GameStateAnimators", new List<Animator> { states });
 		Set(controller, "FollowsRider", Activator.CreateInstance(controller.GetType().GetField("FollowsRider").FieldType));
 		Set(sledController, "GameController", controller);
