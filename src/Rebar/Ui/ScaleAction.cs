@@ -3,32 +3,33 @@ using UnityEngine;
 namespace Rebar.Ui
 {
     /// <summary>
-    /// Scales a transform through the given points. With one point it scales from the scale the
-    /// transform has when the action starts.
+    /// Moves a value through the given points. With one point it starts from the value the target
+    /// has when the action starts.
     /// </summary>
-    public class ScaleAction : DurationAction
+    public abstract class PathAction : DurationAction
     {
-        private readonly Transform target;
         private readonly Vector3[] points;
         private Vector3[] path;
 
-        public ScaleAction(Transform target, float duration, params Vector3[] points) : base(duration)
+        protected PathAction(float duration, Vector3[] points) : base(duration)
         {
-            this.target = target;
             this.points = points;
         }
 
+        protected abstract bool HasTarget { get; }
+        protected abstract Vector3 Value { get; set; }
+
         protected override void Apply(float progress)
         {
-            if (!target)
+            if (!HasTarget)
             {
                 return;
             }
             if (path == null)
             {
-                path = points.Length == 1 ? new[] { target.localScale, points[0] } : points;
+                path = points.Length == 1 ? new[] { Value, points[0] } : points;
             }
-            target.localScale = PathPoint.Along(path, progress);
+            Value = PathPoint.Along(path, progress);
         }
 
         public override void Rewind()
@@ -39,46 +40,43 @@ namespace Rebar.Ui
     }
 
     /// <summary>
-    /// Moves a RectTransform's anchored position through the given points. With one point it moves
-    /// from where the transform is when the action starts.
+    /// Scales a transform through the given points.
     /// </summary>
-    public class Move2DAction : DurationAction
+    public class ScaleAction : PathAction
     {
-        private readonly RectTransform target;
-        private readonly Vector2[] points;
-        private Vector3[] path;
+        private readonly Transform target;
 
-        public Move2DAction(RectTransform target, float duration, params Vector2[] points) : base(duration)
+        public ScaleAction(Transform target, float duration, params Vector3[] points) : base(duration, points)
         {
             this.target = target;
-            this.points = points;
         }
 
-        protected override void Apply(float progress)
+        protected override bool HasTarget { get { return target; } }
+        protected override Vector3 Value
         {
-            if (!target)
-            {
-                return;
-            }
-            if (path == null)
-            {
-                path = new Vector3[points.Length == 1 ? 2 : points.Length];
-                for (int i = 0; i < points.Length; i++)
-                {
-                    path[path.Length - points.Length + i] = points[i];
-                }
-                if (points.Length == 1)
-                {
-                    path[0] = target.anchoredPosition;
-                }
-            }
-            target.anchoredPosition = PathPoint.Along(path, progress);
+            get { return target.localScale; }
+            set { target.localScale = value; }
+        }
+    }
+
+    /// <summary>
+    /// Moves a RectTransform's anchored position through the given points.
+    /// </summary>
+    public class Move2DAction : PathAction
+    {
+        private readonly RectTransform target;
+
+        public Move2DAction(RectTransform target, float duration, params Vector2[] points)
+            : base(duration, System.Array.ConvertAll(points, p => (Vector3)p))
+        {
+            this.target = target;
         }
 
-        public override void Rewind()
+        protected override bool HasTarget { get { return target; } }
+        protected override Vector3 Value
         {
-            base.Rewind();
-            path = null;
+            get { return target.anchoredPosition; }
+            set { target.anchoredPosition = value; }
         }
     }
 
