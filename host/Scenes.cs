@@ -16,12 +16,32 @@ public static class Scenes
 
 	public static void Register()
 	{
+		started = false;
 		Engine.RegisterScene("MainScene", BuildMainScene);
 		Engine.RegisterScene("GameScene", BuildGameScene);
 		Engine.RegisterScene("ConflictScene", BuildConflictScene);
 	}
 
+	static bool started;
+
 	static void BuildMainScene()
+	{
+		if (!started)
+		{
+			started = true;
+			BuildStartup();
+		}
+		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+		Add(new GameObject("MainMenu", typeof(RectTransform)), "MainSceneController");
+		// The canvas the message queue shows its dialogs under.
+		Add(new GameObject("Dialogs", typeof(RectTransform)), "DialogRoot");
+	}
+
+	/// <summary>
+	/// The start-up steps run once, when the first scene loads; a later load of MainScene (after a
+	/// save is replaced, or back from a run) goes without them.
+	/// </summary>
+	static void BuildStartup()
 	{
 		// The start-up components run their initialization in Awake, in this order, once their
 		// fields are wired, as a loaded scene's objects do.
@@ -42,15 +62,8 @@ public static class Scenes
 			Set(preloader, field, "");
 		}
 		startup.SetActive(true);
-		// Starts the studio's services (ads, analytics, social); it outlives the scene, so a reload keeps the first.
-		if (UnityEngine.Object.FindObjectOfType(FindType("Rebar.Sauron.SauronBehaviour")) == null)
-		{
-			Add(new GameObject("Sauron"), "Rebar.Sauron.SauronBehaviour");
-		}
-		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
-		Add(new GameObject("MainMenu", typeof(RectTransform)), "MainSceneController");
-		// The canvas the message queue shows its dialogs under.
-		Add(new GameObject("Dialogs", typeof(RectTransform)), "DialogRoot");
+		// Starts the studio's services (ads, analytics, social); it outlives the scene.
+		Add(new GameObject("Sauron"), "Rebar.Sauron.SauronBehaviour");
 	}
 
 	static void BuildGameScene()
