@@ -96,8 +96,6 @@ public static class Scenes
 		var challenges = Inactive(new GameObject("Challenges"));
 		var variables = Add(challenges, "ChallengeVariableController");
 		var challengeController = Add(challenges, "ChallengeController");
-		// Records each run for replays.
-		Add(new GameObject("Recording"), "RecordingController");
 		var game = Inactive(new GameObject("Game", typeof(RectTransform)));
 		var states = game.AddComponent<Animator>();
 		foreach (var state in new[] { "Play", "Done", "Pause", "NoCoins", "TutorialLocation", "RepeatTutorial" })
@@ -110,6 +108,12 @@ public static class Scenes
 		var gui = new GameObject("GUI", typeof(RectTransform), typeof(Canvas)).GetComponent<Canvas>();
 		gui.worldCamera = camera.GetComponent<Camera>();
 		Set(controller, "GUICanvas", gui);
+		// Records each run for replays; the game-over screen's replay button plays the last one.
+		var recorder = Add(new GameObject("Recording"), "RecordingController");
+		var replay = new GameObject("ReplayButton", typeof(RectTransform), typeof(Button));
+		replay.transform.SetParent(gui.transform, false);
+		Set(recorder, "ReplayButton", replay.GetComponent<Button>());
+		replay.GetComponent<Button>().onClick.AddListener(() => recorder.SendMessage("ShowReplay"));
 		Set(controller, "SnowmobileController", sledController);
 		Set(controller, "StatsDisplay", statsController);
 		Set(controller, "ChallengeVariableController", variables);

@@ -23,7 +23,9 @@ public static class View
 		}
 		foreach (var dialog in Live("Dialog"))
 		{
-			text.Append("dialog: ").AppendLine(Member(dialog, "Message") as string);
+			// A dialog whose prefab carries no message is named by its prefab.
+			var message = Member(dialog, "Message") as string;
+			text.Append("dialog: ").AppendLine(string.IsNullOrEmpty(message) ? dialog.gameObject.name : message);
 		}
 		var labels = UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text))
 			.Select(t => t.gameObject.name + "=\"" + t.text + "\"").Take(30).ToList();
@@ -42,7 +44,15 @@ public static class View
 		{
 			text.Append("gui: ").AppendLine(string.Join(", ", controls));
 		}
-		text.Append("notes: ").Append(DeviceNotifications.NotificationService.Scheduled.Count).Append(" | ads: ").Append(UnityEngine.Advertisements.Advertisement.Shown.Count).Append(" | event: ").AppendLine(UnityEngine.Analytics.Analytics.CustomEvents.LastOrDefault().Key);
+		var lastEvent = UnityEngine.Analytics.Analytics.CustomEvents.LastOrDefault();
+		text.Append("notes: ").Append(DeviceNotifications.NotificationService.Scheduled.Count).Append(" | ads: ").Append(UnityEngine.Advertisements.Advertisement.Shown.Count).Append(" | event: ").Append(lastEvent.Key);
+		if (lastEvent.Value != null && lastEvent.Value.Count > 0)
+		{
+			text.Append(" {").Append(string.Join(", ", lastEvent.Value.Select(p => p.Key + "=" + p.Value))).Append("}");
+		}
+		// The signed-in Facebook user, and the runs recorded (+ while one records) and replays played.
+		text.Append(" | facebook: ").Append(Facebook.Unity.FB.IsLoggedIn ? Facebook.Unity.FB.LocalUserName : "-");
+		text.Append(" | recordings: ").Append(Everyplay.Recordings.Count(r => r.Finished)).Append(Everyplay.IsRecording() ? "+" : "").Append(", replays: ").AppendLine(Everyplay.PlaybackCount.ToString());
 		text.Append("coins: ").Append(Coins());
 		return text.ToString();
 	}

@@ -517,10 +517,13 @@ public class GameSceneController : SceneController
 		// Re-enabled because a declined refill left the controller disabled.
 		enabled = true;
 		State = GameState.GameOver;
+		// The run's distance is its score; it is a high score when it beats the location's record
+		// before the stats take it in.
+		var userInfo = new Dictionary<string, object> { { ScoreKey, StatsDisplay.FarthestX }, { IsHighScoreKey, StatsDisplay.FarthestX > SaveGame.Stats.CurrentLocationStats.FarthestX } };
 		StatsDisplay.UpdateStats(true);
 		SaveGame.Achievements.UpdateAchievements();
 
-		NotificationCenter.DefaultCenter.PostNotification(GameOverNotification, this);
+		NotificationCenter.DefaultCenter.PostNotification(GameOverNotification, this, userInfo);
 
 		SetAnimatorBools("Done", true);
 

@@ -133,6 +133,8 @@ public class RunTests
 		Physics2D.DeliverCollisionEnter(snowman.gameObject, new Collision2D(Chassis, snowman.GetComponent<Collider2D>(), Vector2.right * 10));
 		Assert.Equal(1, game.SaveGame.Stats.LocalSnowmenDestroyed);
 
+		var over = new List<Notification>();
+		NotificationCenter.DefaultCenter.AddObserver(over.Add, GameSceneController.GameOverNotification);
 		sled.ChassisPhysics.rotation = 180;
 		// The roof meets the ground wherever the random hills put it: give it up to ten seconds.
 		for (int i = 0; i < 20 && game.State != GameSceneController.GameState.GameOver; i++)
@@ -142,6 +144,9 @@ public class RunTests
 		Assert.Equal(GameSceneController.GameState.GameOver, game.State);
 		Assert.True(game.SaveGame.Stats.Data.DistanceX > 300);
 		Assert.Equal(game.StatsDisplay.FarthestX, (int)game.SaveGame.Stats.CurrentLocationStats.FarthestX);
+		// Game over hands the run's score on (to the recording's metadata): a first run is a high score.
+		Assert.Equal(game.StatsDisplay.FarthestX, over.Single().UserInfo[GameSceneController.ScoreKey]);
+		Assert.Equal(true, over.Single().UserInfo[GameSceneController.IsHighScoreKey]);
 	}
 
 	// J4: the first empty tank offers a refill; a video that is not watched to the end offers it
