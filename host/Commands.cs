@@ -2,7 +2,8 @@
 //   frames N | seconds S          run N frames / S seconds of game time
 //   wait S                        run frames for S seconds of real time, 60 a second (e.g. while a download runs)
 //   call Type.Method [args...]    invoke a handler on the live component of that type (what a button's wiring does);
-//                                 a Vector2 argument is written x,y
+//                                 a Vector2 argument is written x,y; a component argument (the item a list
+//                                 row's toggle hands on) is its index among the live ones of its type
 //   button Name                   click the button on the active object with that name
 //   press Name | release Name     hold down / let go of the hold button on the object with that name
 //   trigger Target Other          the engine reports Other's collider entering Target's trigger
@@ -157,6 +158,10 @@ public class Commands
 		if (type.IsEnum)
 		{
 			return Enum.Parse(type, text);
+		}
+		if (typeof(Component).IsAssignableFrom(type))
+		{
+			return UnityEngine.Object.FindObjectsOfType(type)[int.Parse(text)];
 		}
 		if (type == typeof(Vector2))
 		{

@@ -16,6 +16,11 @@ public static class View
 		text.Append("scene: ").Append(SceneManager.GetActiveScene().name);
 		text.Append(" | frame ").Append(Time.frameCount).AppendLine();
 		text.Append("objects: ").AppendLine(string.Join(", ", Engine.RootObjects().Where(go => go.activeInHierarchy).Select(go => go.name)));
+		var levels = Live("ObleViaLevel").Select(c => c.gameObject.name).ToList();
+		if (levels.Count > 0)
+		{
+			text.Append("level: ").AppendLine(string.Join(", ", levels));
+		}
 		var overlays = Live("SceneOverlay").Select(c => c.gameObject.name).ToList();
 		if (overlays.Count > 0)
 		{
