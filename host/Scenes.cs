@@ -117,6 +117,9 @@ public static class Scenes
 		Set(controller, "GameStateAnimators", new List<Animator> { states });
 		Set(controller, "FollowsRider", Activator.CreateInstance(controller.GetType().GetField("FollowsRider").FieldType));
 		Set(sledController, "GameController", controller);
+		// The run's engine and rider sounds follow the scene's sled.
+		Set(Add(sled, "EngineSoundController"), "Controller", controller);
+		Set(Add(sled, "RiderSoundController"), "GameSceneController", controller);
 		Set(statsController, "Controller", controller);
 		Set(variables, "Controller", controller);
 		foreach (var root in new[] { camera, sled, stats, challenges, game })

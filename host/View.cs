@@ -1,6 +1,7 @@
 // The host example's answer after each input: what the scene shows.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -32,7 +33,7 @@ public static class View
 			text.Append("texts: ").AppendLine(string.Join(", ", labels));
 		}
 		var sounds = UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying && a.clip != null)
-			.Select(a => a.clip.name + (a.outputAudioMixerGroup != null ? "@" + a.outputAudioMixerGroup.name : "")).ToList();
+			.Select(a => a.clip.name + (a.outputAudioMixerGroup != null ? "@" + a.outputAudioMixerGroup.name : "") + (a.volume != 1 ? " (" + a.volume.ToString("0.##", CultureInfo.InvariantCulture) + ")" : "")).ToList();
 		if (sounds.Count > 0)
 		{
 			text.Append("playing: ").AppendLine(string.Join(", ", sounds));
@@ -42,7 +43,7 @@ public static class View
 		{
 			text.Append("gui: ").AppendLine(string.Join(", ", controls));
 		}
-		text.Append("notes: ").Append(DeviceNotifications.NotificationService.Scheduled.Count).Append(" | ads: ").Append(UnityEngine.Advertisements.Advertisement.Shown.Count).Append(" | event: ").AppendLine(UnityEngine.Analytics.Analytics.CustomEvents.LastOrDefault().Key);
+		text.Append("notes: ").Append(DeviceNotifications.NotificationService.Scheduled.Count).Append(" | ads: ").Append(UnityEngine.Advertisements.Advertisement.Shown.Count).Append(" | event: ").Append(UnityEngine.Analytics.Analytics.CustomEvents.LastOrDefault().Key).Append(" | SFXVolume: ").AppendLine(SFXVolume());
 		text.Append("coins: ").Append(Coins());
 		return text.ToString();
 	}
@@ -51,6 +52,16 @@ public static class View
 	{
 		var type = Scenes.FindType(typeName);
 		return type == null ? Enumerable.Empty<Component>() : UnityEngine.Object.FindObjectsOfType(type).Cast<Component>();
+	}
+
+	/// <summary>
+	/// The mixer's effects level in dB, as SoundManager last set it.
+	/// </summary>
+	static string SFXVolume()
+	{
+		var mixer = Scenes.FindType("SoundManager")?.GetField("Mixer", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null) as UnityEngine.Audio.AudioMixer;
+		float volume;
+		return mixer != null && mixer.GetFloat("SFXVolume", out volume) ? volume.ToString(CultureInfo.InvariantCulture) : "-";
 	}
 
 	/// <summary>
