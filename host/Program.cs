@@ -53,6 +53,12 @@ public static class Program
 		HostMap.Map("config.example", Servers["config"].Address);
 		HostMap.Map("s3.amazonaws.com", Servers["config"].Address);
 		HostMap.Map(Rebar.Sauron.Sauron.HostName, Servers["studio"].Address);
+		// The local player's friends on the Play Games stand-in, with their best distances at Thief River Falls.
+		Prime31.PlayGameServices.Leaderboards["leaderboard_thief_river_falls"] = new List<Prime31.GPGScore>
+		{
+			new Prime31.GPGScore { leaderboardId = "leaderboard_thief_river_falls", playerId = "friend-1", displayName = "Ana", value = 120, isSocial = true },
+			new Prime31.GPGScore { leaderboardId = "leaderboard_thief_river_falls", playerId = "friend-2", displayName = "Ben", value = 260, isSocial = true },
+		};
 		Engine.DataPath = data;
 		Scenes.Register();
 		Engine.LoadScene(Scenes.First);

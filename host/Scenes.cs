@@ -126,7 +126,10 @@ public static class Scenes
 		Set(Add(sled, "RiderSoundController"), "GameSceneController", controller);
 		Set(statsController, "Controller", controller);
 		Set(variables, "Controller", controller);
-		foreach (var root in new[] { camera, sled, stats, challenges, game })
+		// Signs at the personal record and friends' scores, placed as chunks render.
+		var markers = Inactive(new GameObject("RecordMarkers"));
+		Set(Add(markers, "RecordMarkerManager"), "Marker", Resources.Load<GameObject>("RecordMarker").GetComponent(FindType("RecordMarker")));
+		foreach (var root in new[] { camera, sled, stats, challenges, game, markers })
 		{
 			root.SetActive(true);
 		}

@@ -11,6 +11,8 @@ using UnityEngine.UI;
 
 public static class View
 {
+	static int eventsShown;
+
 	public static string Describe()
 	{
 		var text = new StringBuilder();
@@ -34,7 +36,7 @@ public static class View
 			text.Append("dialog: ").AppendLine(string.IsNullOrEmpty(message) ? dialog.gameObject.name : message);
 		}
 		var labels = UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text))
-			.Select(t => t.gameObject.name + "=\"" + t.text + "\"").Take(30).ToList();
+			.Select(t => t.gameObject.name + "=\"" + t.text.Replace("\n", "\\n") + "\"").Take(30).ToList();
 		if (labels.Count > 0)
 		{
 			text.Append("texts: ").AppendLine(string.Join(", ", labels));
@@ -50,13 +52,19 @@ public static class View
 		{
 			text.Append("gui: ").AppendLine(string.Join(", ", controls));
 		}
-		var lastEvent = UnityEngine.Analytics.Analytics.CustomEvents.LastOrDefault();
-		text.Append("notes: ").Append(DeviceNotifications.NotificationService.Scheduled.Count).Append(" | ads: ").Append(UnityEngine.Advertisements.Advertisement.Shown.Count).Append(" | event: ").Append(lastEvent.Key);
-		if (lastEvent.Value != null && lastEvent.Value.Count > 0)
-		{
-			text.Append(" {").Append(string.Join(", ", lastEvent.Value.Select(p => p.Key + "=" + p.Value))).Append("}");
-		}
+		text.Append("notes: ").Append(DeviceNotifications.NotificationService.Scheduled.Count).Append(" | ads: ").Append(UnityEngine.Advertisements.Advertisement.Shown.Count);
 		text.Append(" | SFXVolume: ").AppendLine(SFXVolume());
+		// The analytics events sent since the last answer, with their parameters.
+		List<KeyValuePair<string, IDictionary<string, object>>> events;
+		lock (UnityEngine.Analytics.Analytics.CustomEvents)
+		{
+			events = UnityEngine.Analytics.Analytics.CustomEvents.Skip(eventsShown).ToList();
+			eventsShown += events.Count;
+		}
+		if (events.Count > 0)
+		{
+			text.Append("events: ").AppendLine(string.Join("; ", events.Select(e => e.Key + (e.Value != null && e.Value.Count > 0 ? " {" + string.Join(", ", e.Value.Select(p => p.Key + "=" + p.Value)) + "}" : ""))));
+		}
 		// The signed-in Facebook user, and the runs recorded (+ while one records) and replays played.
 		text.Append("facebook: ").Append(Facebook.Unity.FB.IsLoggedIn ? Facebook.Unity.FB.LocalUserName : "-");
 		text.Append(" | recordings: ").Append(Everyplay.Recordings.Count(r => r.Finished)).Append(Everyplay.IsRecording() ? "+" : "").Append(", replays: ").AppendLine(Everyplay.PlaybackCount.ToString());
