@@ -119,10 +119,39 @@ public static class Scenes
 		Set(sledController, "GameController", controller);
 		Set(statsController, "Controller", controller);
 		Set(variables, "Controller", controller);
+		// The menu's ribbons: the free gift and the rewarded video, each a button, its countdown and
+		// what shows when it is ready.
+		var menu = Inactive(new GameObject("Menu", typeof(RectTransform)));
+		foreach (var name in new[] { "GiftRibbon", "AdRibbon" })
+		{
+			var ribbon = new GameObject(name, typeof(RectTransform), typeof(Button));
+			ribbon.transform.SetParent(menu.transform, false);
+			var component = Add(ribbon, name);
+			Set(component, "Controller", controller);
+			Set(component, "DisableInteractionOnDisabled", new Selectable[] { ribbon.GetComponent<Button>() });
+			Set(component, "DesaturateOnDisabled", new SaturationBrightnessContrast[0]);
+			Set(component, "Countdown", Label(ribbon, "Countdown", "{0}"));
+			Set(component, "NoCountdownObjects", new[] { Label(ribbon, "Ready", name == "GiftRibbon" ? "Free gift!" : "Watch a video").gameObject });
+			if (name == "AdRibbon")
+			{
+				Set(component, "AlternateMessage", Label(ribbon, "AlternateMessage", ""));
+			}
+		}
 		foreach (var root in new[] { camera, sled, stats, challenges, game })
 		{
 			root.SetActive(true);
 		}
+		// The Game animator's TutorialLocation state keeps the menu hidden; the save says the same.
+		var save = ObleViaSaveManager.Instance.CurrentSaveGame;
+		menu.SetActive(!Catalog.Instance.Inventory.Get<Level>(save.PreferencesData.CurrentLevel).IsTutorial);
+	}
+
+	static Text Label(GameObject parent, string name, string text)
+	{
+		var label = new GameObject(name, typeof(RectTransform), typeof(Text));
+		label.transform.SetParent(parent.transform, false);
+		label.GetComponent<Text>().text = text;
+		return label.GetComponent<Text>();
 	}
 
 	static GameObject Inactive(GameObject go)

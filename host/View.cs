@@ -42,6 +42,11 @@ public static class View
 		{
 			text.Append("gui: ").AppendLine(string.Join(", ", controls));
 		}
+		string tutorials = Tutorials();
+		if (tutorials.Length > 0)
+		{
+			text.Append("tutorials: ").AppendLine(tutorials);
+		}
 		text.Append("notes: ").Append(DeviceNotifications.NotificationService.Scheduled.Count).Append(" | ads: ").Append(UnityEngine.Advertisements.Advertisement.Shown.Count).Append(" | event: ").AppendLine(UnityEngine.Analytics.Analytics.CustomEvents.LastOrDefault().Key);
 		text.Append("coins: ").Append(Coins());
 		return text.ToString();
@@ -71,6 +76,26 @@ public static class View
 		{
 			return "-";
 		}
+	}
+
+	/// <summary>
+	/// The tutorial running now and those the save remembers as seen.
+	/// </summary>
+	static string Tutorials()
+	{
+		var save = ObleViaSaveManager.Instance?.CurrentSaveGame;
+		if (save == null)
+		{
+			return "";
+		}
+		var seen = Enum.GetValues<Tutorial>().Where(save.Tutorials.HasSeenTutorial).ToList();
+		var active = save.Tutorials.ActiveTutorial;
+		if (active == null && seen.Count == 0)
+		{
+			return "";
+		}
+		return (active == null ? "" : "running " + active + (save.Tutorials.LastStep != null ? " at " + save.Tutorials.LastStep : "") + "; ")
+			+ "seen " + (seen.Count == 0 ? "none" : string.Join(", ", seen));
 	}
 
 	static object Member(object target, string name)

@@ -14,10 +14,11 @@ public class GiftRibbon : CountdownRibbon
     protected override void Refresh()
     {
         base.Refresh();
-        // A gift ready to open starts the free gift tutorial.
+        // A gift ready to open starts the free gift tutorial, from the next frame: the scene's
+        // dialog root, which the tutorial is shown under, is set in its Start.
         if (GameTime.Now > CountdownTarget)
         {
-            Controller.SaveGame.Tutorials.Step(TutorialStep.FreeGiftAvailable);
+            ThreadingUtil.Instance.RunLater(() => Controller.SaveGame.Tutorials.Step(TutorialStep.FreeGiftAvailable));
         }
     }
 
