@@ -115,6 +115,16 @@ public class StoreTests : IDisposable
 		Assert.Equal(200, Coins.Balance);
 		Assert.Equal(1, game.Inventory["M6000SESled2017Skin"]);
 		Assert.Equal("M6000SESled", game.PreferencesData.CurrentSled);
+
+		// An owned skin is chosen from the sled's skin list.
+		game.PreferencesData.CurrentSled = "Lynx2000Sled";
+		Catalog.Instance.Store.Get("Lynx2000SledFlameSkin").Purchase(game, "skins");
+		var menu = Open<SledMenuController>("SledMenu");
+		menu.OpenSkinsMenu();
+		Engine.Frames(2);
+		var flames = Array.Find(UnityEngine.Object.FindObjectsOfType<SledSkinDisplayer>(), d => d.Item.ID == "Lynx2000SledFlameSkin");
+		((SledSkinController)menu.CurrentSceneOverlay).SkinSelected(flames);
+		Assert.Equal("Lynx2000SledFlameSkin", game.Prefs.SelectedSkinForSled("Lynx2000Sled"));
 	}
 
 	// J9: the list holds the owned levels and the one for sale; buying spends the coins.
