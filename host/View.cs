@@ -52,6 +52,11 @@ public static class View
 		{
 			text.Append("gui: ").AppendLine(string.Join(", ", controls));
 		}
+		string tutorials = Tutorials();
+		if (tutorials.Length > 0)
+		{
+			text.Append("tutorials: ").AppendLine(tutorials);
+		}
 		text.Append("notes: ").Append(DeviceNotifications.NotificationService.Scheduled.Count).Append(" | ads: ").Append(UnityEngine.Advertisements.Advertisement.Shown.Count);
 		text.Append(" | SFXVolume: ").AppendLine(SFXVolume());
 		// The analytics events sent since the last answer, with their parameters.
@@ -106,6 +111,26 @@ public static class View
 		{
 			return "-";
 		}
+	}
+
+	/// <summary>
+	/// The tutorial running now and those the save remembers as seen.
+	/// </summary>
+	static string Tutorials()
+	{
+		var save = ObleViaSaveManager.Instance?.CurrentSaveGame;
+		if (save == null)
+		{
+			return "";
+		}
+		var seen = Enum.GetValues<Tutorial>().Where(save.Tutorials.HasSeenTutorial).ToList();
+		var active = save.Tutorials.ActiveTutorial;
+		if (active == null && seen.Count == 0)
+		{
+			return "";
+		}
+		return (active == null ? "" : "running " + active + (save.Tutorials.LastStep != null ? " at " + save.Tutorials.LastStep : "") + "; ")
+			+ "seen " + (seen.Count == 0 ? "none" : string.Join(", ", seen));
 	}
 
 	static object Member(object target, string name)
