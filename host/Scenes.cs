@@ -110,6 +110,37 @@ public static class Scenes
 		var gui = new GameObject("GUI", typeof(RectTransform), typeof(Canvas)).GetComponent<Canvas>();
 		gui.worldCamera = camera.GetComponent<Camera>();
 		Set(controller, "GUICanvas", gui);
+		// Alerts (a met challenge) open under the interface's submenu root.
+		var submenus = new GameObject("Submenus", typeof(RectTransform));
+		submenus.transform.SetParent(gui.transform, false);
+		var ui = Add(gui.gameObject, "UIController");
+		Set(ui, "SubmenuRoot", submenus.transform);
+		Set(controller, "InterfaceController", ui);
+		// The location's challenge slots with their skip buttons, and the award animator that the
+		// game-over animation's event calls.
+		var displays = Array.CreateInstance(FindType("ChallengeDisplay"), ChallengeSlots);
+		for (int i = 0; i < ChallengeSlots; i++)
+		{
+			var slot = new GameObject("Challenge" + i, typeof(RectTransform));
+			slot.transform.SetParent(gui.transform, false);
+			var background = new GameObject("Background", typeof(RectTransform), typeof(Image));
+			background.transform.SetParent(slot.transform, false);
+			var description = new GameObject("Description", typeof(Text));
+			description.transform.SetParent(background.transform, false);
+			var icon = new GameObject("Icon", typeof(Image));
+			icon.transform.SetParent(background.transform, false);
+			var skip = new GameObject("Skip" + i, typeof(Button));
+			skip.transform.SetParent(background.transform, false);
+			var display = Add(slot, "ChallengeDisplay");
+			Set(display, "ChallengeIndex", i);
+			Set(display, "Background", background.GetComponent<Image>());
+			Set(display, "Description", description.GetComponent<Text>());
+			Set(display, "Icon", Add(icon, "IconDisplayer"));
+			Set(display, "SkipButton", skip.GetComponent<Button>());
+			skip.GetComponent<Button>().onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), display, "SkipChallenge"));
+			displays.SetValue(display, i);
+		}
+		Set(Add(gui.gameObject, "ChallengeAwardAnimator"), "ChallengeDisplayers", displays);
 		Set(controller, "SnowmobileController", sledController);
 		Set(controller, "StatsDisplay", statsController);
 		Set(controller, "ChallengeVariableController", variables);
@@ -124,6 +155,11 @@ public static class Scenes
 			root.SetActive(true);
 		}
 	}
+
+	/// <summary>
+	/// ChallengeData.MaxActiveChallengeCount: the most challenges a location holds at once.
+	/// </summary>
+	const int ChallengeSlots = 3;
 
 	static GameObject Inactive(GameObject go)
 	{

@@ -54,6 +54,9 @@ public class StatsController : MonoBehaviour
 		}
 		if(DistanceText != null)
 			DistanceText.text = FarthestX.ToString();
+		// The save's stats follow the sled, so challenges and quests on distance progress during
+		// the run.
+		UpdateStats(false);
 	}
 
 	/// <summary>
