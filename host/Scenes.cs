@@ -96,8 +96,6 @@ public static class Scenes
 		var challenges = Inactive(new GameObject("Challenges"));
 		var variables = Add(challenges, "ChallengeVariableController");
 		var challengeController = Add(challenges, "ChallengeController");
-		// Records each run for replays.
-		Add(new GameObject("Recording"), "RecordingController");
 		var game = Inactive(new GameObject("Game", typeof(RectTransform)));
 		var states = game.AddComponent<Animator>();
 		foreach (var state in new[] { "Play", "Done", "Pause", "NoCoins", "TutorialLocation", "RepeatTutorial" })
@@ -137,10 +135,16 @@ public static class Scenes
 			Set(display, "Description", description.GetComponent<Text>());
 			Set(display, "Icon", Add(icon, "IconDisplayer"));
 			Set(display, "SkipButton", skip.GetComponent<Button>());
-			skip.GetComponent<Button>().onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), display, "SkipChallenge"));
+			skip.GetComponent<Button>().onClick.AddListener(() => display.SendMessage("SkipChallenge"));
 			displays.SetValue(display, i);
 		}
 		Set(Add(gui.gameObject, "ChallengeAwardAnimator"), "ChallengeDisplayers", displays);
+		// Records each run for replays; the game-over screen's replay button plays the last one.
+		var recorder = Add(new GameObject("Recording"), "RecordingController");
+		var replay = new GameObject("ReplayButton", typeof(RectTransform), typeof(Button));
+		replay.transform.SetParent(gui.transform, false);
+		Set(recorder, "ReplayButton", replay.GetComponent<Button>());
+		replay.GetComponent<Button>().onClick.AddListener(() => recorder.SendMessage("ShowReplay"));
 		Set(controller, "SnowmobileController", sledController);
 		Set(controller, "StatsDisplay", statsController);
 		Set(controller, "ChallengeVariableController", variables);
@@ -148,6 +152,9 @@ public static class Scenes
 		Set(controller, "GameStateAnimators", new List<Animator> { states });
 		Set(controller, "FollowsRider", Activator.CreateInstance(controller.GetType().GetField("FollowsRider").FieldType));
 		Set(sledController, "GameController", controller);
+		// The run's engine and rider sounds follow the scene's sled.
+		Set(Add(sled, "EngineSoundController"), "Controller", controller);
+		Set(Add(sled, "RiderSoundController"), "GameSceneController", controller);
 		Set(statsController, "Controller", controller);
 		Set(variables, "Controller", controller);
 		foreach (var root in new[] { camera, sled, stats, challenges, game })
