@@ -108,6 +108,37 @@ public static class Scenes
 		var gui = new GameObject("GUI", typeof(RectTransform), typeof(Canvas)).GetComponent<Canvas>();
 		gui.worldCamera = camera.GetComponent<Camera>();
 		Set(controller, "GUICanvas", gui);
+		// Alerts (a met challenge) open under the interface's submenu root.
+		var submenus = new GameObject("Submenus", typeof(RectTransform));
+		submenus.transform.SetParent(gui.transform, false);
+		var ui = Add(gui.gameObject, "UIController");
+		Set(ui, "SubmenuRoot", submenus.transform);
+		Set(controller, "InterfaceController", ui);
+		// The location's challenge slots with their skip buttons, and the award animator that the
+		// game-over animation's event calls.
+		var displays = Array.CreateInstance(FindType("ChallengeDisplay"), ChallengeSlots);
+		for (int i = 0; i < ChallengeSlots; i++)
+		{
+			var slot = new GameObject("Challenge" + i, typeof(RectTransform));
+			slot.transform.SetParent(gui.transform, false);
+			var background = new GameObject("Background", typeof(RectTransform), typeof(Image));
+			background.transform.SetParent(slot.transform, false);
+			var description = new GameObject("Description", typeof(Text));
+			description.transform.SetParent(background.transform, false);
+			var icon = new GameObject("Icon", typeof(Image));
+			icon.transform.SetParent(background.transform, false);
+			var skip = new GameObject("Skip" + i, typeof(Button));
+			skip.transform.SetParent(background.transform, false);
+			var display = Add(slot, "ChallengeDisplay");
+			Set(display, "ChallengeIndex", i);
+			Set(display, "Background", background.GetComponent<Image>());
+			Set(display, "Description", description.GetComponent<Text>());
+			Set(display, "Icon", Add(icon, "IconDisplayer"));
+			Set(display, "SkipButton", skip.GetComponent<Button>());
+			skip.GetComponent<Button>().onClick.AddListener(() => display.SendMessage("SkipChallenge"));
+			displays.SetValue(display, i);
+		}
+		Set(Add(gui.gameObject, "ChallengeAwardAnimator"), "ChallengeDisplayers", displays);
 		// Records each run for replays; the game-over screen's replay button plays the last one.
 		var recorder = Add(new GameObject("Recording"), "RecordingController");
 		var replay = new GameObject("ReplayButton", typeof(RectTransform), typeof(Button));
@@ -126,11 +157,45 @@ public static class Scenes
 		Set(Add(sled, "RiderSoundController"), "GameSceneController", controller);
 		Set(statsController, "Controller", controller);
 		Set(variables, "Controller", controller);
+		// The menu's ribbons: the free gift and the rewarded video, each a button, its countdown and
+		// what shows when it is ready.
+		var menu = Inactive(new GameObject("Menu", typeof(RectTransform)));
+		foreach (var name in new[] { "GiftRibbon", "AdRibbon" })
+		{
+			var ribbon = new GameObject(name, typeof(RectTransform), typeof(Button));
+			ribbon.transform.SetParent(menu.transform, false);
+			var component = Add(ribbon, name);
+			Set(component, "Controller", controller);
+			Set(component, "DisableInteractionOnDisabled", new Selectable[] { ribbon.GetComponent<Button>() });
+			Set(component, "DesaturateOnDisabled", new SaturationBrightnessContrast[0]);
+			Set(component, "Countdown", Label(ribbon, "Countdown", "{0}"));
+			Set(component, "NoCountdownObjects", new[] { Label(ribbon, "Ready", name == "GiftRibbon" ? "Free gift!" : "Watch a video").gameObject });
+			if (name == "AdRibbon")
+			{
+				Set(component, "AlternateMessage", Label(ribbon, "AlternateMessage", ""));
+			}
+		}
 		foreach (var root in new[] { camera, sled, stats, challenges, game })
 		{
 			root.SetActive(true);
 		}
+		// The Game animator's TutorialLocation state keeps the menu hidden; the save says the same.
+		var save = ObleViaSaveManager.Instance.CurrentSaveGame;
+		menu.SetActive(!Catalog.Instance.Inventory.Get<Level>(save.PreferencesData.CurrentLevel).IsTutorial);
 	}
+
+	static Text Label(GameObject parent, string name, string text)
+	{
+		var label = new GameObject(name, typeof(RectTransform), typeof(Text));
+		label.transform.SetParent(parent.transform, false);
+		label.GetComponent<Text>().text = text;
+		return label.GetComponent<Text>();
+	}
+
+	/// <summary>
+	/// ChallengeData.MaxActiveChallengeCount: the most challenges a location holds at once.
+	/// </summary>
+	const int ChallengeSlots = 3;
 
 	static GameObject Inactive(GameObject go)
 	{

@@ -50,6 +50,11 @@ public static class View
 		{
 			text.Append("gui: ").AppendLine(string.Join(", ", controls));
 		}
+		string tutorials = Tutorials();
+		if (tutorials.Length > 0)
+		{
+			text.Append("tutorials: ").AppendLine(tutorials);
+		}
 		var lastEvent = UnityEngine.Analytics.Analytics.CustomEvents.LastOrDefault();
 		text.Append("notes: ").Append(DeviceNotifications.NotificationService.Scheduled.Count).Append(" | ads: ").Append(UnityEngine.Advertisements.Advertisement.Shown.Count).Append(" | event: ").Append(lastEvent.Key);
 		if (lastEvent.Value != null && lastEvent.Value.Count > 0)
@@ -98,6 +103,26 @@ public static class View
 		{
 			return "-";
 		}
+	}
+
+	/// <summary>
+	/// The tutorial running now and those the save remembers as seen.
+	/// </summary>
+	static string Tutorials()
+	{
+		var save = ObleViaSaveManager.Instance?.CurrentSaveGame;
+		if (save == null)
+		{
+			return "";
+		}
+		var seen = Enum.GetValues<Tutorial>().Where(save.Tutorials.HasSeenTutorial).ToList();
+		var active = save.Tutorials.ActiveTutorial;
+		if (active == null && seen.Count == 0)
+		{
+			return "";
+		}
+		return (active == null ? "" : "running " + active + (save.Tutorials.LastStep != null ? " at " + save.Tutorials.LastStep : "") + "; ")
+			+ "seen " + (seen.Count == 0 ? "none" : string.Join(", ", seen));
 	}
 
 	static object Member(object target, string name)
