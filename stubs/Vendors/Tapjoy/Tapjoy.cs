@@ -1,7 +1,8 @@
 // Stand-in for the Tapjoy Unity SDK (TapjoyUnity.Tapjoy and TJPlacement). Connecting succeeds at once;
 // a placement's content request succeeds and its content is ready at once; showing content shows it and
 // the player closes it straight away (no offer is completed, so no video-complete event). The currency
-// balance is kept in memory and answered on request.
+// balance is kept in memory and answered on request; it starts at what the offer-wall server would hold
+// for the player (env TAPJOY_BALANCE, else 0).
 using System;
 using System.Collections.Generic;
 
@@ -16,7 +17,7 @@ namespace TapjoyUnity
 		public static event OnGetCurrencyBalanceResponseHandler OnGetCurrencyBalanceResponse;
 
 		public static string CurrencyName = "currency";
-		public static int CurrencyBalance;
+		public static int CurrencyBalance = int.TryParse(Environment.GetEnvironmentVariable("TAPJOY_BALANCE"), out int balance) ? balance : 0;
 
 		public static bool IsConnected { get; private set; }
 
