@@ -87,7 +87,7 @@ public class ServicesTests
 		packs.Unload();
 	}
 
-	// J18: Facebook sign-in, profile picture and sign-out.
+	// J18: Facebook sign-in, profile picture, and sign-out with the save's reset.
 	[Fact]
 	public void FacebookSignsInFetchesPicturesAndSignsOut()
 	{
@@ -112,7 +112,12 @@ public class ServicesTests
 		Assert.NotNull(friend.texture);
 		Assert.NotSame(picture, friend);
 
-		facebook.Logout(null);
+		// The sign-out and account-switch flows sign out through the save manager that linked the account.
+		UseNewDataFolder("facebook");
+		var manager = new ObleViaSaveManager(false);
+		manager.LinkAccount(facebook, null);
+		Assert.Equal(FB.LocalUserId, manager.CurrentSaveGame.Identity.ID);
+		manager.SignOutAndResetGame();
 		Assert.Equal(IdentityProvider.State.NotAuthenticated, facebook.AuthenticationState);
 		FacebookProfilePicture.GetPicture(p => picture = p);
 		Assert.Null(picture);

@@ -54,6 +54,7 @@ namespace Rebar.Saving
 		private bool incompatibleDataInBacking;
 		private readonly Dictionary<string, PendingConflict> pendingConflicts = new Dictionary<string, PendingConflict>();
 		private readonly List<Action<SyncResult>> syncListeners = new List<Action<SyncResult>>();
+		private readonly List<IdentityProvider> linkedProviders = new List<IdentityProvider>();
 
 		/// <summary>
 		/// With useCloudSave, saves are synchronized through the backing when asked. Only the local
@@ -457,14 +458,25 @@ namespace Rebar.Saving
 			identity.IdentityName = provider.IdentityName;
 			identity.Provider = provider.ProviderKey;
 			Backing.AddIdentityProvider(provider);
+			if (!linkedProviders.Contains(provider))
+			{
+				linkedProviders.Add(provider);
+			}
 			SaveData(true, true, false, syncListener);
 		}
 
 		/// <summary>
-		/// Forgets the saved data and starts a new game in its place.
+		/// Signs out of the accounts linked to the save, forgets the saved data and starts a new game
+		/// in its place.
 		/// </summary>
 		public void SignOutAndResetGame()
 		{
+			foreach (IdentityProvider provider in linkedProviders)
+			{
+				Backing.RemoveIdentityProvider(provider);
+				provider.Logout(null);
+			}
+			linkedProviders.Clear();
 			if (CurrentSaveGame != null)
 			{
 				CurrentSaveGame.ResignCurrentGameBase();
