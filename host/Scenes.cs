@@ -179,9 +179,10 @@ public static class Scenes
 		{
 			root.SetActive(true);
 		}
-		// The Game animator's TutorialLocation state keeps the menu hidden; the save says the same.
-		var save = ObleViaSaveManager.Instance.CurrentSaveGame;
-		menu.SetActive(!Catalog.Instance.Inventory.Get<Level>(save.PreferencesData.CurrentLevel).IsTutorial);
+		// The Game animator shows the menu from its first update, after Start, in every state but these.
+		var shows = game.AddComponent<AnimatorShows>();
+		shows.Target = menu;
+		shows.HiddenIn = new[] { "TutorialLocation", "Play", "Done" };
 	}
 
 	static Text Label(GameObject parent, string name, string text)
@@ -240,6 +241,26 @@ public static class Scenes
 		if (component != null)
 		{
 			component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(component, value);
+		}
+	}
+}
+
+/// <summary>
+/// Stands in for an animator's clips that show an object: each update it is active unless one of the
+/// named bools is set.
+/// </summary>
+public class AnimatorShows : MonoBehaviour
+{
+	public GameObject Target;
+	public string[] HiddenIn;
+
+	void Update()
+	{
+		var animator = GetComponent<Animator>();
+		bool active = !HiddenIn.Any(animator.GetBool);
+		if (Target.activeSelf != active)
+		{
+			Target.SetActive(active);
 		}
 	}
 }

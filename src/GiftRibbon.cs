@@ -14,11 +14,10 @@ public class GiftRibbon : CountdownRibbon
     protected override void Refresh()
     {
         base.Refresh();
-        // A gift ready to open starts the free gift tutorial, from the next frame: the scene's
-        // dialog root, which the tutorial is shown under, is set in its Start.
+        // A gift ready to open starts the free gift tutorial.
         if (GameTime.Now > CountdownTarget)
         {
-            ThreadingUtil.Instance.RunLater(() => Controller.SaveGame.Tutorials.Step(TutorialStep.FreeGiftAvailable));
+            Controller.SaveGame.Tutorials.Step(TutorialStep.FreeGiftAvailable);
         }
     }
 
