@@ -175,7 +175,10 @@ public static class Scenes
 				Set(component, "AlternateMessage", Label(ribbon, "AlternateMessage", ""));
 			}
 		}
-		foreach (var root in new[] { camera, sled, stats, challenges, game })
+		// Signs at the personal record and friends' scores, placed as chunks render.
+		var markers = Inactive(new GameObject("RecordMarkers"));
+		Set(Add(markers, "RecordMarkerManager"), "Marker", Resources.Load<GameObject>("RecordMarker").GetComponent(FindType("RecordMarker")));
+		foreach (var root in new[] { camera, sled, stats, challenges, game, markers })
 		{
 			root.SetActive(true);
 		}
