@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Prime31;
 using Stubs.Servers;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -53,6 +54,15 @@ public static class Program
 		HostMap.Map("config.example", Servers["config"].Address);
 		HostMap.Map("s3.amazonaws.com", Servers["config"].Address);
 		HostMap.Map(Rebar.Sauron.Sauron.HostName, Servers["studio"].Address);
+		// The game's side of Play Games, as its console would define it: the achievements the catalog
+		// names, and one quest for the quests menu.
+		foreach (var id in new[] { "ach_distance_1", "ach_distance_2", "ach_distance_3", "ach_coins_1", "ach_coins_2" })
+		{
+			PlayGameServices.Achievements.Add(new GPGAchievementMetadata { achievementId = id, state = 1 });
+		}
+		PlayGameServices.Quests.Add(new GPGQuest { questId = "quest_distance", name = "Go the distance", questDescription = "Travel 100 m for 40 cat cash.",
+			state = (int)GPGQuestState.OPEN, currentMilestone = new GPGQuestMilestone { questId = "quest_distance", questMilestoneId = "quest_distance_1",
+				eventId = GameQuests.DistanceX, targetCount = 100, rewardData = "{\"awd\":{\"prm\":40}}", state = (int)GPGQuestMilestoneState.NOT_STARTED } });
 		Engine.DataPath = data;
 		Scenes.Register();
 		Engine.LoadScene(Scenes.First);

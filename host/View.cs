@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using Prime31;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -65,6 +66,10 @@ public static class View
 		// The signed-in Facebook user, and the runs recorded (+ while one records) and replays played.
 		text.Append("facebook: ").Append(Facebook.Unity.FB.IsLoggedIn ? Facebook.Unity.FB.LocalUserName : "-");
 		text.Append(" | recordings: ").Append(Everyplay.Recordings.Count(r => r.Finished)).Append(Everyplay.IsRecording() ? "+" : "").Append(", replays: ").AppendLine(Everyplay.PlaybackCount.ToString());
+		// Achievement tiers unlocked in the save and at Play Games; each Play Games quest's state and count.
+		text.Append("achievements: ").Append(ObleViaSaveManager.Instance?.CurrentSaveGame?.GameData.Achievements.AchievedCount ?? 0)
+			.Append(" in the save, at Play Games: ").Append(string.Join(" ", PlayGameServices.Achievements.Where(a => a.state == 0).Select(a => a.achievementId)))
+			.Append(" | quests: ").AppendLine(string.Join(", ", PlayGameServices.Quests.Select(q => q.questId + " " + (GPGQuestState)q.state + " " + q.currentMilestone.currentCount + "/" + q.currentMilestone.targetCount)));
 		text.Append("coins: ").Append(Coins());
 		return text.ToString();
 	}

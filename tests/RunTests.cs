@@ -117,6 +117,8 @@ public class RunTests
 		Engine.Seconds(30);
 		Vector2 position = sled.ChassisPhysics.position;
 		Assert.True(position.x > 300, "the sled drove to " + position);
+		// The run's stats follow the sled as it drives (challenges and quests on distance read them).
+		Assert.True(game.SaveGame.Stats.LocalDistanceX > 300);
 		Assert.NotEmpty(destroyed);
 		Assert.True(UnityEngine.Object.FindObjectsOfType<ChunkGameObject>().Max(c => c.transform.position.x) > position.x);
 		Assert.True(sled.FuelRemaining < sled.FuelCapacity);
