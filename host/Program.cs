@@ -63,6 +63,12 @@ public static class Program
 		PlayGameServices.Quests.Add(new GPGQuest { questId = "quest_distance", name = "Go the distance", questDescription = "Travel 100 m for 40 cat cash.",
 			state = (int)GPGQuestState.OPEN, currentMilestone = new GPGQuestMilestone { questId = "quest_distance", questMilestoneId = "quest_distance_1",
 				eventId = GameQuests.DistanceX, targetCount = 100, rewardData = "{\"awd\":{\"prm\":40}}", state = (int)GPGQuestMilestoneState.NOT_STARTED } });
+		// The local player's friends on the Play Games stand-in, with their best distances at Thief River Falls.
+		Prime31.PlayGameServices.Leaderboards["leaderboard_thief_river_falls"] = new List<Prime31.GPGScore>
+		{
+			new Prime31.GPGScore { leaderboardId = "leaderboard_thief_river_falls", playerId = "friend-1", displayName = "Ana", value = 120, isSocial = true },
+			new Prime31.GPGScore { leaderboardId = "leaderboard_thief_river_falls", playerId = "friend-2", displayName = "Ben", value = 260, isSocial = true },
+		};
 		Engine.DataPath = data;
 		Scenes.Register();
 		Engine.LoadScene(Scenes.First);
