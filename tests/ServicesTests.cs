@@ -159,19 +159,26 @@ public class ServicesTests
 		Assert.Empty(NotificationService.Scheduled);
 	}
 
-	// J20: funnel steps, with the skipped ones sent first, reach Unity Analytics and Facebook.
-	[Fact]
-	public void FunnelStepsReachAnalyticsWithTheirParameters()
+	/// <summary>
+	/// The funnel keeps what it sent (and whether it is complete) for the process; this starts a new
+	/// player's funnel in a new data folder.
+	/// </summary>
+	static void StartNewFunnel(string name)
 	{
 		Engine.Reset();
-		UseNewDataFolder("funnel");
-		// The funnel keeps what it sent (and whether it is complete) for the process; this test
-		// starts a new player's funnel in its new data folder.
+		UseNewDataFolder(name);
 		foreach (var field in new[] { "Complete", "SentEvents" })
 		{
 			typeof(UserFunnelLogger).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, field == "Complete" ? (object)false : null);
 		}
 		AnalyticsManager.Initialize();
+	}
+
+	// J20: funnel steps, with the skipped ones sent first, reach Unity Analytics and Facebook.
+	[Fact]
+	public void FunnelStepsReachAnalyticsWithTheirParameters()
+	{
+		StartNewFunnel("funnel");
 		var names = new[] { "Funnel Loading", "Funnel Tutorial", "Funnel Menu" };
 		UserFunnelLogger.SetUserFunnelOrder(new UserFunnelLogger.UserFunnelOrder { names[0], names[1], names[2] });
 
@@ -184,6 +191,20 @@ public class ServicesTests
 		Assert.False(sent[2].Value.ContainsKey("automatic"));
 		Assert.Equal(names, FB.LoggedAppEvents.Where(e => names.Contains(e.Name)).Select(e => e.Name));
 		Assert.Equal("--complete", File.ReadAllText(Path.Combine(ApplicationUtils.PersistentDataPath, "sentFunnel.txt")));
+	}
+
+	// J20: a save loaded in place of the current one that has seen the sign-in prompt leaves the funnel.
+	[Fact]
+	public void AReloadedSaveThatSawSignInLeavesTheFunnel()
+	{
+		StartNewFunnel("funnel-exit");
+		UserFunnel.Initialize();
+		var manager = new ObleViaSaveManager(false);
+		manager.CurrentSaveGame.Tutorials.SetHasSeenTutorial(Tutorial.SignIn);
+		manager.SaveData(false, true);
+
+		manager.LoadRecoveryData(manager.Backing.GetData(), true);
+		Assert.Equal("New User Flow Exited", UnityEngine.Analytics.Analytics.CustomEvents.Last().Key);
 	}
 
 	// J22: a run is recorded from game start to game over, with its score.

@@ -43,6 +43,8 @@ namespace Rebar.Saving
 			RestoreLoginError
 		}
 
+		public const string DataDidReloadNotification = "SaveManagerDataDidReload";
+
 		private class PendingConflict
 		{
 			public TMainData Local;
@@ -126,6 +128,16 @@ namespace Rebar.Saving
 		/// </summary>
 		protected virtual void DataDidReload()
 		{
+		}
+
+		/// <summary>
+		/// Lets the game reload from the replaced (or kept) save, then tells observers through
+		/// DataDidReloadNotification.
+		/// </summary>
+		private void ReloadData()
+		{
+			DataDidReload();
+			NotificationCenter.DefaultCenter.PostNotification(DataDidReloadNotification, this);
 		}
 
 		/// <summary>
@@ -382,7 +394,7 @@ namespace Rebar.Saving
 			CurrentSaveGame = game;
 			game.BecomeCurrentGameBase();
 			SaveData(false, true);
-			DataDidReload();
+			ReloadData();
 			DidLoadGame();
 		}
 
@@ -405,7 +417,7 @@ namespace Rebar.Saving
 					pendingConflicts.Remove(resolutionKey);
 					CurrentSaveGame.Merge(CreateSaveGameFromData(conflict.Remote));
 					SaveData(false, true);
-					DataDidReload();
+					ReloadData();
 					break;
 				case ConflictResolutionType.Remote:
 					pendingConflicts.Remove(resolutionKey);
@@ -418,7 +430,7 @@ namespace Rebar.Saving
 					ReplaceCurrentGame(CreateSaveGameFromData(Decode(resolution.NewData)));
 					break;
 				default:
-					DataDidReload();
+					ReloadData();
 					break;
 			}
 		}
@@ -486,7 +498,7 @@ namespace Rebar.Saving
 			CurrentSaveGame = CreateNewSaveGame();
 			CurrentSaveGame.BecomeCurrentGameBase();
 			SaveData(false, true);
-			DataDidReload();
+			ReloadData();
 		}
 
 		private void OnSyncSucceeded(object sender, SyncSucceededEventArgs args)
