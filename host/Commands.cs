@@ -12,6 +12,7 @@
 //   pause | resume                the app goes to the background / comes back
 //   url URL                       the device opens the app with a deep link
 //   server NAME stop|start        take a replacement server (config, studio) down or up again
+//   video skip|finish             the player closes the videos that follow before their end / watches them to the end
 //   show | quit
 using System;
 using System.Globalization;
@@ -103,6 +104,9 @@ public class Commands
 				{
 					Program.Servers[words[1]].Start();
 				}
+				break;
+			case "video":
+				UnityEngine.Advertisements.Advertisement.NextResult = words[1] == "skip" ? UnityEngine.Advertisements.ShowResult.Skipped : UnityEngine.Advertisements.ShowResult.Finished;
 				break;
 			case "show":
 				break;
