@@ -112,13 +112,16 @@ public class ServicesTests
 		Assert.NotNull(friend.texture);
 		Assert.NotSame(picture, friend);
 
-		// The sign-out and account-switch flows sign out through the save manager that linked the account.
+		// The sign-out and account-switch flows sign out through the save manager that linked the account;
+		// the old game's messages go with the old game.
 		UseNewDataFolder("facebook");
 		var manager = new ObleViaSaveManager(false);
 		manager.LinkAccount(facebook, null);
 		Assert.Equal(FB.LocalUserId, manager.CurrentSaveGame.Identity.ID);
+		MessageQueue.GameMessages.QueueMessage(new DialogMessage("From the old game"));
 		manager.SignOutAndResetGame();
 		Assert.Equal(IdentityProvider.State.NotAuthenticated, facebook.AuthenticationState);
+		Assert.False(MessageQueue.GameMessages.HasQueuedMessages);
 		FacebookProfilePicture.GetPicture(p => picture = p);
 		Assert.Null(picture);
 	}

@@ -43,6 +43,10 @@ namespace Rebar.Saving
 			RestoreLoginError
 		}
 
+		/// <summary>
+		/// Posted before the current save is replaced by another, and after the game has reloaded.
+		/// </summary>
+		public const string DataWillReloadNotification = "SaveManagerDataWillReload";
 		public const string DataDidReloadNotification = "SaveManagerDataDidReload";
 
 		private class PendingConflict
@@ -387,6 +391,7 @@ namespace Rebar.Saving
 
 		private void ReplaceCurrentGame(TSaveGame game)
 		{
+			NotificationCenter.DefaultCenter.PostNotification(DataWillReloadNotification, this);
 			if (CurrentSaveGame != null)
 			{
 				CurrentSaveGame.ResignCurrentGameBase();
@@ -483,6 +488,7 @@ namespace Rebar.Saving
 		/// </summary>
 		public void SignOutAndResetGame()
 		{
+			NotificationCenter.DefaultCenter.PostNotification(DataWillReloadNotification, this);
 			foreach (IdentityProvider provider in linkedProviders)
 			{
 				Backing.RemoveIdentityProvider(provider);
