@@ -17,7 +17,7 @@ public static class UserFunnel
 		Tutorial.FreeGift,
 		Tutorial.SledShopUpgrades,
 		Tutorial.GoToNextLevel,
-		Tutorial.SledShopSledsTip
+		Tutorial.SledShopSleds
 	};
 	private static List<TutorialStep> LoggedTutorialSteps = new List<TutorialStep>()
 	{

@@ -196,12 +196,18 @@ public class ServicesTests
 		Assert.Equal("--complete", File.ReadAllText(Path.Combine(ApplicationUtils.PersistentDataPath, "sentFunnel.txt")));
 	}
 
-	// J20: a save loaded in place of the current one that has seen the sign-in prompt leaves the funnel.
+	// J20: a listed tutorial's end is its funnel step; a save loaded in place of the current one that
+	// has seen the sign-in prompt leaves the funnel.
 	[Fact]
-	public void AReloadedSaveThatSawSignInLeavesTheFunnel()
+	public void TutorialsReachTheFunnelAndAReloadedSaveThatSawSignInLeavesIt()
 	{
 		StartNewFunnel("funnel-exit");
 		UserFunnel.Initialize();
+		NotificationCenter.DefaultCenter.PostNotification("TutorialEnded", null, new Dictionary<string, object> { { "tutorial", Tutorial.SledShopSleds } });
+		var step = UnityEngine.Analytics.Analytics.CustomEvents.Last().Value;
+		Assert.Equal("SledShopSleds", step["message"]);
+		Assert.False(step.ContainsKey("automatic"));
+
 		var manager = new ObleViaSaveManager(false);
 		manager.CurrentSaveGame.Tutorials.SetHasSeenTutorial(Tutorial.SignIn);
 		manager.SaveData(false, true);
