@@ -73,7 +73,10 @@ public static class View
 		}
 		// The signed-in Facebook user, and the runs recorded (+ while one records) and replays played.
 		text.Append("facebook: ").Append(Facebook.Unity.FB.IsLoggedIn ? Facebook.Unity.FB.LocalUserName : "-");
-		text.Append(" | recordings: ").Append(Everyplay.Recordings.Count(r => r.Finished)).Append(Everyplay.IsRecording() ? "+" : "").Append(", replays: ").AppendLine(Everyplay.PlaybackCount.ToString());
+		var recorded = Everyplay.Recordings.LastOrDefault(r => r.Finished);
+		text.Append(" | recordings: ").Append(Everyplay.Recordings.Count(r => r.Finished)).Append(Everyplay.IsRecording() ? "+" : "");
+		text.Append(recorded != null && recorded.Metadata.Count > 0 ? " {" + string.Join(", ", recorded.Metadata.Select(p => p.Key + "=" + p.Value)) + "}" : "");
+		text.Append(", replays: ").AppendLine(Everyplay.PlaybackCount.ToString());
 		// Achievement tiers unlocked in the save and at Play Games; each Play Games quest's state and count.
 		text.Append("achievements: ").Append(ObleViaSaveManager.Instance?.CurrentSaveGame?.GameData.Achievements.AchievedCount ?? 0)
 			.Append(" in the save, at Play Games: ").Append(string.Join(" ", PlayGameServices.Achievements.Where(a => a.state == 0).Select(a => a.achievementId)))
