@@ -100,14 +100,19 @@ public class RunTests
 	}
 
 	// J3: the level builds its first chunks from the node graph; driving on gas brings chunks in
-	// ahead and drops them behind; a coin and a gas tank are collected, a snowman is broken;
-	// landing on the roof
-	// crashes the sled, and the run ends in game over with the distance in the stats.
+	// ahead and drops them behind and passes a friend's record; a coin and a gas tank are collected,
+	// a snowman is broken; landing on the roof crashes the sled, and the run ends in game over with
+	// the distance in the stats.
 	[Fact]
 	public void ARunDrivesCollectsAndEndsInACrash()
 	{
 		StartGameScene();
 		Assert.True(UnityEngine.Object.FindObjectsOfType<ChunkGameObject>().Length >= 2);
+		// A friend's score at Play Games, passed during the run (J22).
+		Rebar.GameServices.Authenticate();
+		Prime31.PlayGameServices.Leaderboards["leaderboard_thief_river_falls"] = new List<Prime31.GPGScore> { new Prime31.GPGScore { displayName = "Ana", value = 150, isSocial = true } };
+		new GameObject("RecordMarkers").AddComponent<RecordMarkerManager>();
+		Engine.Frame();
 		game.StartGame();
 		Assert.Equal(GameSceneController.GameState.Play, game.State);
 
@@ -122,6 +127,7 @@ public class RunTests
 		Assert.NotEmpty(destroyed);
 		Assert.True(UnityEngine.Object.FindObjectsOfType<ChunkGameObject>().Max(c => c.transform.position.x) > position.x);
 		Assert.True(sled.FuelRemaining < sled.FuelCapacity);
+		Assert.Equal(1, game.SaveGame.Stats.LocalFriendRecordBreaks);
 
 		Currency coins = game.SaveGame.Currency.GetCurrency(CurrencyType.Premium);
 		int before = coins.Balance;

@@ -1,6 +1,7 @@
 // Stand-in for the Prime31 Google Play Game Services plug-in (PlayGameServices, GPGManager and the GPG*
 // types). A local player signs in at once; achievements, quests, events and leaderboard scores are kept
-// in memory (the public lists below), and the native UIs only record that they were asked for.
+// in memory (the public lists below), and the native UIs only record that they were asked for. Leaderboard
+// scores are answered on the next frame, as the plug-in's native callback arrives after the request.
 // Quest states carry both naming sets the game uses (OPEN/ACCEPTED and NOT_STARTED/STARTED; CLAIMING and
 // COMPLETED_NOT_CLAIMED).
 using System;
@@ -148,6 +149,28 @@ namespace Prime31
 		public static readonly List<string> ShownScreens = new List<string>();
 
 		static bool signedIn;
+		static readonly Queue<Action> laterAnswers = new Queue<Action>();
+		static AnswerDispatcher dispatcher;
+
+		class AnswerDispatcher : MonoBehaviour
+		{
+			void Update()
+			{
+				while (laterAnswers.Count > 0)
+					laterAnswers.Dequeue()();
+			}
+		}
+
+		static void AnswerNextFrame(Action answer)
+		{
+			if (dispatcher == null)
+			{
+				var manager = new GameObject("GPGManager");
+				UnityEngine.Object.DontDestroyOnLoad(manager);
+				dispatcher = manager.AddComponent<AnswerDispatcher>();
+			}
+			laterAnswers.Enqueue(answer);
+		}
 
 		/// <summary>Off-device there is no Android activity.</summary>
 		public static AndroidJavaObject NativePlugin { get { return null; } }
@@ -270,7 +293,8 @@ namespace Prime31
 			List<GPGScore> scores;
 			if (!signedIn || !Leaderboards.TryGetValue(leaderboardId, out scores))
 			{
-				GPGManager.ScoresFailed(leaderboardId, signedIn ? "Leaderboard not found" : "Not signed in");
+				string error = signedIn ? "Leaderboard not found" : "Not signed in";
+				AnswerNextFrame(() => GPGManager.ScoresFailed(leaderboardId, error));
 				return;
 			}
 			var result = new List<GPGScore>();
@@ -282,7 +306,7 @@ namespace Prime31
 			result.Sort((a, b) => b.value.CompareTo(a.value));
 			for (int i = 0; i < result.Count; i++)
 				result[i].rank = i + 1;
-			GPGManager.ScoresLoaded(result);
+			AnswerNextFrame(() => GPGManager.ScoresLoaded(result));
 		}
 	}
 }
