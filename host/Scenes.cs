@@ -168,7 +168,10 @@ public static class Scenes
 			Set(component, "Controller", controller);
 			Set(component, "DisableInteractionOnDisabled", new Selectable[] { ribbon.GetComponent<Button>() });
 			Set(component, "DesaturateOnDisabled", new SaturationBrightnessContrast[0]);
-			Set(component, "Countdown", Label(ribbon, "Countdown", "{0}"));
+			// The countdown shows once a ribbon refreshes with a wait to count down.
+			var countdown = Label(ribbon, "Countdown", "{0}");
+			countdown.gameObject.SetActive(false);
+			Set(component, "Countdown", countdown);
 			Set(component, "NoCountdownObjects", new[] { Label(ribbon, "Ready", name == "GiftRibbon" ? "Free gift!" : "Watch a video").gameObject });
 			if (name == "AdRibbon")
 			{
