@@ -119,10 +119,11 @@ public class Commands
 		}
 	}
 
+	// A live object of that name first: active, and its collider (if it has one) enabled.
 	static GameObject Find(string name)
 	{
 		var found = Engine.RootObjects().SelectMany(go => go.GetComponentsInChildren<Transform>(true)).Select(t => t.gameObject)
-			.Where(go => go.name == name).OrderByDescending(go => go.activeInHierarchy).FirstOrDefault();
+			.Where(go => go.name == name).OrderByDescending(go => go.activeInHierarchy && go.GetComponent<Collider2D>()?.enabled != false).FirstOrDefault();
 		if (found == null)
 		{
 			throw new ArgumentException("no object named " + name);

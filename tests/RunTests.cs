@@ -77,6 +77,19 @@ public class RunTests
 		get { return sled.CurrentData.Chasis.GetComponent<Collider2D>(); }
 	}
 
+	// Holds the gas on the ground and lets go in the air, unless it spins the sled there (gas in
+	// the air spins it back), until the run leaves play or the time is up.
+	void Drive(float seconds, bool spinInAir)
+	{
+		for (int frame = 0; frame < seconds * 60 && game.State == GameSceneController.GameState.Play; frame++)
+		{
+			bool gas = spinInAir || sled.TrackTouchingGround;
+			if (gas && !sled.ForwardButton.IsDown) sled.ForwardButton.OnPointerDown(null);
+			if (!gas && sled.ForwardButton.IsDown) sled.ForwardButton.OnPointerUp(null);
+			Engine.Frame();
+		}
+	}
+
 	static void AnswerDialog(bool yes)
 	{
 		Engine.Frames(2);
@@ -101,8 +114,9 @@ public class RunTests
 
 	// J3: the level builds its first chunks from the node graph; driving on gas brings chunks in
 	// ahead and drops them behind and passes a friend's record; a coin and a gas tank are collected,
-	// a snowman is broken; landing on the roof crashes the sled, and the run ends in game over with
-	// the distance in the stats.
+	// a snowman is broken; gas held in the air spins the sled until it lands on its roof and crashes,
+	// and the run ends in game over with the distance in the stats. The next run's tank runs dry
+	// while driving: the sled slows down, stops and the run ends out of gas.
 	[Fact]
 	public void ARunDrivesCollectsAndEndsInACrash()
 	{
@@ -118,8 +132,7 @@ public class RunTests
 
 		var destroyed = new List<ChunkGameObject>();
 		NotificationCenter.DefaultCenter.AddObserver(n => destroyed.AddRange((List<ChunkGameObject>)n.UserInfo[ObleViaLevel.ChunksKey]), ObleViaLevel.ChunksDestroyedNotification);
-		sled.ForwardButton.OnPointerDown(null);
-		Engine.Seconds(30);
+		Drive(30, false);
 		Vector2 position = sled.ChassisPhysics.position;
 		Assert.True(position.x > 300, "the sled drove to " + position);
 		// The run's stats follow the sled as it drives (challenges and quests on distance read them).
@@ -143,18 +156,28 @@ public class RunTests
 
 		var over = new List<Notification>();
 		NotificationCenter.DefaultCenter.AddObserver(over.Add, GameSceneController.GameOverNotification);
-		sled.ChassisPhysics.rotation = 180;
-		// The roof meets the ground wherever the random hills put it: give it up to ten seconds.
-		for (int i = 0; i < 20 && game.State != GameSceneController.GameState.GameOver; i++)
-		{
-			Engine.Seconds(0.5f);
-		}
+		// The jumps come wherever the random hills put them: give it up to a minute.
+		Drive(60, true);
+		Assert.Equal(GameSceneController.GameState.Crash, game.State);
+		Engine.Seconds(2);
 		Assert.Equal(GameSceneController.GameState.GameOver, game.State);
 		Assert.True(game.SaveGame.Stats.Data.DistanceX > 300);
 		Assert.Equal(game.StatsDisplay.FarthestX, (int)game.SaveGame.Stats.CurrentLocationStats.FarthestX);
 		// Game over hands the run's score on (to the recording's metadata): a first run is a high score.
 		Assert.Equal(game.StatsDisplay.FarthestX, over.Single().UserInfo[GameSceneController.ScoreKey]);
 		Assert.Equal(true, over.Single().UserInfo[GameSceneController.IsHighScoreKey]);
+
+		SceneManager.LoadScene("GameScene");
+		Engine.Frames(3);
+		game.StartGame();
+		GameplayConfigurationConstants.Instance.SledGasUsageWhileThrottling = 20;
+		Drive(60, false);
+		GameplayConfigurationConstants.Instance.SledGasUsageWhileThrottling = 1;
+		Assert.Equal(GameSceneController.GameState.OutOfGas, game.State);
+		Assert.True(game.StatsDisplay.FarthestX > 50);
+		Engine.Seconds(2);
+		AnswerDialog(false);
+		Assert.Equal(GameSceneController.GameState.GameOver, game.State);
 	}
 
 	// J4: the first empty tank offers a refill; a video that is not watched to the end offers it
