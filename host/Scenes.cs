@@ -178,6 +178,11 @@ public static class Scenes
 				Set(component, "AlternateMessage", Label(ribbon, "AlternateMessage", ""));
 			}
 		}
+		// The menu's buttons that pulse on new store items of their tag: the sled shop's (new sleds),
+		// its badge (new upgrades the player can afford) and the level select's.
+		var sledShop = Pulse(menu, "SledShopButton", "SledStoreItemPulseController", "sleds", false, controller);
+		Pulse(sledShop, "UpgradesBadge", "NewStoreItemPulseController", "upgrades", true, controller);
+		Pulse(menu, "LevelSelectButton", "NewStoreItemPulseController", "levels", true, controller);
 		// Signs at the personal record and friends' scores, placed as chunks render.
 		var markers = Inactive(new GameObject("RecordMarkers"));
 		Set(Add(markers, "RecordMarkerManager"), "Marker", Resources.Load<GameObject>("RecordMarker").GetComponent(FindType("RecordMarker")));
@@ -189,6 +194,17 @@ public static class Scenes
 		var shows = game.AddComponent<AnimatorShows>();
 		shows.Target = menu;
 		shows.HiddenIn = new[] { "TutorialLocation", "Play", "Done" };
+	}
+
+	static GameObject Pulse(GameObject parent, string name, string type, string tag, bool affordable, Component controller)
+	{
+		var button = new GameObject(name, typeof(RectTransform), typeof(Animator));
+		button.transform.SetParent(parent.transform, false);
+		var pulse = Add(button, type);
+		Set(pulse, "Controller", controller);
+		Set(pulse, "Tag", tag);
+		Set(pulse, "Affordable", affordable);
+		return button;
 	}
 
 	static Text Label(GameObject parent, string name, string text)

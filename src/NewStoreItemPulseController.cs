@@ -19,8 +19,19 @@ public class NewStoreItemPulseController : MainMenuPulseController
     protected override bool CheckShouldBeHighlighted()
     {
         var isNewLevel = GetStoreItemsNeedingNotification().Any();
+        // A new item of a tutorial's tag starts that tutorial.
+        TutorialStep step;
+        if (isNewLevel && AvailableSteps.TryGetValue(Tag, out step))
+        {
+            SaveGame.Tutorials.Step(step);
+        }
         return isNewLevel;
     }
+
+    static readonly Dictionary<string, TutorialStep> AvailableSteps = new Dictionary<string, TutorialStep>
+    {
+        { "upgrades", TutorialStep.SledShopUpgradeAvailable }, { "sleds", TutorialStep.SledShopSledAvailable }, { "levels", TutorialStep.NextLevelAvailable }
+    };
 
     private IEnumerable<StoreItem> GetStoreItemsNeedingNotification()
     {

@@ -129,6 +129,15 @@ public class RewardsTests : IDisposable
 		Assert.Equal(230, Coins.Balance);
 		TapjoyUnity.Tapjoy.CurrencyBalance = 0;
 		TapjoyUnity.Tapjoy.GetCurrencyBalance();
+
+		// Back at the menu after a run, new upgrades the coins afford start the sled shop's tutorial.
+		game.PreferencesData.CurrentLevel = "ThiefRiverFallsLevel";
+		game.Tutorials.SetHasSeenTutorial(Tutorial.SignIn);
+		game.Stats.Data.GamesPlayedCount = 1;
+		Scenes.Register();
+		Engine.LoadScene("GameScene");
+		Engine.Frames(3);
+		Assert.Equal(Tutorial.SledShopUpgrades, game.Tutorials.ActiveTutorial);
 	}
 
 	// J16: effects play through their groups with gear over sled over location, the menu starts

@@ -59,6 +59,9 @@ public class SavingTests : IDisposable
 		Currency coins = game.Currency.GetCurrency(CurrencyType.Premium);
 		coins.AwardInGame(1500, "collectInGame");
 		Assert.True(coins.Spend(200, "gasMulligan"));
+		// The M6000 SE unlocks with a third location.
+		InitializeObleVia.InitializeEvaluatorVariables();
+		game.Inventory.AwardInGame("GlacierLevel");
 		Catalog.Instance.Store.Get("M6000SESled").Purchase(game, "test");
 		game.Stats.Data.CoinsCollected += 42;
 		game.PreferencesData.CurrentSled = "M6000SESled";

@@ -105,6 +105,9 @@ public class StoreTests : IDisposable
 	public void SledIsBoughtAndTooFewCoinsOpenTheCoinStore()
 	{
 		StoreItem sled = Catalog.Instance.Store.Get("M6000SESled");
+		// The M6000 SE unlocks with a third location.
+		InitializeObleVia.InitializeEvaluatorVariables();
+		game.Inventory.AwardInGame("GlacierLevel");
 		sled.Purchase(game, "sledStore").HandlePurchaseResult(game);
 		Answer("enough Cat Cash");
 		Assert.IsType<CoinPacksMenuController>(root.CurrentSceneOverlay);
