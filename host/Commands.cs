@@ -9,9 +9,10 @@
 //   trigger Target Other          the engine reports Other's collider entering Target's trigger
 //   collide Target Other          the engine reports Target colliding with Other
 //   gui Label                     click the IMGUI control with that label (the design console)
+//   enter Label=Value             type or slide Value into the IMGUI field or slider after that label
 //   pause | resume                the app goes to the background / comes back
 //   url URL                       the device opens the app with a deep link
-//   server NAME stop|start        take a replacement server (config, studio) down or up again
+//   server NAME stop|start        take a replacement server (config, studio, ntp) down or up again
 //   video skip|finish             the player closes the videos that follow before their end / watches them to the end
 //   show | quit
 using System;
@@ -74,7 +75,21 @@ public class Commands
 				Engine.Frames(1);
 				break;
 			case "gui":
-				GUI.ClickNext(rest);
+			case "enter":
+				// The control must be showing: a label that matches nothing would stay pending and act on a later screen.
+				string label = words[0] == "gui" ? rest : rest.Substring(0, rest.IndexOf('='));
+				if (!GUI.Recorded.Any(r => r.Label == label && (words[0] == "gui" ? r.Kind is "Button" or "Toggle" or "SelectionGrid" : r.Kind is "Label" or "TextField")))
+				{
+					throw new ArgumentException("no gui control " + label);
+				}
+				if (words[0] == "gui")
+				{
+					GUI.ClickNext(label);
+				}
+				else
+				{
+					GUI.EnterNext(label, rest.Substring(label.Length + 1));
+				}
 				Engine.Frames(2);
 				break;
 			case "pause":
@@ -96,7 +111,11 @@ public class Commands
 				Engine.Frames(2);
 				break;
 			case "server":
-				if (words[2] == "stop")
+				if (words[1] == "ntp")
+				{
+					(words[2] == "stop" ? (Action)Program.Ntp.Stop : Program.Ntp.Start)();
+				}
+				else if (words[2] == "stop")
 				{
 					Program.Servers[words[1]].Stop();
 				}

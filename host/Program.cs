@@ -17,6 +17,8 @@ public static class Program
 	/// The replacement servers by name ("config", "studio"), for the input "server NAME stop|start".
 	/// </summary>
 	public static readonly Dictionary<string, ReplacementServer> Servers = new Dictionary<string, ReplacementServer>();
+	/// <summary>The NTP replacement ("ntp" in --down and "server NAME stop|start").</summary>
+	public static Stubs.Ntp.NtpResponder Ntp;
 
 	public static int Main(string[] args)
 	{
@@ -30,15 +32,24 @@ public static class Program
 			}
 			else if (args[i] == "--down")
 			{
-				// Replacement servers that stay down from the start: "config", "studio".
+				// Replacement servers that stay down from the start: "config", "studio", "ntp".
 				down.AddRange(args[i + 1].Split(','));
 			}
 		}
 		Directory.CreateDirectory(data);
-		// The replacement servers the code's clients are pointed at on this machine.
-		var ntp = new Stubs.Ntp.NtpResponder(0);
-		ntp.Start();
-		DaveyM69.Components.SNTPClient.ServerOverride = "127.0.0.1:" + ntp.Port;
+		// The replacement servers the code's clients are pointed at on this machine. The NTP replacement
+		// answers this machine's clock moved by NTP_OFFSET seconds; SNTP_SERVER, where set, is asked instead.
+		// Started once for its port, it stays down if asked.
+		Ntp = new Stubs.Ntp.NtpResponder(0) { OffsetSeconds = double.Parse(Environment.GetEnvironmentVariable("NTP_OFFSET") ?? "0", System.Globalization.CultureInfo.InvariantCulture) };
+		Ntp.Start();
+		if (Environment.GetEnvironmentVariable("SNTP_SERVER") == null)
+		{
+			DaveyM69.Components.SNTPClient.ServerOverride = "127.0.0.1:" + Ntp.Port;
+		}
+		if (down.Contains("ntp"))
+		{
+			Ntp.Stop();
+		}
 		// The catalog's URL and mirror, and the studio's server (content and recovery), answer from
 		// ServerData next to the host; their hosts are mapped here, the URLs stay as the code writes them.
 		string serverData = Path.Combine(AppContext.BaseDirectory, "ServerData");
@@ -99,7 +110,7 @@ public static class Program
 			}
 		}
 		Engine.Quit();
-		ntp.Stop();
+		Ntp.Stop();
 		foreach (var server in Servers.Values)
 		{
 			server.Stop();
