@@ -108,6 +108,10 @@ public static class Scenes
 		var gui = new GameObject("GUI", typeof(RectTransform), typeof(Canvas)).GetComponent<Canvas>();
 		gui.worldCamera = camera.GetComponent<Camera>();
 		Set(controller, "GUICanvas", gui);
+		// The canvas that rides with the sled (the boss chase's time shows on it).
+		var rider = new GameObject("RiderCanvas", typeof(RectTransform), typeof(Canvas));
+		rider.transform.SetParent(sled.transform, false);
+		Set(controller, "RiderCanvas", rider.GetComponent<Canvas>());
 		// Alerts (a met challenge) open under the interface's submenu root.
 		var submenus = new GameObject("Submenus", typeof(RectTransform));
 		submenus.transform.SetParent(gui.transform, false);
@@ -139,6 +143,13 @@ public static class Scenes
 			displays.SetValue(display, i);
 		}
 		Set(Add(gui.gameObject, "ChallengeAwardAnimator"), "ChallengeDisplayers", displays);
+		// The run's boss collectibles, shown from the first one taken.
+		var collectibles = new GameObject("BossCollectibles", typeof(RectTransform), typeof(Animator));
+		collectibles.transform.SetParent(gui.transform, false);
+		collectibles.GetComponent<Animator>().AddParameter("Pulse", AnimatorControllerParameterType.Trigger);
+		var collectibleCounter = Add(collectibles, "BossCollectibleCounter");
+		Set(collectibleCounter, "GameController", controller);
+		Set(collectibleCounter, "CollectedText", Label(collectibles, "Collected", "0"));
 		// Records each run for replays; the game-over screen's replay button plays the last one.
 		var recorder = Add(new GameObject("Recording"), "RecordingController");
 		var replay = new GameObject("ReplayButton", typeof(RectTransform), typeof(Button));
