@@ -76,6 +76,18 @@ public class RewardsTests : IDisposable
 		game.Challenges.SkipChallenge(skipped, true);
 		Assert.Equal(level + 1, game.Challenges.GetChallengeLevel(skipped.ID, location));
 		Assert.DoesNotContain(skipped, game.Challenges.GetActiveChallenges(location));
+
+		// With the second slot that the met challenge opened, Thief River Falls holds the boss; while
+		// it is in progress there, that level's prefab spawns the boss at game start.
+		InitializeObleVia.InitializeEvaluatorVariables();
+		var spawner = Resources.Load<GameObject>("ThiefRiverFallsLand").GetComponent<InstantiateAtGameStart>();
+		var spawn = ExpressionParser.ParseInfixToExpression(spawner.Expression);
+		game.PreferencesData.CurrentLevel = location;
+		Assert.Equal(0, spawn.GetValue(game.Variables.GlobalContext));
+		game.PreferencesData.CurrentLevel = "ThiefRiverFallsLevel";
+		Assert.Contains(game.Challenges.GetActiveChallenges(), c => c.Challenge.Boss);
+		Assert.Equal(1, spawn.GetValue(game.Variables.GlobalContext));
+		Assert.NotNull(spawner.Prefabs[0].GetComponent<ChasePlayerBoss>());
 	}
 
 	// J6: a run's coins unlock an achievement tier in the save and at Play Games; an accepted quest
