@@ -170,8 +170,9 @@ public class RunTests
 		SceneManager.LoadScene("GameScene");
 		Engine.Frames(3);
 		game.StartGame();
+		// The tank runs dry after five seconds of gas; the sled coasts on until it stops.
 		GameplayConfigurationConstants.Instance.SledGasUsageWhileThrottling = 20;
-		Drive(60, false);
+		Drive(300, false);
 		GameplayConfigurationConstants.Instance.SledGasUsageWhileThrottling = 1;
 		Assert.Equal(GameSceneController.GameState.OutOfGas, game.State);
 		Assert.True(game.StatsDisplay.FarthestX > 50);
