@@ -74,11 +74,6 @@ public class ObleViaSaveManager : SaveManager<MainData, SaveGame, GameData, Merg
 
     protected override SaveGame CreateNewSaveGame()
     {
-        // A new save owns the catalog's default items, so the catalog is loaded first.
-        if (Catalog.Instance == null)
-        {
-            Debug.LogError("No catalog for the new save's default items");
-        }
         GameData gameData = new GameData();
         PreferencesData prefData = new PreferencesData();
         IdentityData identity = new IdentityData();

@@ -65,10 +65,10 @@ public class ServicesTests
 		Assert.Contains("Offerwall", TJPlacement.Shown);
 	}
 
-	// Billing: a coin pack is listed but its purchase is answered unpaid; a purchase the store did
-	// not sign is refused and marked as fraud.
+	// Billing: a coin pack purchase the store did not sign is refused and marked as fraud (the
+	// unpaid answer is StoreTests').
 	[Fact]
-	public void ACoinPackPurchaseIsAnsweredUnpaidAndAnUnsignedOneIsRefused()
+	public void AnUnsignedCoinPackPurchaseIsRefused()
 	{
 		Engine.Reset();
 		var packs = new InAppPurchaseDatabase(new List<object> { new Dictionary<string, object> { { "productID", "services.coins" } } });
@@ -76,10 +76,6 @@ public class ServicesTests
 		Assert.Equal(InAppPurchaseValidity.Valid, coins.Validity);
 
 		IAPCompletionEventArgs answer = null;
-		Assert.True(coins.Purchase(a => answer = a));
-		Assert.False(answer.Success);
-		Assert.False(string.IsNullOrEmpty(answer.Error));
-
 		Assert.True(coins.Purchase(a => answer = a));
 		GoogleIABManager.DeliverPurchase(new GooglePurchase { productId = "services.coins", developerPayload = "consume", purchaseToken = new string('t', 120), originalJson = "{}", signature = "AAAA" });
 		Assert.False(answer.Success);

@@ -1,12 +1,19 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Text;
 using System.Threading;
 using DaveyM69.Components;
 using Rebar.Util;
 using Stubs.Ntp;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
+
+// The engine stand-in is one static world: tests that use it must not run at the same time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public class UtilTests
 {
@@ -117,4 +124,51 @@ public class UtilTests
 		JSONObject obj = JSONObject.Parse("{\"a\": [1, \"b\", {\"c\": null}], \"t\": true}");
 		Assert.Equal("{\"a\":[1,\"b\",{\"c\":null}],\"t\":true}", obj.ToString());
 	}
+
+	// J23: the WWW cache downloads through the host map from a server on this machine.
+	[Fact]
+	public void WWWCache_FetchesThroughHostMapFromLoopback()
+	{
+		Engine.Reset();
+		string oldDataPath = Engine.DataPath, dataPath = Path.Combine(Path.GetTempPath(), "util-www-" + Guid.NewGuid().ToString("N"));
+		Engine.DataPath = dataPath;
+		using HttpListener listener = new HttpListener();
+		int port = 0;
+		for (int attempt = 0; attempt < 20 && port == 0; attempt++)
+		{
+			int candidate = new System.Random().Next(20000, 60000);
+			listener.Prefixes.Clear();
+			listener.Prefixes.Add("http://127.0.0.1:" + candidate + "/");
+			try { listener.Start(); port = candidate; } catch (HttpListenerException) { }
+		}
+		ThreadPool.QueueUserWorkItem(_ =>
+		{
+			try
+			{
+				HttpListenerContext context = listener.GetContext();
+				byte[] body = Encoding.UTF8.GetBytes("hello " + context.Request.Url.AbsolutePath);
+				context.Response.OutputStream.Write(body, 0, body.Length);
+				context.Response.Close();
+			}
+			catch (HttpListenerException) { }
+		});
+		HostMap.Map("avatars.example.com", "127.0.0.1:" + port);
+
+		WWW result = null;
+		string file = "me.txt";
+		IEnumerator routine = WWWCache.LoadFromCacheOrDownload("http://avatars.example.com/" + file, w => result = w);
+		new GameObject("Runner").AddComponent<Runner>().StartCoroutine(routine);
+		for (int i = 0; i < 500 && result == null; i++)
+		{
+			Engine.Frame();
+			Thread.Sleep(5);
+		}
+		Assert.NotNull(result);
+		Assert.Null(result.error);
+		Assert.Equal("hello /" + file, result.text);
+		Engine.DataPath = oldDataPath;
+		Directory.Delete(dataPath + "-cache", true);
+	}
+
+	class Runner : MonoBehaviour { }
 }
