@@ -145,10 +145,8 @@ namespace UnityEngine
 			if (t.IsPrimitive) return System.Convert.ChangeType(e.GetDouble(), t, System.Globalization.CultureInfo.InvariantCulture);
 			if (t == typeof(Vector2)) { float[] a = Floats(e); return new Vector2(a[0], a[1]); }
 			if (t == typeof(Vector3)) { float[] a = Floats(e); return new Vector3(a[0], a[1], a.Length > 2 ? a[2] : 0f); }
-			if (t == typeof(Vector4)) { float[] a = Floats(e); return new Vector4(a[0], a[1], a[2], a[3]); }
 			if (t == typeof(Quaternion)) { float[] a = Floats(e); return a.Length == 4 ? new Quaternion(a[0], a[1], a[2], a[3]) : Quaternion.Euler(a[0], a[1], a[2]); }
 			if (t == typeof(Color)) { float[] a = Floats(e); return new Color(a[0], a[1], a[2], a.Length > 3 ? a[3] : 1f); }
-			if (t == typeof(Color32)) { float[] a = Floats(e); return new Color32((byte)a[0], (byte)a[1], (byte)a[2], a.Length > 3 ? (byte)a[3] : (byte)255); }
 			if (t == typeof(Rect)) { float[] a = Floats(e); return new Rect(a[0], a[1], a[2], a[3]); }
 			if (typeof(Object).IsAssignableFrom(t)) return Reference(e, t, links, root, assign);
 			if (t.IsArray || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)))
