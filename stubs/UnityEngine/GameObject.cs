@@ -45,10 +45,6 @@ namespace UnityEngine
 			set { m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
 		}
 
-		public bool CompareTag(string tag) { return m_Tag == tag; }
-
-		public Scene scene { get { return new Scene(m_Template ? 0 : transform.root.gameObject.m_Scene); } }
-
 		public bool activeSelf { get { return m_ActiveSelf; } }
 
 		public bool activeInHierarchy
@@ -87,20 +83,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in m_Components)
-				if (!c.m_Destroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c;
-			return null;
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> list = new List<Component>();
-			Collect(type, false, false, list);
-			return list.ToArray();
-		}
-
 		public T[] GetComponents<T>() { List<T> list = new List<T>(); GetComponents<T>(list); return list.ToArray(); }
 
 		public void GetComponents<T>(List<T> results)
@@ -109,8 +91,6 @@ namespace UnityEngine
 			foreach (Component c in m_Components)
 				if (c is T && !c.m_Destroyed) results.Add((T)(object)c);
 		}
-
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
@@ -140,8 +120,6 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren<T>(false, results); }
-
 		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
 		{
 			List<Component> list = new List<Component>();
@@ -163,26 +141,6 @@ namespace UnityEngine
 
 		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
 
-		public Component[] GetComponentsInParent(Type type) { return GetComponentsInParent(type, false); }
-
-		public Component[] GetComponentsInParent(Type type, bool includeInactive)
-		{
-			List<Component> list = new List<Component>();
-			for (Transform t = transform; t != null; t = t.m_Parent)
-				if (includeInactive || t.m_GameObject.activeInHierarchy || m_Template)
-					t.m_GameObject.Collect(type, false, true, list);
-			return list.ToArray();
-		}
-
-		public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			List<T> list = new List<T>();
-			foreach (Component c in GetComponentsInParent(typeof(T), includeInactive)) list.Add((T)(object)c);
-			return list.ToArray();
-		}
-
 		// Components of this object (and its children, depth first), skipping inactive objects unless asked.
 		internal void Collect(Type type, bool children, bool includeInactive, List<Component> list)
 		{
@@ -198,44 +156,11 @@ namespace UnityEngine
 
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			if (!Engine.SendMessage(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			bool any = false;
-			for (Transform t = transform; t != null; t = t.m_Parent)
-				any |= Engine.SendMessage(t.m_GameObject, methodName, value);
-			if (!any && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			if (!Broadcast(methodName, parameter) && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-		}
-
-		bool Broadcast(string methodName, object parameter)
-		{
-			if (!activeInHierarchy) return false;
-			bool any = Engine.SendMessage(this, methodName, parameter);
-			foreach (Transform child in transform.m_Children.ToArray())
-				any |= child.m_GameObject.Broadcast(methodName, parameter);
-			return any;
 		}
 
 		// Finding
@@ -270,23 +195,6 @@ namespace UnityEngine
 			for (int i = parts.Length - 1; i >= 0; i--, t = t.m_Parent)
 				if (t == null || t.name != parts[i]) return false;
 			return true;
-		}
-
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			foreach (GameObject go in Engine.Objects())
-				if (go.activeInHierarchy && go.m_Tag == tag) return go;
-			return null;
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> list = new List<GameObject>();
-			foreach (GameObject go in Engine.Objects())
-				if (go.activeInHierarchy && go.m_Tag == tag) list.Add(go);
-			return list.ToArray();
 		}
 	}
 }
