@@ -30,7 +30,6 @@ namespace UnityEngine
 		public static TextWriter LogWriter { get; set; } = Console.Out;
 		public static string Version { get; set; } = "1.0";
 		public static string BundleIdentifier { get; set; } = "com.standin.game";
-		public static string ProductName { get; set; } = "Game";
 		public static string DeviceId { get; set; } = "standin-device-0001";
 		public static NetworkReachability Reachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static int ScreenWidth { get; set; } = 1080;
@@ -40,8 +39,6 @@ namespace UnityEngine
 		// What the code asked of the device: Application.OpenURL calls and Application.Quit.
 		public static List<string> OpenedURLs { get; } = new List<string>();
 		public static bool QuitRequested { get; set; }
-
-		internal static bool s_Focused = true;
 
 		static string DefaultDataPath()
 		{
@@ -70,7 +67,6 @@ namespace UnityEngine
 		static readonly List<Behaviour> s_Deferred = new List<Behaviour>();
 		static readonly HashSet<Behaviour> s_DeferredSet = new HashSet<Behaviour>();
 		static int s_DeferDepth;
-		static int s_TemplateDepth;
 		static float s_FixedAccumulator;
 
 		class InvokeEntry
@@ -80,8 +76,6 @@ namespace UnityEngine
 			public float time;
 			public float repeat;
 		}
-
-		internal static bool IsBuildingTemplate { get { return s_TemplateDepth > 0; } }
 
 		// A fresh world: every object, coroutine, Invoke and scene is dropped (no messages are sent), time starts
 		// again at 0, input and recorded requests are cleared. PlayerPrefs are saved and read again from DataPath.
@@ -102,20 +96,16 @@ namespace UnityEngine
 			s_Deferred.Clear();
 			s_DeferredSet.Clear();
 			s_DeferDepth = 0;
-			s_TemplateDepth = 0;
 			s_FixedAccumulator = 0f;
 			s_Builders.Clear();
-			s_SceneOrder.Clear();
 			s_Scenes.Clear();
 			s_PendingLoads.Clear();
 			s_NextSceneHandle = 1;
-			s_ActiveScene = NewScene("", -1);
-			SceneManager.ClearEvents();
+			s_ActiveScene = NewScene("");
 			Time.Reset();
 			Input.Clear();
 			OpenedURLs.Clear();
 			QuitRequested = false;
-			s_Focused = true;
 			Resources.Clear();
 			PlayerPrefs.Unload();
 			Action r = Resetting;
@@ -183,7 +173,6 @@ namespace UnityEngine
 		// ---- input given by the host or a test, seen during the next frame ----
 
 		public static void KeyUp(KeyCode key) { Input.s_KeysUp.Add(key); }
-		public static void KeyDown(KeyCode key) { Input.s_KeysDown.Add(key); }
 		public static void Touches(params Touch[] touches) { Input.s_Touches = touches; }
 
 		// ---- application messages ----
@@ -192,7 +181,6 @@ namespace UnityEngine
 
 		public static void Focus(bool focused)
 		{
-			s_Focused = focused;
 			Broadcast("OnApplicationFocus", focused);
 		}
 
@@ -364,8 +352,6 @@ namespace UnityEngine
 			return s_Roots.FindAll(g => !g.m_Destroyed).ToArray();
 		}
 
-		internal static int RootIndex(GameObject go) { return s_Roots.IndexOf(go); }
-
 		internal static void RootChanged(GameObject go, bool isRoot)
 		{
 			if (go.m_Template || go.m_Destroyed) return;
@@ -455,9 +441,6 @@ namespace UnityEngine
 			s_DeferredSet.Clear();
 			foreach (Behaviour b in list) UpdateState(b);
 		}
-
-		internal static void BeginTemplate() { s_TemplateDepth++; }
-		internal static void EndTemplate() { s_TemplateDepth--; }
 
 		// Brings a behaviour's messages in line with its state: Awake when its object is first active,
 		// OnEnable/OnDisable when "enabled and active in hierarchy" changes.
@@ -737,22 +720,19 @@ namespace UnityEngine
 		{
 			public int handle;
 			public string name;
-			public int buildIndex;
 		}
 
 		static readonly Dictionary<string, Action> s_Builders = new Dictionary<string, Action>();
-		internal static readonly List<string> s_SceneOrder = new List<string>();
 		static readonly List<SceneData> s_Scenes = new List<SceneData>();
 		static readonly List<KeyValuePair<string, KeyValuePair<LoadSceneMode, AsyncOperation>>> s_PendingLoads = new List<KeyValuePair<string, KeyValuePair<LoadSceneMode, AsyncOperation>>>();
 		static int s_NextSceneHandle = 1;
-		internal static int s_ActiveScene = NewScene("", -1);
+		internal static int s_ActiveScene = NewScene("");
 		static int s_BuildingScene;
 
-		// A scene the code can load by name (or by build index: the order of registration). The builder creates the
+		// A scene the code can load by name. The builder creates the
 		// scene's root objects; their Awake/OnEnable run when it returns, Start in the frame after.
 		public static void RegisterScene(string name, Action builder)
 		{
-			if (!s_Builders.ContainsKey(name)) s_SceneOrder.Add(name);
 			s_Builders[name] = builder;
 		}
 
@@ -762,9 +742,9 @@ namespace UnityEngine
 			LoadNow(name, LoadSceneMode.Single, null);
 		}
 
-		static int NewScene(string name, int buildIndex)
+		static int NewScene(string name)
 		{
-			SceneData s = new SceneData { handle = s_NextSceneHandle++, name = name, buildIndex = buildIndex };
+			SceneData s = new SceneData { handle = s_NextSceneHandle++, name = name };
 			s_Scenes.Add(s);
 			return s.handle;
 		}
@@ -776,22 +756,6 @@ namespace UnityEngine
 			if (handle == -1) return "DontDestroyOnLoad";
 			SceneData s = FindScene(handle);
 			return s != null ? s.name : null;
-		}
-
-		internal static int SceneBuildIndex(int handle) { SceneData s = FindScene(handle); return s != null ? s.buildIndex : -1; }
-		internal static bool SceneLoaded(int handle) { return handle == -1 || FindScene(handle) != null; }
-		internal static int LoadedSceneCount() { return s_Scenes.Count; }
-		internal static int LoadedSceneAt(int i) { return s_Scenes[i].handle; }
-		internal static int LoadedSceneByName(string name) { SceneData s = s_Scenes.Find(x => x.name == name); return s != null ? s.handle : 0; }
-		internal static string SceneNameAt(int index) { return index >= 0 && index < s_SceneOrder.Count ? s_SceneOrder[index] : "#" + index; }
-
-		internal static bool SetActiveScene(int handle)
-		{
-			if (FindScene(handle) == null) return false;
-			int old = s_ActiveScene;
-			s_ActiveScene = handle;
-			SceneManager.RaiseActiveChanged(new Scene(old), new Scene(handle));
-			return true;
 		}
 
 		internal static AsyncOperation QueueSceneLoad(string name, LoadSceneMode mode)
@@ -812,7 +776,7 @@ namespace UnityEngine
 			{
 				var load = s_PendingLoads[0];
 				AsyncOperation op = load.Value.Value;
-				if (!op.allowSceneActivation) { op.m_Progress = 0.9f; return; }
+				if (!op.allowSceneActivation) return;
 				s_PendingLoads.RemoveAt(0);
 				LoadNow(load.Key, load.Value.Key, op);
 			}
@@ -830,7 +794,7 @@ namespace UnityEngine
 			{
 				foreach (SceneData s in s_Scenes.ToArray()) UnloadNow(s.handle);
 			}
-			int handle = NewScene(name, s_SceneOrder.IndexOf(name));
+			int handle = NewScene(name);
 			int old = s_ActiveScene;
 			if (mode == LoadSceneMode.Single) s_ActiveScene = handle;
 			s_BuildingScene = handle;
@@ -851,11 +815,7 @@ namespace UnityEngine
 				EndDefer();
 			}
 			if (mode == LoadSceneMode.Single)
-			{
 				Time.s_LevelLoadTime = Time.s_Time;
-				SceneManager.RaiseActiveChanged(new Scene(old), new Scene(handle));
-			}
-			SceneManager.RaiseLoaded(new Scene(handle), mode);
 			if (op != null) op.Complete();
 		}
 
@@ -866,16 +826,6 @@ namespace UnityEngine
 			foreach (GameObject go in s_Roots.ToArray())
 				if (go.m_Scene == handle) DestroyNow(go);
 			s_Scenes.Remove(s);
-			SceneManager.RaiseUnloaded(new Scene(handle));
-		}
-
-		internal static AsyncOperation UnloadScene(int handle)
-		{
-			if (FindScene(handle) == null) return null;
-			UnloadNow(handle);
-			AsyncOperation op = new AsyncOperation();
-			op.Complete();
-			return op;
 		}
 	}
 }

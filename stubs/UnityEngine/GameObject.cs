@@ -16,9 +16,9 @@ namespace UnityEngine
 
 		public GameObject() : this("New Game Object") { }
 
-		public GameObject(string name) : this(name, Engine.IsBuildingTemplate) { }
+		public GameObject(string name) : this(name, false) { }
 
-		public GameObject(string name, params Type[] components) : this(name, Engine.IsBuildingTemplate)
+		public GameObject(string name, params Type[] components) : this(name, false)
 		{
 			foreach (Type t in components) AddComponent(t);
 		}

@@ -7,21 +7,15 @@ namespace UnityEngine
 	public static class Input
 	{
 		internal static readonly HashSet<KeyCode> s_KeysUp = new HashSet<KeyCode>();
-		internal static readonly HashSet<KeyCode> s_KeysDown = new HashSet<KeyCode>();
 		internal static Touch[] s_Touches = new Touch[0];
 
 		public static bool GetKeyUp(KeyCode key) { return s_KeysUp.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return s_KeysDown.Contains(key); }
-		public static bool GetKey(KeyCode key) { return s_KeysDown.Contains(key); }
 		public static Touch[] touches { get { return (Touch[])s_Touches.Clone(); } }
 		public static int touchCount { get { return s_Touches.Length; } }
-		public static Touch GetTouch(int index) { return s_Touches[index]; }
-		public static bool multiTouchEnabled { get; set; } = true;
 
 		internal static void Clear()
 		{
 			s_KeysUp.Clear();
-			s_KeysDown.Clear();
 			s_Touches = new Touch[0];
 		}
 	}
@@ -30,9 +24,6 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 

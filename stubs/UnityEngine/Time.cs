@@ -15,9 +15,7 @@ namespace UnityEngine
 		public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
 		public static float realtimeSinceStartup { get { return s_RealTime; } }
 		public static float fixedTime { get { return s_FixedTime; } }
-		public static float fixedUnscaledTime { get { return s_FixedTime; } }
 		public static float timeSinceLevelLoad { get { return s_Time - s_LevelLoadTime; } }
-		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static int frameCount { get { return s_FrameCount; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float maximumDeltaTime { get; set; } = 0.3333333f;
