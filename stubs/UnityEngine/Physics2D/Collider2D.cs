@@ -133,7 +133,6 @@ namespace UnityEngine
 	public class PhysicsMaterial2D : Object
 	{
 		public PhysicsMaterial2D() { }
-		public PhysicsMaterial2D(string name) { this.name = name; }
 	}
 
 	/// <summary>The 3D collider base: the 2D game has none, but code looks for it on components.</summary>

@@ -42,8 +42,6 @@ namespace UnityEngine
 	public class HingeJoint2D : AnchoredJoint2D
 	{
 		public bool useMotor;
-		public bool useLimits;
-		public JointMotor2D motor;
 	}
 
 	public struct JointMotor2D
@@ -53,7 +51,6 @@ namespace UnityEngine
 
 	public struct JointTranslationLimits2D
 	{
-		public float min { get; set; }
 		public float max { get; set; }
 	}
 }

@@ -7,8 +7,6 @@ namespace UnityEngine
 	{
 		Vector2 m_Velocity;
 		bool m_Sleeping;
-		bool m_HasMoveTarget;
-		Vector2 m_MoveTarget;
 
 		public Rigidbody2D()
 		{
@@ -51,22 +49,10 @@ namespace UnityEngine
 			velocity += mode == ForceMode2D.Impulse ? force / m : force * (Time.fixedDeltaTime / m);
 		}
 
-		public void MovePosition(Vector2 target)
-		{
-			m_MoveTarget = target;
-			m_HasMoveTarget = true;
-		}
-
 		internal void Step(float dt)
 		{
 			if (!gameObject.activeInHierarchy)
 				return;
-			if (m_HasMoveTarget)
-			{
-				m_HasMoveTarget = false;
-				position = m_MoveTarget;
-				return;
-			}
 			if (m_Sleeping)
 				return;
 			if (!isKinematic)
