@@ -383,8 +383,7 @@ namespace UnityEngine
 			if (type == typeof(RectTransform)) return MakeRectTransform(go);
 			if (type.IsDefined(typeof(DisallowMultipleComponent), true) && go.GetComponent(type) != null) return null;
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type t in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-					if (t != null && go.GetComponent(t) == null) AddComponent(go, t);
+				if (go.GetComponent(rc.m_Type0) == null) AddComponent(go, rc.m_Type0);
 			Component c = AddComponentRaw(go, type);
 			Serializer.FillDefaults(c);
 			Behaviour b = c as Behaviour;

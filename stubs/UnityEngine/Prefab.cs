@@ -124,9 +124,6 @@ namespace UnityEngine
 			{
 				FieldInfo f = t.GetField(name, flags) ?? t.GetField("<" + name + ">k__BackingField", flags);
 				if (f != null) return f;
-				foreach (FieldInfo old in t.GetFields(flags))
-					foreach (Serialization.FormerlySerializedAsAttribute a in old.GetCustomAttributes(typeof(Serialization.FormerlySerializedAsAttribute), false))
-						if (a.oldName == name) return old;
 			}
 			return null;
 		}

@@ -14,7 +14,6 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
 
-		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
 		public static Object Load(string path, Type systemTypeInstance)
@@ -31,34 +30,6 @@ namespace UnityEngine
 			if (type == typeof(TextAsset) || type == typeof(Object)) return LoadText(path);
 			return Blank(type, path);
 		}
-
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-
-		public static T[] LoadAll<T>(string path) where T : Object
-		{
-			List<T> list = new List<T>();
-			foreach (Object o in LoadAll(path, typeof(T))) list.Add((T)o);
-			return list.ToArray();
-		}
-
-		public static Object[] LoadAll(string path, Type systemTypeInstance)
-		{
-			List<Object> list = new List<Object>();
-			string dir = Path.Combine(Engine.ResourcesPath, path.Trim('/'));
-			if (!Directory.Exists(dir)) return list.ToArray();
-			foreach (string file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
-			{
-				string rel = Path.GetRelativePath(Engine.ResourcesPath, file).Replace('\\', '/');
-				if (rel.EndsWith(Prefab.Extension)) rel = rel.Substring(0, rel.Length - Prefab.Extension.Length);
-				else if (systemTypeInstance == typeof(Object) || systemTypeInstance == typeof(GameObject) || typeof(Component).IsAssignableFrom(systemTypeInstance)) continue;
-				else rel = Path.ChangeExtension(rel, null);
-				Object o = Load(rel, systemTypeInstance);
-				if (o != null && !list.Contains(o)) list.Add(o);
-			}
-			return list.ToArray();
-		}
-
-		public static void UnloadAsset(Object assetToUnload) { }
 
 		public static AsyncOperation UnloadUnusedAssets()
 		{

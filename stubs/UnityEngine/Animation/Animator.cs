@@ -25,7 +25,6 @@ namespace UnityEngine
 
 		public int shortNameHash { get; }
 		public float normalizedTime { get; }
-		public bool IsName(string name) { return Animator.StringToHash(name) == shortNameHash; }
 	}
 
 	public class Animator : Behaviour
@@ -47,15 +46,6 @@ namespace UnityEngine
 			if (Find(name) == null)
 				m_Parameters.Add(new AnimatorControllerParameter { name = name, type = type });
 			StringToHash(name);
-		}
-
-		/// <summary>Calls an animation event: the named method on the object's scripts.</summary>
-		public void FireEvent(string functionName, object parameter = null)
-		{
-			if (parameter == null)
-				gameObject.SendMessage(functionName);
-			else
-				gameObject.SendMessage(functionName, parameter);
 		}
 
 		public AnimatorControllerParameter[] parameters { get { Find(null); return m_Parameters.ToArray(); } }
@@ -114,7 +104,6 @@ namespace UnityEngine
 		}
 
 		public void SetTrigger(string name) { Set(name, AnimatorControllerParameterType.Trigger, true); }
-		public void ResetTrigger(string name) { Set(name, AnimatorControllerParameterType.Trigger, false); }
 		public void SetBool(string name, bool value) { Set(name, AnimatorControllerParameterType.Bool, value); }
 		public void SetBool(int id, bool value) { SetBool(NameOf(id), value); }
 		public void SetInteger(string name, int value) { Set(name, AnimatorControllerParameterType.Int, value); }
@@ -128,11 +117,6 @@ namespace UnityEngine
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
 			return layerIndex >= 0 && layerIndex < m_States.Count ? m_States[layerIndex] : new AnimatorStateInfo();
-		}
-
-		public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
-		{
-			Play(StringToHash(stateName), layer, normalizedTime);
 		}
 
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f)
@@ -149,6 +133,5 @@ namespace UnityEngine
 			for (int i = 0; i < m_States.Count; i++)
 				m_States[i] = new AnimatorStateInfo(m_States[i].shortNameHash, m_States[i].normalizedTime + deltaTime * speed);
 		}
-
 	}
 }

@@ -22,7 +22,7 @@ namespace UnityEngine.Audio
 		{
 			this.name = name ?? "";
 			foreach (string path in groupPaths ?? new string[0])
-				m_Groups.Add(new AudioMixerGroup(this, path));
+				m_Groups.Add(new AudioMixerGroup(path));
 			foreach (string snapshot in snapshotNames ?? new string[0])
 				m_Snapshots.Add(new AudioMixerSnapshot(this, snapshot));
 			m_Exposed = exposedParameters != null ? new HashSet<string>(exposedParameters) : null;
@@ -62,16 +62,14 @@ namespace UnityEngine.Audio
 
 	public class AudioMixerGroup : Object
 	{
-		internal AudioMixerGroup(AudioMixer mixer, string path)
+		internal AudioMixerGroup(string path)
 		{
-			audioMixer = mixer;
 			Path = path;
 			int slash = path.LastIndexOf('/');
 			name = slash >= 0 ? path.Substring(slash + 1) : path;
 		}
 
 		internal string Path { get; }
-		public AudioMixer audioMixer { get; }
 	}
 
 	public class AudioMixerSnapshot : Object

@@ -10,7 +10,6 @@ namespace UnityEngine
 		public int emittedCount { get; private set; }
 
 		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
 		public void Simulate(float t) { }
 		public void Emit(int count) { emittedCount += count; }
 

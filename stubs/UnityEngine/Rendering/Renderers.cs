@@ -102,7 +102,6 @@ namespace UnityEngine
 	{
 		public Sprite() { }
 
-		public Texture2D texture;
 		public Vector2 size = Vector2.one;
 
 		public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(size.x, size.y, 0f)); } }
@@ -166,12 +165,6 @@ namespace UnityEngine
 		}
 
 		public void SetFloat(string propertyName, float value) { m_Floats[propertyName] = value; }
-
-		public float GetFloat(string propertyName)
-		{
-			float value;
-			return m_Floats.TryGetValue(propertyName, out value) ? value : 0f;
-		}
 	}
 }
 
