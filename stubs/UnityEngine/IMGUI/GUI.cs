@@ -109,15 +109,9 @@ namespace UnityEngine
 
 		public delegate void WindowFunction(int id);
 
-		public static bool Button(Rect position, string text) { return RecordClickable("Button", text); }
 		public static void Label(Rect position, string text) { Record("Label", text); }
 
-		public static string TextField(Rect position, string text)
-		{
-			return RecordEntry("TextField", text) ?? text;
-		}
 		public static void Box(Rect position, string text) { Record("Box", text); }
-		public static bool Toggle(Rect position, bool value, string text) { return RecordClickable("Toggle", text) ? !value : value; }
 
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
 		{
@@ -125,8 +119,6 @@ namespace UnityEngine
 			func(id);
 			return clientRect;
 		}
-
-		public static void DragWindow() { }
 
 		internal static int SelectionGrid(int selected, string[] texts)
 		{
@@ -140,21 +132,13 @@ namespace UnityEngine
 
 	public sealed class GUILayoutOption
 	{
-		internal GUILayoutOption(string kind, float value)
-		{
-			Kind = kind;
-			Value = value;
-		}
-
-		internal string Kind { get; }
-		internal float Value { get; }
 	}
 
 	public static class GUILayout
 	{
-		public static GUILayoutOption Width(float width) { return new GUILayoutOption("Width", width); }
-		public static GUILayoutOption Height(float height) { return new GUILayoutOption("Height", height); }
-		public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption("ExpandWidth", expand ? 1 : 0); }
+		public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
+		public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
+		public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption(); }
 
 		public static void BeginHorizontal(params GUILayoutOption[] options) { }
 		public static void EndHorizontal() { }
@@ -162,8 +146,6 @@ namespace UnityEngine
 		public static void EndVertical() { }
 		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { return scrollPosition; }
 		public static void EndScrollView() { }
-		public static void Space(float pixels) { }
-		public static void FlexibleSpace() { }
 
 		public static void Label(string text, params GUILayoutOption[] options) { GUI.Record("Label", text); }
 		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Record("Label", text); }
@@ -172,7 +154,6 @@ namespace UnityEngine
 		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.RecordClickable("Button", text); }
 		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.RecordClickable("Button", text); }
 
-		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.RecordClickable("Toggle", text) ? !value : value; }
 		public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.RecordClickable("Toggle", text) ? !value : value; }
 
 		public static string TextField(string text, params GUILayoutOption[] options)

@@ -26,8 +26,6 @@ namespace UnityEngine
 
 		AssetBundle() { }
 
-		public bool isStreamedSceneAssetBundle { get { return m_Scenes.Count > 0 && m_AssetNames.Count == 0; } }
-
 		public static AssetBundle LoadFromFile(string path)
 		{
 			return File.Exists(path) ? LoadFromMemory(File.ReadAllBytes(path)) : null;
@@ -154,8 +152,6 @@ namespace UnityEngine
 					m_Hashes[parts[0]] = Hash128.Parse(parts[1]);
 			}
 		}
-
-		public string[] GetAllAssetBundles() { return new List<string>(m_Hashes.Keys).ToArray(); }
 
 		/// <summary>The bundle's hash, or an invalid (all zero) hash if the manifest does not list it.</summary>
 		public Hash128 GetAssetBundleHash(string assetBundleName)

@@ -151,7 +151,6 @@ namespace UnityEngine.Experimental.Networking
 			}
 		}
 
-		public byte[] data { get { return isDone ? m_Data : null; } }
 		public string text { get { return isDone ? WWWForm.DecodeText(m_Data) : null; } }
 
 		internal bool Done { get { return m_Done; } }

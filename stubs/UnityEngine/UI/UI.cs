@@ -40,7 +40,6 @@ namespace UnityEngine.UI
 	{
 		public string text = "";
 		public int fontSize = 14;
-		public TextAnchor alignment;
 	}
 
 	public class Image : MaskableGraphic
