@@ -26,11 +26,6 @@ namespace MiscUtil.Conversion
 
         protected abstract Int64 FromBytes(Byte[] buffer, int startIndex, int bytesToConvert);
 
-        public byte[] GetBytes(short value)
-        {
-            return GetBytes(value, 2);
-        }
-
         public byte[] GetBytes(int value)
         {
             return GetBytes(value, 4);

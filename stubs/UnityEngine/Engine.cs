@@ -289,7 +289,7 @@ namespace UnityEngine
 		{
 			IEnumerator routine = result as IEnumerator;
 			MonoBehaviour mb = target as MonoBehaviour;
-			if (routine != null && mb != null) StartCoroutine(mb, routine, null);
+			if (routine != null && mb != null) StartCoroutine(mb, routine);
 		}
 
 		internal static bool SendMessage(GameObject go, string name, object arg)
@@ -580,7 +580,7 @@ namespace UnityEngine
 
 		// ---- coroutines ----
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null) throw new NullReferenceException("routine is null");
 			if (!Object.IsAlive(owner) || !owner.m_GameObject.activeInHierarchy)
@@ -590,8 +590,6 @@ namespace UnityEngine
 			}
 			Coroutine c = new Coroutine();
 			c.m_Owner = owner;
-			c.m_Root = routine;
-			c.m_MethodName = methodName;
 			c.m_Stack.Push(routine);
 			s_Coroutines.Add(c);
 			Step(c);

@@ -2,7 +2,6 @@
 // src/Amazon build on: the Unity initializer component, the web-request and response contracts, the
 // async result, the Cognito result and the SDK logger (to the Unity console). No AWS service is called.
 using System;
-using System.Net;
 using System.Threading;
 using UnityEngine;
 
@@ -33,7 +32,6 @@ namespace Amazon.Runtime.Internal
 
 	public interface IWebResponseData
 	{
-		HttpStatusCode StatusCode { get; }
 	}
 
 	/// <summary>A web request the SDK's clients send through.</summary>

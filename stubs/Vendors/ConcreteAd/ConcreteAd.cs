@@ -18,12 +18,6 @@ public class ConcreteAd
 
 	public class AdClickedEventArgs : EventArgs
 	{
-		public string URL { get; private set; }
-
-		public AdClickedEventArgs(string url)
-		{
-			URL = url;
-		}
 	}
 
 	public event EventHandler<AdLoadEventArgs> AdLoadSucceeded;

@@ -22,7 +22,6 @@ namespace Facebook.Unity
 	{
 		string Error { get; }
 		bool Cancelled { get; }
-		string RawResult { get; }
 		IDictionary<string, object> ResultDictionary { get; }
 	}
 
@@ -56,7 +55,6 @@ namespace Facebook.Unity
 	{
 		public string Error { get; set; }
 		public bool Cancelled { get; set; }
-		public string RawResult { get; set; }
 		public IDictionary<string, object> ResultDictionary { get; set; }
 		public AccessToken AccessToken { get; set; }
 		public Texture2D Texture { get; set; }
@@ -99,13 +97,11 @@ namespace Facebook.Unity
 			{
 				CancelNextLogin = false;
 				result.Cancelled = true;
-				result.RawResult = "{\"cancelled\":true}";
 			}
 			else
 			{
 				AccessToken.CurrentAccessToken = new AccessToken("local-token-" + LocalUserId, LocalUserId, permissions ?? new string[0]);
 				result.AccessToken = AccessToken.CurrentAccessToken;
-				result.RawResult = "{\"user_id\":\"" + LocalUserId + "\"}";
 			}
 			if (callback != null)
 				callback(result);
@@ -137,7 +133,6 @@ namespace Facebook.Unity
 			else
 			{
 				result.ResultDictionary = new Dictionary<string, object> { { "id", LocalUserId }, { "name", LocalUserName } };
-				result.RawResult = "{\"id\":\"" + LocalUserId + "\",\"name\":\"" + LocalUserName + "\"}";
 			}
 			if (callback != null)
 				callback(result);

@@ -31,16 +31,6 @@ namespace DeviceNotifications
 			return note.Id;
 		}
 
-		/// <summary>Moves every note due at or before the given time from scheduled to delivered.</summary>
-		public static void DeliverDue(DateTime now)
-		{
-			foreach (var note in Scheduled.FindAll(n => n.FireDate <= now))
-			{
-				Scheduled.Remove(note);
-				Delivered.Add(note);
-			}
-		}
-
 		public static void CancelAll()
 		{
 			Scheduled.Clear();

@@ -10,12 +10,10 @@ namespace Prime31
 {
 	public class GooglePurchase
 	{
-		public string packageName;
 		public string orderId;
 		public string productId;
 		public string developerPayload;
 		public string type;
-		public long purchaseTime;
 		public int purchaseState;
 		public string purchaseToken;
 		public string signature;

@@ -107,7 +107,6 @@ namespace Prime31
 		public string playerId;
 		public string displayName;
 		public long value;
-		public string formattedScore;
 		public long rank;
 		public bool isSocial;
 	}
