@@ -149,9 +149,6 @@ namespace UnityEngine
 	// A Transform with a rectangle: anchors relative to the parent's rect, a pivot and a size.
 	public sealed class RectTransform : Transform
 	{
-		public enum Axis { Horizontal = 0, Vertical = 1 }
-		public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-
 		internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
 		internal Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
 		internal Vector2 m_AnchoredPosition = Vector2.zero;

@@ -170,6 +170,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-	public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
-	public enum ReflectionProbeUsage { Off = 0, BlendProbes = 1, BlendProbesAndSkybox = 2, Simple = 3 }
+	public enum ShadowCastingMode { Off = 0, On = 1 }
+	public enum ReflectionProbeUsage { Off = 0, BlendProbes = 1, Simple = 3 }
 }

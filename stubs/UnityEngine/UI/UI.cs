@@ -116,7 +116,7 @@ namespace UnityEngine.UI
 
 namespace UnityEngine
 {
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum TextAnchor { MiddleLeft = 3, MiddleRight = 5 }
 
 	public class CanvasRenderer : Component
 	{

@@ -12,20 +12,14 @@ namespace Prime31
 {
 	public enum GPGToastPlacement
 	{
-		TOP,
-		BOTTOM,
-		CENTER,
-		TOP_CENTER,
-		BOTTOM_CENTER
+		BOTTOM_CENTER = 4
 	}
 
 	public enum GPGQuestState
 	{
-		UPCOMING = 1,
 		OPEN = 2,
 		ACCEPTED = 3,
 		COMPLETED = 4,
-		EXPIRED = 5,
 		FAILED = 6,
 		NOT_STARTED = OPEN,
 		STARTED = ACCEPTED
