@@ -18,7 +18,6 @@ namespace UnityEngine
 		public Vector3 eulerAngles
 		{
 			get { return ToEuler(this); }
-			set { this = Euler(value); }
 		}
 
 		public static Quaternion Euler(float x, float y, float z) { return Euler(new Vector3(x, y, z)); }

@@ -23,7 +23,6 @@ namespace UnityEngine
 		public static GUISkin skin
 		{
 			get { return s_Skin ?? (s_Skin = new GUISkin()); }
-			set { s_Skin = value; }
 		}
 
 		public static Color color = Color.white;

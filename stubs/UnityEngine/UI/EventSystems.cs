@@ -16,7 +16,6 @@ namespace UnityEngine.EventSystems
 		public static EventSystem current
 		{
 			get { return s_Current != null ? s_Current : null; }
-			set { s_Current = value; }
 		}
 
 		void OnEnable()
