@@ -1,7 +1,7 @@
 // The engine stand-in: Animator. No animation runs; the parameters the code sets are kept and
 // readable, and the state the code plays is remembered. A scene declares the controller's
 // parameters with AddParameter, a prefab in its field "controllerParameters" ("Play:Bool",
-// "Speed:Float", "Count:Int", "Show:Trigger"); the host or a test calls animation events with FireEvent.
+// "Speed:Float", "Count:Int", "Show:Trigger"); the host or a test calls animation events on the scripts.
 using System.Collections.Generic;
 
 namespace UnityEngine
