@@ -74,6 +74,8 @@ public class ObleViaSaveManager : SaveManager<MainData, SaveGame, GameData, Merg
 
     protected override SaveGame CreateNewSaveGame()
     {
+        // A new save owns the catalog's default items, so the catalog is loaded first.
+        _ = Catalog.Instance;
         GameData gameData = new GameData();
         PreferencesData prefData = new PreferencesData();
         IdentityData identity = new IdentityData();
