@@ -99,7 +99,8 @@ public class ServersTests : IDisposable
 	}
 
 	// J9: the level menu downloads a remote level from the content server (an error while it is
-	// down), with progress; the level is then ready and cached, and its land prefab loads.
+	// down), with progress; the level is then ready and cached, and its land prefab loads; after a
+	// restart it loads from the cache.
 	[Fact]
 	public void RemoteLevelDownloadsWithProgressAndIsCached()
 	{
@@ -129,6 +130,15 @@ public class ServersTests : IDisposable
 		GameObject land = null;
 		PrefabLoader.Load("GlacierLand", prefab => land = prefab);
 		Assert.NotNull(land.GetComponent<ObleViaLevel>());
+
+		// The next start with the same data, the server down: the level menu's Never readies it from the cache.
+		RemoteBundleManager.Instance.Unload(RemoteBundleManager.Instance.GetTokenForContent(new RemoteContentIdentifier(null, "levels/v2/glacier")), true);
+		typeof(RemoteBundleManager).GetField("tokens", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(RemoteBundleManager.Instance, null);
+		typeof(ObleViaLevelDownloadManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		Assert.False(ObleViaLevelDownloadManager.Instance.IsLevelReady(glacier));
+		ObleViaLevelDownloadManager.Instance.EnsureLevelReady(glacier, LevelDownloadAllowance.Never);
+		RunFramesUntil(() => ObleViaLevelDownloadManager.Instance.IsLevelReady(glacier));
+		Assert.True(ObleViaLevelDownloadManager.Instance.IsLevelReady(glacier));
 	}
 
 	// J12: a recovery link on the design console's scheme loads the data the recovery server keeps

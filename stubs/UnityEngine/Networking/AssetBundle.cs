@@ -186,24 +186,22 @@ namespace UnityEngine
 		public override string ToString() { return m_0.ToString("x8") + m_1.ToString("x8") + m_2.ToString("x8") + m_3.ToString("x8"); }
 	}
 
-	/// <summary>The download cache of bundles fetched with UnityWebRequest.GetAssetBundle, kept in
-	/// memory by file name and version or hash.</summary>
+	/// <summary>The download cache of bundles fetched with UnityWebRequest.GetAssetBundle, kept as Unity
+	/// keeps it across starts: a file by file name and version or hash under the data path's UnityCache.</summary>
 	public static class Caching
 	{
-		static readonly Dictionary<string, byte[]> s_Cache = new Dictionary<string, byte[]>();
-
 		internal static string Key(string url, string version)
 		{
 			string path = url ?? "";
 			int query = path.IndexOfAny(new[] { '?', '#' });
 			if (query >= 0)
 				path = path.Substring(0, query);
-			return Path.GetFileName(path) + "|" + version;
+			return Path.Combine(Engine.DataPath, "UnityCache", Path.GetFileName(path), version);
 		}
 
-		internal static byte[] Get(string key) { lock (s_Cache) { byte[] data; return s_Cache.TryGetValue(key, out data) ? data : null; } }
-		internal static void Put(string key, byte[] data) { lock (s_Cache) s_Cache[key] = data; }
-		internal static void Remove(string key) { lock (s_Cache) s_Cache.Remove(key); }
+		internal static byte[] Get(string key) { return File.Exists(key) ? File.ReadAllBytes(key) : null; }
+		internal static void Put(string key, byte[] data) { Directory.CreateDirectory(Path.GetDirectoryName(key)); File.WriteAllBytes(key, data); }
+		internal static void Remove(string key) { File.Delete(key); }
 
 		public static bool IsVersionCached(string url, int version) { return Get(Key(url, "v" + (uint)version)) != null; }
 		public static bool IsVersionCached(string url, Hash128 hash) { return Get(Key(url, "h" + hash)) != null; }
