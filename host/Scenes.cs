@@ -108,6 +108,10 @@ public static class Scenes
 		var gui = new GameObject("GUI", typeof(RectTransform), typeof(Canvas)).GetComponent<Canvas>();
 		gui.worldCamera = camera.GetComponent<Camera>();
 		Set(controller, "GUICanvas", gui);
+		// The canvas that rides with the sled (the boss chase's time shows on it).
+		var rider = new GameObject("RiderCanvas", typeof(RectTransform), typeof(Canvas));
+		rider.transform.SetParent(sled.transform, false);
+		Set(controller, "RiderCanvas", rider.GetComponent<Canvas>());
 		// Alerts (a met challenge) open under the interface's submenu root.
 		var submenus = new GameObject("Submenus", typeof(RectTransform));
 		submenus.transform.SetParent(gui.transform, false);
@@ -139,6 +143,13 @@ public static class Scenes
 			displays.SetValue(display, i);
 		}
 		Set(Add(gui.gameObject, "ChallengeAwardAnimator"), "ChallengeDisplayers", displays);
+		// The run's boss collectibles, shown from the first one taken.
+		var collectibles = new GameObject("BossCollectibles", typeof(RectTransform), typeof(Animator));
+		collectibles.transform.SetParent(gui.transform, false);
+		collectibles.GetComponent<Animator>().AddParameter("Pulse", AnimatorControllerParameterType.Trigger);
+		var collectibleCounter = Add(collectibles, "BossCollectibleCounter");
+		Set(collectibleCounter, "GameController", controller);
+		Set(collectibleCounter, "CollectedText", Label(collectibles, "Collected", "0"));
 		// Records each run for replays; the game-over screen's replay button plays the last one.
 		var recorder = Add(new GameObject("Recording"), "RecordingController");
 		var replay = new GameObject("ReplayButton", typeof(RectTransform), typeof(Button));
@@ -178,6 +189,11 @@ public static class Scenes
 				Set(component, "AlternateMessage", Label(ribbon, "AlternateMessage", ""));
 			}
 		}
+		// The menu's buttons that pulse on new store items of their tag: the sled shop's (new sleds),
+		// its badge (new upgrades the player can afford) and the level select's.
+		var sledShop = Pulse(menu, "SledShopButton", "SledStoreItemPulseController", "sleds", false, controller);
+		Pulse(sledShop, "UpgradesBadge", "NewStoreItemPulseController", "upgrades", true, controller);
+		Pulse(menu, "LevelSelectButton", "NewStoreItemPulseController", "levels", true, controller);
 		// Signs at the personal record and friends' scores, placed as chunks render.
 		var markers = Inactive(new GameObject("RecordMarkers"));
 		Set(Add(markers, "RecordMarkerManager"), "Marker", Resources.Load<GameObject>("RecordMarker").GetComponent(FindType("RecordMarker")));
@@ -189,6 +205,17 @@ public static class Scenes
 		var shows = game.AddComponent<AnimatorShows>();
 		shows.Target = menu;
 		shows.HiddenIn = new[] { "TutorialLocation", "Play", "Done" };
+	}
+
+	static GameObject Pulse(GameObject parent, string name, string type, string tag, bool affordable, Component controller)
+	{
+		var button = new GameObject(name, typeof(RectTransform), typeof(Animator));
+		button.transform.SetParent(parent.transform, false);
+		var pulse = Add(button, type);
+		Set(pulse, "Controller", controller);
+		Set(pulse, "Tag", tag);
+		Set(pulse, "Affordable", affordable);
+		return button;
 	}
 
 	static Text Label(GameObject parent, string name, string text)
