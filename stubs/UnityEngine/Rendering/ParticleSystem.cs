@@ -1,15 +1,14 @@
-// The engine stand-in: ParticleSystem, kept as data (playing, emission on/off, particles emitted).
+// The engine stand-in: ParticleSystem, kept as data (emission on/off, particles emitted).
 namespace UnityEngine
 {
 	public class ParticleSystem : Component
 	{
 		bool m_EmissionEnabled = true;
 
-		public bool isPlaying { get; private set; }
 		/// <summary>How many particles were asked for with Emit.</summary>
 		public int emittedCount { get; private set; }
 
-		public void Play() { isPlaying = true; }
+		public void Play() { }
 		public void Simulate(float t) { }
 		public void Emit(int count) { emittedCount += count; }
 

@@ -40,13 +40,11 @@ namespace Facebook.Unity
 
 		public string TokenString { get; private set; }
 		public string UserId { get; private set; }
-		public IEnumerable<string> Permissions { get; private set; }
 
-		internal AccessToken(string tokenString, string userId, IEnumerable<string> permissions)
+		internal AccessToken(string tokenString, string userId)
 		{
 			TokenString = tokenString;
 			UserId = userId;
-			Permissions = permissions;
 		}
 	}
 
@@ -62,8 +60,6 @@ namespace Facebook.Unity
 	public class AppEvent
 	{
 		public string Name;
-		public float? ValueToSum;
-		public Dictionary<string, object> Parameters;
 	}
 
 	public static class FB
@@ -99,7 +95,7 @@ namespace Facebook.Unity
 			}
 			else
 			{
-				AccessToken.CurrentAccessToken = new AccessToken("local-token-" + LocalUserId, LocalUserId, permissions ?? new string[0]);
+				AccessToken.CurrentAccessToken = new AccessToken("local-token-" + LocalUserId, LocalUserId);
 				result.AccessToken = AccessToken.CurrentAccessToken;
 			}
 			if (callback != null)
@@ -139,14 +135,12 @@ namespace Facebook.Unity
 
 		public static void LogPurchase(float logPurchase, string currency = null, Dictionary<string, object> parameters = null)
 		{
-			var withCurrency = parameters == null ? new Dictionary<string, object>() : new Dictionary<string, object>(parameters);
-			withCurrency["fb_currency"] = currency;
-			LogAppEvent("fb_mobile_purchase", logPurchase, withCurrency);
+			LogAppEvent("fb_mobile_purchase");
 		}
 
 		public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
 		{
-			LoggedAppEvents.Add(new AppEvent { Name = logEvent, ValueToSum = valueToSum, Parameters = parameters });
+			LoggedAppEvents.Add(new AppEvent { Name = logEvent });
 		}
 	}
 }

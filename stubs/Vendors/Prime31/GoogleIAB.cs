@@ -14,7 +14,6 @@ namespace Prime31
 		public string productId;
 		public string developerPayload;
 		public string type;
-		public int purchaseState;
 		public string purchaseToken;
 		public string signature;
 		public string originalJson;
@@ -112,7 +111,7 @@ namespace Prime31
 			PurchaseRequests.Add(sku);
 			if (PaidForTests)
 			{
-				owned.Add(new GooglePurchase { productId = sku, orderId = "test." + PurchaseRequests.Count, developerPayload = developerPayload, purchaseState = 0 });
+				owned.Add(new GooglePurchase { productId = sku, orderId = "test." + PurchaseRequests.Count, developerPayload = developerPayload });
 				return;
 			}
 			GoogleIABManager.PurchaseFailed("Billing service unavailable on device. (response: 3:Billing Unavailable)", BillingUnavailable);

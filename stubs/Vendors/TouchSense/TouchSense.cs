@@ -11,18 +11,14 @@ public class TouchSense
 	/// <summary>Built-in effect numbers played, in order.</summary>
 	public readonly List<int> PlayedEffects = new List<int>();
 
-	public bool IsPlaying { get; private set; }
-
 	public void playBuiltinEffect(int effectId)
 	{
 		if (!hapticsEnabled)
 			return;
 		PlayedEffects.Add(effectId);
-		IsPlaying = true;
 	}
 
 	public void stopPlayingBuiltinEffect()
 	{
-		IsPlaying = false;
 	}
 }
