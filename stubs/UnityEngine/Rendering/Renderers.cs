@@ -102,7 +102,6 @@ namespace UnityEngine
 	{
 		public Sprite() { }
 
-		public Texture2D texture;
 		public Vector2 size = Vector2.one;
 
 		public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(size.x, size.y, 0f)); } }
@@ -166,17 +165,11 @@ namespace UnityEngine
 		}
 
 		public void SetFloat(string propertyName, float value) { m_Floats[propertyName] = value; }
-
-		public float GetFloat(string propertyName)
-		{
-			float value;
-			return m_Floats.TryGetValue(propertyName, out value) ? value : 0f;
-		}
 	}
 }
 
 namespace UnityEngine.Rendering
 {
-	public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
-	public enum ReflectionProbeUsage { Off = 0, BlendProbes = 1, BlendProbesAndSkybox = 2, Simple = 3 }
+	public enum ShadowCastingMode { Off = 0, On = 1 }
+	public enum ReflectionProbeUsage { Off = 0, BlendProbes = 1, Simple = 3 }
 }
