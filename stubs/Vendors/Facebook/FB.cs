@@ -10,8 +10,7 @@ namespace Facebook.Unity
 	public enum HttpMethod
 	{
 		GET,
-		POST,
-		DELETE
+		POST
 	}
 
 	public delegate void InitDelegate();
@@ -22,7 +21,6 @@ namespace Facebook.Unity
 	{
 		string Error { get; }
 		bool Cancelled { get; }
-		string RawResult { get; }
 		IDictionary<string, object> ResultDictionary { get; }
 	}
 
@@ -42,13 +40,11 @@ namespace Facebook.Unity
 
 		public string TokenString { get; private set; }
 		public string UserId { get; private set; }
-		public IEnumerable<string> Permissions { get; private set; }
 
-		internal AccessToken(string tokenString, string userId, IEnumerable<string> permissions)
+		internal AccessToken(string tokenString, string userId)
 		{
 			TokenString = tokenString;
 			UserId = userId;
-			Permissions = permissions;
 		}
 	}
 
@@ -56,7 +52,6 @@ namespace Facebook.Unity
 	{
 		public string Error { get; set; }
 		public bool Cancelled { get; set; }
-		public string RawResult { get; set; }
 		public IDictionary<string, object> ResultDictionary { get; set; }
 		public AccessToken AccessToken { get; set; }
 		public Texture2D Texture { get; set; }
@@ -65,8 +60,6 @@ namespace Facebook.Unity
 	public class AppEvent
 	{
 		public string Name;
-		public float? ValueToSum;
-		public Dictionary<string, object> Parameters;
 	}
 
 	public static class FB
@@ -99,13 +92,11 @@ namespace Facebook.Unity
 			{
 				CancelNextLogin = false;
 				result.Cancelled = true;
-				result.RawResult = "{\"cancelled\":true}";
 			}
 			else
 			{
-				AccessToken.CurrentAccessToken = new AccessToken("local-token-" + LocalUserId, LocalUserId, permissions ?? new string[0]);
+				AccessToken.CurrentAccessToken = new AccessToken("local-token-" + LocalUserId, LocalUserId);
 				result.AccessToken = AccessToken.CurrentAccessToken;
-				result.RawResult = "{\"user_id\":\"" + LocalUserId + "\"}";
 			}
 			if (callback != null)
 				callback(result);
@@ -137,7 +128,6 @@ namespace Facebook.Unity
 			else
 			{
 				result.ResultDictionary = new Dictionary<string, object> { { "id", LocalUserId }, { "name", LocalUserName } };
-				result.RawResult = "{\"id\":\"" + LocalUserId + "\",\"name\":\"" + LocalUserName + "\"}";
 			}
 			if (callback != null)
 				callback(result);
@@ -145,14 +135,12 @@ namespace Facebook.Unity
 
 		public static void LogPurchase(float logPurchase, string currency = null, Dictionary<string, object> parameters = null)
 		{
-			var withCurrency = parameters == null ? new Dictionary<string, object>() : new Dictionary<string, object>(parameters);
-			withCurrency["fb_currency"] = currency;
-			LogAppEvent("fb_mobile_purchase", logPurchase, withCurrency);
+			LogAppEvent("fb_mobile_purchase");
 		}
 
 		public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
 		{
-			LoggedAppEvents.Add(new AppEvent { Name = logEvent, ValueToSum = valueToSum, Parameters = parameters });
+			LoggedAppEvents.Add(new AppEvent { Name = logEvent });
 		}
 	}
 }
