@@ -299,6 +299,8 @@ public class SnowmobileController : MonoBehaviour
 			return;
 		inAir = false;
 		SaveGame.Stats.IncrementHangtime(airTime);
-		TrickRider.Landed();
+		// As with a crash, only a jump with tricks lands them: a bump after a flip leaves its total to be paid.
+		if(TrickRider.IsTricking || TrickRider.TrickCount > 0)
+			TrickRider.Landed();
 	}
 }
