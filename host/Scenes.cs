@@ -194,6 +194,7 @@ public static class Scenes
 		var sledShop = Pulse(menu, "SledShopButton", "SledStoreItemPulseController", "sleds", false, controller);
 		Pulse(sledShop, "UpgradesBadge", "NewStoreItemPulseController", "upgrades", true, controller);
 		Pulse(menu, "LevelSelectButton", "NewStoreItemPulseController", "levels", true, controller);
+		BuildRunInterface(gui.gameObject, controller, game);
 		// Signs at the personal record and friends' scores, placed as chunks render.
 		var markers = Inactive(new GameObject("RecordMarkers"));
 		Set(Add(markers, "RecordMarkerManager"), "Marker", Resources.Load<GameObject>("RecordMarker").GetComponent(FindType("RecordMarker")));
@@ -205,6 +206,52 @@ public static class Scenes
 		var shows = game.AddComponent<AnimatorShows>();
 		shows.Target = menu;
 		shows.HiddenIn = new[] { "TutorialLocation", "Play", "Done" };
+	}
+
+	/// <summary>
+	/// The run's interface: the trick value (its result animation's event pays it), the distance
+	/// to the next gas tank, the coins awarded during play, and the pause button with the resume
+	/// button that shows while paused.
+	/// </summary>
+	static void BuildRunInterface(GameObject gui, Component controller, GameObject game)
+	{
+		var trick = new GameObject("TrickCash", typeof(RectTransform), typeof(Animator));
+		trick.transform.SetParent(gui.transform, false);
+		var trickCash = Add(trick, "TrickCashUpdater");
+		Set(trickCash, "GameController", controller);
+		Set(trickCash, "TrickValueText", Label(trick, "TrickValue", ""));
+		var nextFuel = new GameObject("NextFuel", typeof(RectTransform));
+		nextFuel.transform.SetParent(gui.transform, false);
+		var body = Inactive(new GameObject("NextFuelBody", typeof(RectTransform)));
+		body.transform.SetParent(nextFuel.transform, false);
+		var display = Add(nextFuel, "NextFuelDisplay");
+		Set(display, "Controller", controller);
+		Set(display, "DisplayBody", body);
+		Set(display, "DisplayText", Label(body, "NextFuelDistance", ""));
+		var coins = new GameObject("RunCoins", typeof(RectTransform));
+		coins.transform.SetParent(gui.transform, false);
+		var coinAnimator = Add(coins, "InGameCoinAnimator");
+		Set(coinAnimator, "BalanceText", Label(coins, "Balance", ""));
+		foreach (var particle in new[] { "CoinParticle", "BurstParticle" })
+		{
+			var emitter = new GameObject(particle, typeof(ParticleSystem));
+			emitter.transform.SetParent(coins.transform, false);
+			Set(coinAnimator, particle, emitter.GetComponent<ParticleSystem>());
+		}
+		var pause = new GameObject("PauseButton", typeof(RectTransform), typeof(Button));
+		pause.transform.SetParent(gui.transform, false);
+		var pauseButton = Add(pause, "PauseButton");
+		pause.GetComponent<Button>().onClick.AddListener(() => pauseButton.SendMessage("Pause"));
+		var pauseMenu = Inactive(new GameObject("PauseMenu", typeof(RectTransform)));
+		pauseMenu.transform.SetParent(gui.transform, false);
+		Label(pauseMenu, "Title", "PAUSED");
+		var resume = new GameObject("ResumeButton", typeof(RectTransform), typeof(Button));
+		resume.transform.SetParent(pauseMenu.transform, false);
+		var resumeButton = Add(resume, "ResumeButton");
+		resume.GetComponent<Button>().onClick.AddListener(() => resumeButton.SendMessage("Resume"));
+		var shows = game.AddComponent<AnimatorShows>();
+		shows.Target = pauseMenu;
+		shows.ShownIn = new[] { "Pause" };
 	}
 
 	static GameObject Pulse(GameObject parent, string name, string type, string tag, bool affordable, Component controller)
@@ -280,17 +327,19 @@ public static class Scenes
 
 /// <summary>
 /// Stands in for an animator's clips that show an object: each update it is active unless one of the
-/// named bools is set.
+/// named bools is set (or, with ShownIn, while none of those is).
 /// </summary>
 public class AnimatorShows : MonoBehaviour
 {
 	public GameObject Target;
 	public string[] HiddenIn;
+	// Where given, it is active only while one of these bools is set too.
+	public string[] ShownIn;
 
 	void Update()
 	{
 		var animator = GetComponent<Animator>();
-		bool active = !HiddenIn.Any(animator.GetBool);
+		bool active = !HiddenIn.Any(animator.GetBool) && (ShownIn.Length == 0 || ShownIn.Any(animator.GetBool));
 		if (Target.activeSelf != active)
 		{
 			Target.SetActive(active);
