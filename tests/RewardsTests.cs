@@ -101,6 +101,7 @@ public class RewardsTests : IDisposable
 				targetCount = 50, rewardData = "{\"awd\":{\"prm\":40}}" } });
 		GameServices.Authenticate();
 		QuestsManager.RefreshQuests();
+		Engine.Frame();
 		game.Achievements.BecomeCurrentGame();
 
 		game.Stats.IncrementCoinsCollected(50);

@@ -238,11 +238,12 @@ namespace Prime31
 			ShownScreens.Add("quests");
 		}
 
+		// Answered on the next frame too, as the native callback comes after the request.
 		public static void loadAllQuests()
 		{
 			if (!signedIn)
 				return;
-			GPGManager.QuestsLoaded(Quests.ConvertAll(q => q.Copy()));
+			AnswerNextFrame(() => GPGManager.QuestsLoaded(Quests.ConvertAll(q => q.Copy())));
 		}
 
 		public static void incrementEvent(string eventId, int steps)
