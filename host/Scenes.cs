@@ -195,6 +195,7 @@ public static class Scenes
 		Pulse(sledShop, "UpgradesBadge", "NewStoreItemPulseController", "upgrades", true, controller);
 		Pulse(menu, "LevelSelectButton", "NewStoreItemPulseController", "levels", true, controller);
 		BuildRunInterface(gui.gameObject, controller, game);
+		BuildMenuPieces(menu, controller);
 		// Signs at the personal record and friends' scores, placed as chunks render.
 		var markers = Inactive(new GameObject("RecordMarkers"));
 		Set(Add(markers, "RecordMarkerManager"), "Marker", Resources.Load<GameObject>("RecordMarker").GetComponent(FindType("RecordMarker")));
@@ -254,12 +255,35 @@ public static class Scenes
 		shows.ShownIn = new[] { "Pause" };
 	}
 
+	/// <summary>
+	/// The menu's challenges title, its quests button (it pulses while a quest waits to be claimed)
+	/// and, beside the gift and ad ribbons, the unlock ribbon that opens the free gear choice.
+	/// </summary>
+	static void BuildMenuPieces(GameObject menu, Component controller)
+	{
+		Add(Label(menu, "ChallengesTitle", "").gameObject, "PluralizeChallengeTitleIfAppropriate");
+		var quests = new GameObject("QuestsButton", typeof(RectTransform), typeof(Animator), typeof(Button));
+		quests.transform.SetParent(menu.transform, false);
+		var flasher = Add(quests, "QuestsButtonFlasher");
+		Set(flasher, "Controller", controller);
+		Set(flasher, "Animator", quests.GetComponent<Animator>());
+		quests.GetComponent<Button>().onClick.AddListener(() => ((ScreenRoot)controller).OpenOverlay("QuestsMenu"));
+		var unlock = new GameObject("UnlockRibbon", typeof(RectTransform), typeof(Button));
+		unlock.transform.SetParent(menu.transform, false);
+		var ribbon = Add(unlock, "UnlockRibbon");
+		Set(ribbon, "Controller", controller);
+		Set(ribbon, "DisableInteractionOnDisabled", new Selectable[] { unlock.GetComponent<Button>() });
+		Set(ribbon, "DesaturateOnDisabled", new SaturationBrightnessContrast[0]);
+		unlock.GetComponent<Button>().onClick.AddListener(() => ribbon.SendMessage("ClickButton"));
+	}
+
 	static GameObject Pulse(GameObject parent, string name, string type, string tag, bool affordable, Component controller)
 	{
 		var button = new GameObject(name, typeof(RectTransform), typeof(Animator));
 		button.transform.SetParent(parent.transform, false);
 		var pulse = Add(button, type);
 		Set(pulse, "Controller", controller);
+		Set(pulse, "Animator", button.GetComponent<Animator>());
 		Set(pulse, "Tag", tag);
 		Set(pulse, "Affordable", affordable);
 		return button;

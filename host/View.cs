@@ -42,6 +42,12 @@ public static class View
 		{
 			text.Append("texts: ").AppendLine(string.Join(", ", labels));
 		}
+		// The buttons that pulse: their animator's Highlighted bool is set.
+		var pulsing = UnityEngine.Object.FindObjectsOfType<Animator>().Where(a => a.isActiveAndEnabled && a.GetBool("Highlighted")).Select(a => a.gameObject.name).ToList();
+		if (pulsing.Count > 0)
+		{
+			text.Append("pulsing: ").AppendLine(string.Join(", ", pulsing));
+		}
 		var sounds = UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying && a.clip != null)
 			.Select(a => a.clip.name + (a.outputAudioMixerGroup != null ? "@" + a.outputAudioMixerGroup.name : "") + (a.volume != 1 ? " (" + a.volume.ToString("0.##", CultureInfo.InvariantCulture) + ")" : "")).ToList();
 		if (sounds.Count > 0)
