@@ -4,7 +4,7 @@
 //   call Type.Method [args...]    invoke a handler on the live component of that type (what a button's wiring does);
 //                                 a Vector2 argument is written x,y; a component argument (the item a list
 //                                 row's toggle hands on) is its index among the live ones of its type
-//   button Name                   click the button on the active object with that name
+//   button Name                   click the button on the active object with that name, through the event system
 //   press Name | release Name     hold down / let go of the hold button on the object with that name
 //   trigger Target Other          the engine reports Other's collider entering Target's trigger
 //   collide Target Other          the engine reports Target colliding with Other
@@ -51,8 +51,8 @@ public class Commands
 				Engine.Frames(30);
 				break;
 			case "button":
-				var button = Find(rest).GetComponent<Button>();
-				button.onClick.Invoke();
+				// A touch: the event system hands the click to the object's click handlers (the button, its sound).
+				Find(rest).SendMessage("OnPointerClick", new UnityEngine.EventSystems.PointerEventData(null));
 				Engine.Frames(2);
 				break;
 			case "press":

@@ -196,6 +196,11 @@ public static class Scenes
 		Pulse(menu, "LevelSelectButton", "NewStoreItemPulseController", "levels", true, controller);
 		BuildRunInterface(gui.gameObject, controller, game);
 		BuildMenuPieces(menu, controller);
+		// The buttons click with the interface's forward sound; resume, which leaves the pause, with the back one.
+		foreach (var button in new[] { gui.gameObject, menu }.SelectMany(root => root.GetComponentsInChildren<Button>(true)))
+		{
+			Set(Add(button.gameObject, "ButtonSound"), "Style", Enum.Parse(FindType("ButtonSoundStyle"), button.name == "ResumeButton" ? "Back" : "Normal"));
+		}
 		// Signs at the personal record and friends' scores, placed as chunks render.
 		var markers = Inactive(new GameObject("RecordMarkers"));
 		Set(Add(markers, "RecordMarkerManager"), "Marker", Resources.Load<GameObject>("RecordMarker").GetComponent(FindType("RecordMarker")));
