@@ -151,6 +151,16 @@ public class RewardsTests : IDisposable
 		Engine.LoadScene("GameScene");
 		Engine.Frames(3);
 		Assert.Equal(Tutorial.SledShopUpgrades, game.Tutorials.ActiveTutorial);
+
+		// After the first gift the menu's unlock ribbon, clicked with its sound, opens the free gear
+		// choice (J8); the gear chosen is owned and equipped.
+		UnityEngine.Object.FindObjectOfType<UnlockRibbon>().SendMessage("OnPointerClick", new UnityEngine.EventSystems.PointerEventData(null));
+		Engine.Frames(2);
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying && s.clip.name == "SFX_UI_Click_Forward");
+		var choice = UnityEngine.Object.FindObjectsOfType<GearChoiceButton>().Last();
+		choice.Click();
+		Assert.Equal(1, game.Inventory[choice.Gear.ID]);
+		Assert.Equal(choice.Gear.ID, game.Prefs.CurrentGear);
 	}
 
 	// J16: effects play through their groups with gear over sled over location, the menu starts

@@ -17,6 +17,7 @@ public class RunTests
 	GameSceneController game;
 	SaveGame save;
 	SnowmobileController sled;
+	TrickCashUpdater trickCash;
 
 	/// <summary>
 	/// A new save in a new data folder, and the play scene as the host builds it: camera, sled
@@ -66,6 +67,9 @@ public class RunTests
 			game.GameStateAnimators = new List<Animator> { states };
 			game.FollowsRider = new List<SimpleFollowObject>();
 			sled.GameController = stats.Controller = variables.Controller = game;
+			trickCash = new GameObject("TrickCash", typeof(Animator)).AddComponent<TrickCashUpdater>();
+			trickCash.GameController = game;
+			trickCash.TrickValueText = new GameObject("TrickValue").AddComponent<UnityEngine.UI.Text>();
 			root.SetActive(true);
 		});
 		SceneManager.LoadScene("GameScene");
@@ -129,6 +133,14 @@ public class RunTests
 		Engine.Frame();
 		game.StartGame();
 		Assert.Equal(GameSceneController.GameState.Play, game.State);
+		// A flip in the first jump is landed with the sled (the bumps after it land none) and shown;
+		// the result animation's event pays it.
+		Currency coins = game.SaveGame.Currency.GetCurrency(CurrencyType.Premium);
+		sled.TrickRider.Flipped();
+		Engine.Seconds(2);
+		Assert.Equal("+1", trickCash.TrickValueText.text);
+		trickCash.SendMessage("AnimationFinished");
+		Assert.Equal(1, coins.Balance);
 
 		var destroyed = new List<ChunkGameObject>();
 		NotificationCenter.DefaultCenter.AddObserver(n => destroyed.AddRange((List<ChunkGameObject>)n.UserInfo[ObleViaLevel.ChunksKey]), ObleViaLevel.ChunksDestroyedNotification);
@@ -142,7 +154,6 @@ public class RunTests
 		Assert.True(sled.FuelRemaining < sled.FuelCapacity);
 		Assert.Equal(1, game.SaveGame.Stats.LocalFriendRecordBreaks);
 
-		Currency coins = game.SaveGame.Currency.GetCurrency(CurrencyType.Premium);
 		int before = coins.Balance;
 		CatCash coin = UnityEngine.Object.FindObjectsOfType<CatCash>().First(c => !c.SuperCoin);
 		Physics2D.DeliverTriggerEnter(coin.gameObject, Chassis);
