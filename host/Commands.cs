@@ -8,6 +8,8 @@
 //   press Name | release Name     hold down / let go of the hold button on the object with that name
 //   trigger Target Other          the engine reports Other's collider entering Target's trigger
 //   collide Target Other          the engine reports Target colliding with Other
+//   untrigger Target Other        the engine reports Other's collider leaving Target's trigger
+//   uncollide Target Other        the engine reports Target and Other no longer touching
 //   gui Label                     click the IMGUI control with that label (the design console)
 //   enter Label=Value             type or slide Value into the IMGUI field or slider after that label
 //   pause | resume                the app goes to the background / comes back
@@ -67,11 +69,16 @@ public class Commands
 				Physics2D.DeliverTriggerEnter(Find(words[1]), Find(words[2]).GetComponent<Collider2D>());
 				Engine.Frames(1);
 				break;
+			case "untrigger":
+				Physics2D.DeliverTriggerExit(Find(words[1]), Find(words[2]).GetComponent<Collider2D>());
+				Engine.Frames(1);
+				break;
 			case "collide":
-				var target = Find(words[1]);
-				var other = Find(words[2]);
-				Physics2D.DeliverCollisionEnter(target, new Collision2D(other.GetComponent<Collider2D>(), target.GetComponent<Collider2D>(), Vector2.zero,
-					new ContactPoint2D(target.transform.position, Vector2.up)));
+				Physics2D.DeliverCollisionEnter(Find(words[1]), Collision(Find(words[1]), Find(words[2])));
+				Engine.Frames(1);
+				break;
+			case "uncollide":
+				Physics2D.DeliverCollisionExit(Find(words[1]), Collision(Find(words[1]), Find(words[2])));
 				Engine.Frames(1);
 				break;
 			case "gui":
@@ -148,6 +155,15 @@ public class Commands
 			throw new ArgumentException("no object named " + name);
 		}
 		return found;
+	}
+
+	// A contact as the engine reports it to Target: with the bodies' relative velocity.
+	static Collision2D Collision(GameObject target, GameObject other)
+	{
+		var body = target.GetComponent<Collider2D>()?.attachedRigidbody;
+		var otherBody = other.GetComponent<Collider2D>()?.attachedRigidbody;
+		var relative = (otherBody != null ? otherBody.velocity : Vector2.zero) - (body != null ? body.velocity : Vector2.zero);
+		return new Collision2D(other.GetComponent<Collider2D>(), target.GetComponent<Collider2D>(), relative, new ContactPoint2D(target.transform.position, Vector2.up));
 	}
 
 	static void Call(string target, string[] args)

@@ -16,6 +16,7 @@ namespace UnityEngine
 			{
 				Physics2D.Bodies.Clear();
 				Physics2D.Colliders.Clear();
+				Physics2D.Held.Clear();
 				Physics2D.gravity = new Vector2(0f, -9.81f);
 				Camera.All.Clear();
 				GUI.ResetState();

@@ -4,8 +4,19 @@ namespace UnityEngine
 	public class Joint2D : Behaviour
 	{
 		public Rigidbody2D connectedBody;
-		/// <summary>No constraint is solved, so no force acts on a joint.</summary>
-		public Vector2 GetReactionForce(float timeStep) { return Vector2.zero; }
+		/// <summary>No constraint is solved: the joint holds up the weight of its body and of the bodies in
+		/// contact with its object (the collisions begun and not ended).</summary>
+		public Vector2 GetReactionForce(float timeStep)
+		{
+			Rigidbody2D body = GetComponent<Rigidbody2D>();
+			float mass = body != null ? body.mass : 0f;
+			foreach (Physics2D.Contact contact in Physics2D.Held)
+			{
+				if (contact.Target == gameObject && contact.Collision != null && contact.Collision.rigidbody != null)
+					mass += contact.Collision.rigidbody.mass;
+			}
+			return -Physics2D.gravity * mass;
+		}
 	}
 
 	public class AnchoredJoint2D : Joint2D
