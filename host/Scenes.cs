@@ -244,13 +244,14 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// The mixer is engine data: the groups, exposed parameters and snapshot that SoundManager names.
+	/// The mixer is engine data: the groups, exposed parameters and snapshot that SoundManager names, and the
+	/// snapshot that the level's sound zones (TriggerSnapshotAdjuster) name.
 	/// </summary>
 	static AudioMixer CreateMixer()
 	{
 		var groups = new[] { "Music", "UI", "Game", "Environment", "Rider", "Weather", "SledSurface", "Engine" };
 		var exposed = groups.Select(g => g + "Volume").Concat(new[] { "SFXVolume" });
-		return new AudioMixer("Mixer", new[] { "Master" }.Concat(groups.Select(g => "Master/" + g)), new[] { "Normal" }, exposed);
+		return new AudioMixer("Mixer", new[] { "Master" }.Concat(groups.Select(g => "Master/" + g)), new[] { "Normal", "Sheltered" }, exposed);
 	}
 
 	public static Type FindType(string name)

@@ -59,7 +59,7 @@ public static class View
 			text.Append("tutorials: ").AppendLine(tutorials);
 		}
 		text.Append("notes: ").Append(DeviceNotifications.NotificationService.Scheduled.Count).Append(" | ads: ").Append(UnityEngine.Advertisements.Advertisement.Shown.Count);
-		text.Append(" | SFXVolume: ").AppendLine(SFXVolume());
+		text.Append(" | SFXVolume: ").Append(SFXVolume()).AppendLine(Snapshot());
 		// The analytics events sent since the last answer, with their parameters.
 		List<KeyValuePair<string, IDictionary<string, object>>> events;
 		lock (UnityEngine.Analytics.Analytics.CustomEvents)
@@ -99,6 +99,16 @@ public static class View
 		var mixer = Scenes.FindType("SoundManager")?.GetField("Mixer", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null) as UnityEngine.Audio.AudioMixer;
 		float volume;
 		return mixer != null && mixer.GetFloat("SFXVolume", out volume) ? volume.ToString(CultureInfo.InvariantCulture) : "-";
+	}
+
+	/// <summary>
+	/// The mixer's snapshot where it is not the normal one.
+	/// </summary>
+	static string Snapshot()
+	{
+		var mixer = Scenes.FindType("SoundManager")?.GetField("Mixer", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null) as UnityEngine.Audio.AudioMixer;
+		var snapshot = mixer?.currentSnapshot;
+		return snapshot == null || snapshot.name == "Normal" ? "" : " | snapshot: " + snapshot.name;
 	}
 
 	/// <summary>
