@@ -1,6 +1,6 @@
 // The engine stand-in: Rigidbody2D. A body carries position, rotation and velocity; on each physics
 // step it moves by its velocity, and a dynamic body also falls by Physics2D.gravity * gravityScale.
-// Joints and contacts do not act on it.
+// Joints and contacts do not act on it; a kinematic body at rest under another body reports that one's velocity.
 namespace UnityEngine
 {
 	public class Rigidbody2D : Component
@@ -20,9 +20,15 @@ namespace UnityEngine
 		public float gravityScale = 1f;
 		public bool isKinematic;
 
+		// A kinematic body at rest on an object that another body carries (the stand-in keeps a rider as a child of
+		// the chassis it would be jointed to) moves with that body, at its velocity.
 		public Vector2 velocity
 		{
-			get { return m_Velocity; }
+			get
+			{
+				Rigidbody2D carrier = isKinematic && m_Velocity == Vector2.zero && transform.parent != null ? transform.parent.GetComponentInParent<Rigidbody2D>() : null;
+				return carrier != null ? carrier.velocity : m_Velocity;
+			}
 			set { m_Velocity = value; m_Sleeping = false; }
 		}
 
