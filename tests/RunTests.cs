@@ -114,7 +114,8 @@ public class RunTests
 
 	// J3: the level builds its first chunks from the node graph; driving on gas brings chunks in
 	// ahead and drops them behind and passes a friend's record; a coin and a gas tank are collected,
-	// a snowman is broken; gas held in the air spins the sled until it lands on its roof and crashes,
+	// a booster speeds the sled up, a snowman is broken; gas held in the air spins the sled until it
+	// lands on its roof and crashes,
 	// and the run ends in game over with the distance in the stats. The next run's tank runs dry
 	// while driving: the sled slows down, stops and the run ends out of gas.
 	[Fact]
@@ -149,6 +150,9 @@ public class RunTests
 		Assert.Equal(before + 1, coins.Balance);
 		Physics2D.DeliverTriggerEnter(UnityEngine.Object.FindObjectOfType<GasTank>().gameObject, Chassis);
 		Assert.Equal(sled.FuelCapacity, sled.FuelRemaining);
+		Vector2 velocity = sled.ChassisPhysics.velocity;
+		Physics2D.DeliverTriggerEnter(UnityEngine.Object.FindObjectOfType<Booster>().gameObject, Chassis);
+		Assert.Equal(velocity * 1.5f, sled.ChassisPhysics.velocity);
 
 		SnowmanRootPart snowman = UnityEngine.Object.FindObjectsOfType<SnowmanRootPart>().First();
 		Physics2D.DeliverCollisionEnter(snowman.gameObject, new Collision2D(Chassis, snowman.GetComponent<Collider2D>(), Vector2.right * 10));
