@@ -91,12 +91,13 @@ public class RewardsTests : IDisposable
 	}
 
 	// J6: a run's coins unlock an achievement tier in the save and at Play Games; an accepted quest
-	// on the same coins completes and its claim pays the award.
+	// on the same coins completes and its row's claim pays the award, answered on a later frame.
 	[Fact]
 	public void AchievementTierUnlocksAndQuestIsClaimed()
 	{
 		PlayGameServices.Achievements.Add(new GPGAchievementMetadata { achievementId = "ach_coins_1", state = 1 });
-		PlayGameServices.Quests.Add(new GPGQuest { questId = "q1", name = "Coins", state = (int)GPGQuestState.ACCEPTED,
+		PlayGameServices.Quests.Add(new GPGQuest { questId = "q1", name = "Coins", questDescription = "Collect 50 coins",
+			state = (int)GPGQuestState.ACCEPTED,
 			currentMilestone = new GPGQuestMilestone { questId = "q1", questMilestoneId = "m1", eventId = GameQuests.CoinsCollected,
 				targetCount = 50, rewardData = "{\"awd\":{\"prm\":40}}" } });
 		GameServices.Authenticate();
@@ -107,7 +108,12 @@ public class RewardsTests : IDisposable
 		game.Achievements.UpdateAchievements();
 		Assert.True(game.GameData.Achievements[3]);
 		Assert.Equal(0, PlayGameServices.Achievements.Single(a => a.achievementId == "ach_coins_1").state);
-		QuestsManager.ClaimQuestReward("q1");
+		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("QuestsMenu"));
+		Engine.Frames(2);
+		var row = UnityEngine.Object.FindObjectOfType<QuestRow>();
+		row.Claim();
+		Engine.Frames(2);
+		Assert.Equal("CLAIMED", row.ClaimButtonText.text);
 		Assert.Equal(40, Coins.Balance);
 	}
 

@@ -1,7 +1,8 @@
 // Stand-in for the Prime31 Google Play Game Services plug-in (PlayGameServices, GPGManager and the GPG*
 // types). A local player signs in at once; achievements, quests, events and leaderboard scores are kept
 // in memory (the public lists below), and the native UIs only record that they were asked for. Leaderboard
-// scores are answered on the next frame, as the plug-in's native callback arrives after the request.
+// scores and quest claims are answered on the next frame, as the plug-in's native callback arrives after
+// the request.
 // Quest states carry both naming sets the game uses (OPEN/ACCEPTED and NOT_STARTED/STARTED; CLAIMING and
 // COMPLETED_NOT_CLAIMED).
 using System;
@@ -278,7 +279,7 @@ namespace Prime31
 				return;
 			var claimed = quest.currentMilestone.Copy();
 			quest.currentMilestone.state = (int)GPGQuestMilestoneState.CLAIMED;
-			GPGManager.QuestClaimed(claimed);
+			AnswerNextFrame(() => GPGManager.QuestClaimed(claimed));
 		}
 
 		public static void loadScoresForLeaderboard(string leaderboardId, GPGLeaderboardTimeScope timeScope, bool isSocial, bool personalWindow)
