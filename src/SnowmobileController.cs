@@ -238,7 +238,6 @@ public class SnowmobileController : MonoBehaviour
 
 		if(onGround)
 		{
-			Land(body);
 			Vector2 normal = TrackTouchingGround ? CurrentData.Track.GroundNormal : CurrentData.Ski.GroundNormal;
 			Vector2 along = new Vector2(normal.y, -normal.x);
 			if(throttling && TrackTouchingGround)
@@ -250,11 +249,13 @@ public class SnowmobileController : MonoBehaviour
 			// The chassis settles to the slope by its traction.
 			float slope = Mathf.Atan2(normal.y, normal.x) * Mathf.Rad2Deg - 90;
 			float tilt = Mathf.DeltaAngle(slope, body.rotation);
+			// A landing past the crash angle is a crash, not a landing: its tricks are lost.
 			if(Mathf.Abs(tilt) > CrashAngle)
 			{
 				Crash();
 				return;
 			}
+			Land(body);
 			body.angularVelocity = -tilt * angleFactor;
 		}
 		else

@@ -114,9 +114,10 @@ public class RunTests
 
 	// J3: the level builds its first chunks from the node graph; driving on gas brings chunks in
 	// ahead and drops them behind and passes a friend's record; a coin and a gas tank are collected,
-	// a snowman is broken; gas held in the air spins the sled until it lands on its roof and crashes,
-	// and the run ends in game over with the distance in the stats. The next run's tank runs dry
-	// while driving: the sled slows down, stops and the run ends out of gas.
+	// a snowman is broken; gas held in the air spins the sled until it lands on its roof and crashes
+	// (the flips of that jump lost, not paid), and the run ends in game over with the distance in the
+	// stats. The next run's tank runs dry while driving: the sled slows down, stops and the run ends
+	// out of gas.
 	[Fact]
 	public void ARunDrivesCollectsAndEndsInACrash()
 	{
@@ -156,9 +157,17 @@ public class RunTests
 
 		var over = new List<Notification>();
 		NotificationCenter.DefaultCenter.AddObserver(over.Add, GameSceneController.GameOverNotification);
+		var landedFrames = new List<int>();
+		int flips = 0, lost = 0;
+		NotificationCenter.DefaultCenter.AddObserver(n => { landedFrames.Add(Time.frameCount); flips = 0; }, Trickster.TrickLandedNotification);
+		NotificationCenter.DefaultCenter.AddObserver(n => flips++, Trickster.FlippedNotification);
+		NotificationCenter.DefaultCenter.AddObserver(n => lost++, Trickster.TrickNotLandedNotification);
 		// The jumps come wherever the random hills put them: give it up to a minute.
 		Drive(60, true);
 		Assert.Equal(GameSceneController.GameState.Crash, game.State);
+		// A landing on the roof is a crash, not a landing: the flips of its jump are lost, not paid.
+		Assert.DoesNotContain(Time.frameCount, landedFrames);
+		Assert.Equal(flips > 0 ? 1 : 0, lost);
 		Engine.Seconds(2);
 		Assert.Equal(GameSceneController.GameState.GameOver, game.State);
 		Assert.True(game.SaveGame.Stats.Data.DistanceX > 300);
