@@ -239,6 +239,13 @@ public class SnowmobileController : MonoBehaviour
 		if(onGround)
 		{
 			Vector2 normal = TrackTouchingGround ? CurrentData.Track.GroundNormal : CurrentData.Ski.GroundNormal;
+			// On its track and ski, the sled lies along the ground line between them (the way up
+			// whichever way the sled faces), as the engine's contacts would settle it.
+			if(TrackTouchingGround && SkiTouchingGround)
+			{
+				Vector2 line = CurrentData.Ski.GroundPoint - CurrentData.Track.GroundPoint;
+				normal = new Vector2(-line.y, line.x).normalized * Mathf.Sign(line.x);
+			}
 			Vector2 along = new Vector2(normal.y, -normal.x);
 			if(throttling && TrackTouchingGround)
 			{

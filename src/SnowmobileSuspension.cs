@@ -17,6 +17,7 @@ public class SnowmobileSuspension : MonoBehaviour
 
 	public bool TouchingGround { get; private set; }
 	public Vector2 GroundNormal { get; private set; }
+	public Vector2 GroundPoint { get; private set; }
 	public PhysicsMaterial2D GroundMaterial { get; private set; }
 
 	void FixedUpdate()
@@ -28,6 +29,7 @@ public class SnowmobileSuspension : MonoBehaviour
 			return;
 
 		GroundNormal = hit.normal;
+		GroundPoint = hit.point;
 		GroundMaterial = hit.collider.sharedMaterial;
 		float compression = RestLength - hit.distance;
 		Vector2 velocity = Chassis.velocity;

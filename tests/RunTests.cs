@@ -184,6 +184,8 @@ public class RunTests
 		Drive(300, false);
 		GameplayConfigurationConstants.Instance.SledGasUsageWhileThrottling = 1;
 		Assert.Equal(GameSceneController.GameState.OutOfGas, game.State);
+		// At rest it lies on its track and ski, where a refill's gas drives it on (J4).
+		Assert.True(sled.TrackTouchingGround);
 		Assert.True(game.StatsDisplay.FarthestX > 50);
 		Engine.Seconds(2);
 		AnswerDialog(false);
