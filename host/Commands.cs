@@ -4,8 +4,8 @@
 //   call Type.Method [args...]    invoke a handler on the live component of that type (what a button's wiring does);
 //                                 a Vector2 argument is written x,y; a component argument (the item a list
 //                                 row's toggle hands on) is its index among the live ones of its type
-//   button Name                   click the button on the active object with that name, through the event system
-//   press Name | release Name     hold down / let go of the hold button on the object with that name
+//   button Name                   click the button on the shown object with that name, through the event system
+//   press Name | release Name     hold down / let go of the hold button on the shown object with that name
 //   trigger Target Other          the engine reports Other's collider entering Target's trigger
 //   collide Target Other          the engine reports Target colliding with Other
 //   untrigger Target Other        the engine reports Other's collider leaving Target's trigger
@@ -53,15 +53,15 @@ public class Commands
 				break;
 			case "button":
 				// A touch: the event system hands the click to the object's click handlers (the button, its sound).
-				Find(rest).SendMessage("OnPointerClick", new UnityEngine.EventSystems.PointerEventData(null));
+				Shown(rest).SendMessage("OnPointerClick", new UnityEngine.EventSystems.PointerEventData(null));
 				Engine.Frames(2);
 				break;
 			case "press":
-				Find(rest).SendMessage("OnPointerDown", new UnityEngine.EventSystems.PointerEventData(null));
+				Shown(rest).SendMessage("OnPointerDown", new UnityEngine.EventSystems.PointerEventData(null));
 				Engine.Frames(1);
 				break;
 			case "release":
-				Find(rest).SendMessage("OnPointerUp", new UnityEngine.EventSystems.PointerEventData(null));
+				Shown(rest).SendMessage("OnPointerUp", new UnityEngine.EventSystems.PointerEventData(null));
 				Engine.Frames(1);
 				break;
 			case "trigger":
@@ -152,6 +152,17 @@ public class Commands
 		if (found == null)
 		{
 			throw new ArgumentException("no object named " + name);
+		}
+		return found;
+	}
+
+	// A touch reaches only an object that is shown.
+	static GameObject Shown(string name)
+	{
+		var found = Find(name);
+		if (!found.activeInHierarchy)
+		{
+			throw new ArgumentException(name + " is not shown");
 		}
 		return found;
 	}

@@ -292,9 +292,8 @@ public class SnowmobileController : MonoBehaviour
 
 		if(FuelRemaining <= 0 && Mathf.Abs(body.velocity.x) < StoppedSpeed && onGround)
 		{
-			stopping = true;
-			// At rest on the ground it turns no more, as it waits for a refill or game over.
-			body.angularVelocity = 0;
+			// At rest on the ground it moves no more, as it waits for a refill or game over.
+			StopSled();
 			GameController.RanOutOfGas();
 			GameController.SledStopping();
 			StartCoroutine(GameOverLater(AnalyticsEvents.GameOverReasons.OutOfGas));

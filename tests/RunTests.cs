@@ -217,8 +217,13 @@ public class RunTests
 		coins.AwardInGame(150, "test");
 		int before = coins.Balance;
 		GameplayConfigurationConstants.Instance.SledGasUsageWhileIdling = 1000;
+		sled.ChassisPhysics.velocity = new Vector2(0.3f, 0);
 		Engine.Seconds(3);
 		Assert.Equal(GameSceneController.GameState.OutOfGas, game.State);
+		// While the offer waits, the sled stays where it stopped.
+		float stoppedAt = sled.ChassisPhysics.position.x;
+		Engine.Seconds(5);
+		Assert.Equal(stoppedAt, sled.ChassisPhysics.position.x);
 
 		Assert.NotNull(Rebar.Sauron.Sauron.Instance);
 		Advertisement.Ready = true;
