@@ -6,6 +6,8 @@
 //                                 row's toggle hands on) is its index among the live ones of its type
 //   button Name                   click the button on the shown object with that name, through the event system
 //   press Name | release Name     hold down / let go of the hold button on the shown object with that name
+//   swipe Name x,y                a finger touches the shown object with that name and moves by x,y pixels over
+//                                 10 frames (a swipe, if far and fast enough); it stays down until release Name
 //   trigger Target Other          the engine reports Other's collider entering Target's trigger
 //   collide Target Other          the engine reports Target colliding with Other
 //   untrigger Target Other        the engine reports Other's collider leaving Target's trigger
@@ -59,6 +61,16 @@ public class Commands
 			case "press":
 				Shown(rest).SendMessage("OnPointerDown", new UnityEngine.EventSystems.PointerEventData(null));
 				Engine.Frames(1);
+				break;
+			case "swipe":
+				var down = new UnityEngine.EventSystems.PointerEventData(null) { position = Shown(words[1]).transform.position };
+				Shown(words[1]).SendMessage("OnPointerDown", down);
+				var by = (Vector2)Convert(words[2], typeof(Vector2));
+				for (int i = 0; i <= 10; i++)
+				{
+					Engine.Touches(new Touch { fingerId = down.pointerId, position = down.position + by * i / 10, phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved });
+					Engine.Frame();
+				}
 				break;
 			case "release":
 				Shown(rest).SendMessage("OnPointerUp", new UnityEngine.EventSystems.PointerEventData(null));

@@ -86,7 +86,7 @@ public static class Scenes
 		{
 			var button = new GameObject(name + "Button", typeof(RectTransform));
 			button.transform.SetParent(sled.transform, false);
-			Set(sledController, name + "Button", Add(button, "HoldButton"));
+			Set(sledController, name + "Button", Add(button, "ContinuousSwipe"));
 		}
 		var stats = Inactive(new GameObject("Stats"));
 		var statsController = Add(stats, "StatsController");

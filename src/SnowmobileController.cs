@@ -7,11 +7,11 @@ using Rebar.Util;
 /// <summary>
 /// Drives the player's sled. RefreshSled builds the chosen sled with its gear, skin and upgraded
 /// stats under this object. During play, forward input drives the track along the ground while
-/// there is gas, and spins the sled in the air; full turns in the air are flips for the
-/// TrickRider, paid on landing. Gas burns while throttling and idling; gas tanks refill it and
-/// boosters speed the sled up. Landing upside down or entering a dead zone crashes the sled; an
-/// empty tank stops it. Either way the scene controller is told (Crashed / RanOutOfGas,
-/// SledStopping, then GameOver).
+/// there is gas, and spins the sled in the air; full turns in the air are flips, and a swipe
+/// there holds a trick, for the TrickRider, paid on landing. Gas burns while throttling and
+/// idling; gas tanks refill it and boosters speed the sled up. Landing upside down or entering a
+/// dead zone crashes the sled; an empty tank stops it. Either way the scene controller is told
+/// (Crashed / RanOutOfGas, SledStopping, then GameOver).
 /// </summary>
 public class SnowmobileController : MonoBehaviour
 {
@@ -74,6 +74,8 @@ public class SnowmobileController : MonoBehaviour
 		NotificationCenter.DefaultCenter.AddObserver(BoostCollected, Booster.BoostNotification);
 		NotificationCenter.DefaultCenter.AddObserver(EnteredDeadZone, DeadZone.EnteredDeadZoneNotification);
 		NotificationCenter.DefaultCenter.AddObserver(GearChanged, "GearChangedNotification");
+		NotificationCenter.DefaultCenter.AddObserver(SwipeStarted, ContinuousSwipe.SwipeStartNotification);
+		NotificationCenter.DefaultCenter.AddObserver(SwipeEnded, ContinuousSwipe.SwipeEndNotification);
 	}
 
 	void OnDestroy()
@@ -187,6 +189,19 @@ public class SnowmobileController : MonoBehaviour
 	{
 		if(CurrentData != null)
 			CurrentData.GearController.UpdateGear(SaveGame);
+	}
+
+	// A swipe in the air starts the rider's held trick; the finger lifting finishes it.
+	void SwipeStarted(Notification note)
+	{
+		if(inAir && !stopping)
+			TrickRider.StartTrick();
+	}
+
+	void SwipeEnded(Notification note)
+	{
+		if(TrickRider != null)
+			TrickRider.TrickFinished();
 	}
 
 	/// <summary>
@@ -306,8 +321,10 @@ public class SnowmobileController : MonoBehaviour
 			return;
 		inAir = false;
 		SaveGame.Stats.IncrementHangtime(airTime);
-		// As with a crash, only a jump with tricks lands them: a bump after a flip leaves its total to be paid.
-		if(TrickRider.IsTricking || TrickRider.TrickCount > 0)
+		// A trick still held at touchdown ends there. As with a crash, only a jump with tricks lands
+		// them: a bump after a flip leaves its total to be paid.
+		TrickRider.TrickFinished();
+		if(TrickRider.TrickCount > 0)
 			TrickRider.Landed();
 	}
 }

@@ -53,7 +53,8 @@ public class RunTests
 			sled = new GameObject("Snowmobile").AddComponent<SnowmobileController>();
 			sled.transform.SetParent(root.transform);
 			sled.transform.position = new Vector3(5, 5, 0);
-			sled.ForwardButton = new GameObject("Gas").AddComponent<HoldButton>();
+			sled.ForwardButton = new GameObject("Gas").AddComponent<ContinuousSwipe>();
+			sled.ForwardButton.transform.SetParent(sled.transform);
 			StatsController stats = root.AddComponent<StatsController>();
 			ChallengeVariableController variables = root.AddComponent<ChallengeVariableController>();
 			Animator states = root.AddComponent<Animator>();
@@ -88,8 +89,8 @@ public class RunTests
 		for (int frame = 0; frame < seconds * 60 && game.State == GameSceneController.GameState.Play; frame++)
 		{
 			bool gas = spinInAir || sled.TrackTouchingGround;
-			if (gas && !sled.ForwardButton.IsDown) sled.ForwardButton.OnPointerDown(null);
-			if (!gas && sled.ForwardButton.IsDown) sled.ForwardButton.OnPointerUp(null);
+			if (gas && !sled.ForwardButton.IsDown) sled.ForwardButton.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+			if (!gas && sled.ForwardButton.IsDown) sled.ForwardButton.OnPointerUp(new UnityEngine.EventSystems.PointerEventData(null));
 			Engine.Frame();
 		}
 	}
@@ -204,6 +205,56 @@ public class RunTests
 		Engine.Seconds(2);
 		AnswerDialog(false);
 		Assert.Equal(GameSceneController.GameState.GameOver, game.State);
+	}
+
+	// A finger touches the gas and moves up by 400 pixels over 10 frames (a swipe); it stays down.
+	void SwipeGas()
+	{
+		sled.ForwardButton.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+		for (int i = 0; i <= 10; i++)
+		{
+			Engine.Touches(new Touch { position = new Vector2(0, 40 * i) });
+			Engine.Frame();
+		}
+	}
+
+	// J3: a swipe on the ground holds no trick; one in the air holds a trick whose value grows
+	// while held (10 a second). Still held at touchdown, it ends there and is landed; the
+	// display's animation event pays it.
+	[Fact]
+	public void AHeldTrickIsPaidAtTheLanding()
+	{
+		StartGameScene();
+		game.StartGame();
+		Engine.Seconds(2);
+		Currency coins = game.SaveGame.Currency.GetCurrency(CurrencyType.Premium);
+		SwipeGas();
+		Engine.Seconds(0.5f);
+		Assert.False(sled.TrickRider.IsTricking);
+		sled.ForwardButton.OnPointerUp(new UnityEngine.EventSystems.PointerEventData(null));
+		Engine.Seconds(2);
+
+		int landed = 0;
+		NotificationCenter.DefaultCenter.AddObserver(n => landed++, Trickster.TrickLandedNotification);
+		sled.ChassisPhysics.position += Vector2.up * 8;
+		sled.ChassisPhysics.velocity = Vector2.zero;
+		Engine.Frames(5);
+		SwipeGas();
+		// The rider holds the sled level, so that it lands on its track.
+		var shown = new List<string>();
+		for (int frame = 0; frame < 180 && landed == 0; frame++)
+		{
+			shown.Add(trickCash.TrickValueText.text);
+			Engine.Frame();
+			sled.ChassisPhysics.angularVelocity = 0;
+		}
+		Assert.Equal(1, landed);
+		Assert.False(sled.TrickRider.IsTricking);
+		Assert.True(int.Parse(shown.Last()) > int.Parse(shown.First()), string.Join(" ", shown));
+		int paid = int.Parse(trickCash.TrickValueText.text);
+		Assert.True(paid > 0);
+		trickCash.SendMessage("AnimationFinished");
+		Assert.Equal(paid, coins.Balance);
 	}
 
 	// J4: the first empty tank offers a refill; a video that is not watched to the end offers it
