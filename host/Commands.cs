@@ -63,12 +63,13 @@ public class Commands
 				Engine.Frames(1);
 				break;
 			case "swipe":
-				var down = new UnityEngine.EventSystems.PointerEventData(null) { position = Shown(words[1]).transform.position };
-				Shown(words[1]).SendMessage("OnPointerDown", down);
+				var finger = Shown(words[1]);
+				var down = new UnityEngine.EventSystems.PointerEventData(null) { position = finger.transform.position };
+				finger.SendMessage("OnPointerDown", down);
 				var by = (Vector2)Convert(words[2], typeof(Vector2));
 				for (int i = 0; i <= 10; i++)
 				{
-					Engine.Touches(new Touch { fingerId = down.pointerId, position = down.position + by * i / 10, phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved });
+					Engine.Touches(new Touch { fingerId = down.pointerId, position = down.position + by * i / 10 });
 					Engine.Frame();
 				}
 				break;
