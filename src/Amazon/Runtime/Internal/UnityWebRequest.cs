@@ -159,8 +159,8 @@ namespace Amazon.Runtime.Internal
                 }
             }
 
-			// If GetResponse throws, the error is only logged and response stays null. It is still
-			// wrapped, so Response is always assigned before the status check.
+			// If GetResponse throws, the error is logged and rethrown, so the caller sees the
+			// real cause and Response is not assigned.
 			RebarWebResponse response = null;
             try
             {
@@ -169,6 +169,7 @@ namespace Amazon.Runtime.Internal
             catch (Exception ex)
             {
                 Debug.LogError("Error getting response: " + ex);
+                throw;
             }
 
             this.Response = new UnityWebResponseData(response);
@@ -269,7 +270,14 @@ namespace Amazon.Runtime.Internal
             // for EndGetResponse to throw.
             ThreadingUtil.Instance.RunOnBackgroundThread(() =>
             {
-                GetResponse();
+                try
+                {
+                    GetResponse();
+                }
+                catch (Exception ex)
+                {
+                    Exception = ex;
+                }
                 try
                 {
                     // Exceptions from the callback are logged so they do not escape the background
