@@ -90,7 +90,7 @@ public class BreakablePart : MonoBehaviour
         }
 
         partJoints = GetComponents<Joint2D>();
-        // The collider may come from a child. Detach dereferences it without checking.
+        // The collider may come from a child. Detach skips it when there is none.
         partCollider = GetComponentInChildren<Collider2D>();
     }
 
@@ -217,7 +217,7 @@ public class BreakablePart : MonoBehaviour
         detached = true;
 
         // Makes the loose part collide physically instead of only acting as a trigger.
-        partCollider.isTrigger = false;
+        if (partCollider != null) partCollider.isTrigger = false;
 
         // Do the work of detatching the parts above and below.
         for (int i = PartsAbove.Count - 1; i >= 0; --i)
