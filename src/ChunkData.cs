@@ -76,7 +76,7 @@ public class ChunkData
 				SnowNodeData snowData = (SnowNodeData)prefab.Choose(extraSnowNodeData, index);
 				if(snowData != null){
 					SnowInfo snow = new SnowInfo();
-					snow.Normals = MakePoints(snowData.NormalsX, snowData.NormalsY);
+					snow.Normals = MakeNormals(snowData.NormalsX, snowData.NormalsY);
 					snow.Heights = FastCopyFloatArray(snowData.Heights);
 					snow.Sizes = snowData.Sizes;
 					
@@ -97,8 +97,13 @@ public class ChunkData
 			} else {
 				// Without override snow data, the prefab's own snow meshes are kept and only their
 				// materials are replaced.
-				MainLand.Snow.MeshInfo.Material = level.SnowMaterial;
+				if(MainLand.Snow != null) {
+					MainLand.Snow.MeshInfo.Material = level.SnowMaterial;
+				}
 				foreach(LandInfo blob in Blobs) {
+					if(blob.Snow == null) {
+						continue;
+					}
 					blob.Snow.MeshInfo.Material = level.SnowMaterial;
 					blob.Snow.PhysicsMaterial = level.SnowPhysicsMaterial;
 			}
@@ -154,7 +159,7 @@ public class ChunkData
 			float[] snowSizes = null;
 		
 			if(mainSnowData != null) {
-				snowNormals = MakePoints(mainSnowData.NormalsX, mainSnowData.NormalsY);
+				snowNormals = MakeNormals(mainSnowData.NormalsX, mainSnowData.NormalsY);
 				snowHeights = mainSnowData.Heights;
 				snowTextureInfo = new TextureInfo(mainSnowData.TextureScaleX, mainSnowData.TextureScaleY, mainSnowData.TextureFit, mainSnowData.OverrideMaterial.NullIfNone() ?? level.SnowMaterial);
 				snowSizes = mainSnowData.Sizes;
@@ -166,14 +171,14 @@ public class ChunkData
 				BlobNodeData blobData = (BlobNodeData)extraBlobData;
 			
 				groundPoints = MakePoints(blobData.PointsX, blobData.PointsY);
-				groundNormals = MakePoints(blobData.NormalsX, blobData.NormalsY);
+				groundNormals = MakeNormals(blobData.NormalsX, blobData.NormalsY);
 				groundHeights = blobData.Heights;
 				groundTextureInfo = new TextureInfo(blobData.TextureScaleX, blobData.TextureScaleY, blobData.TextureFit, blobData.BlobMaterial.NullIfNone() ?? level.GroundMaterial);
 			
 				mainSnowData = (SnowNodeData)prefab.Choose(blobData.SnowData, index);
 			
 				if(mainSnowData != null) {
-					snowNormals = MakePoints(mainSnowData.NormalsX, mainSnowData.NormalsY);
+					snowNormals = MakeNormals(mainSnowData.NormalsX, mainSnowData.NormalsY);
 					snowHeights = mainSnowData.Heights;
 					snowTextureInfo = new TextureInfo(mainSnowData.TextureScaleX, mainSnowData.TextureScaleY, mainSnowData.TextureFit, mainSnowData.OverrideMaterial.NullIfNone() ?? level.SnowMaterial);
 
@@ -428,6 +433,14 @@ public class ChunkData
 		return points;
 	}
 	
+	private Vector2[] MakeNormals(float[] x, float[] y) {
+		Vector2 highest = HighestPoint, lowest = LowestPoint;
+		Vector2[] normals = MakePoints(x, y);
+		HighestPoint = highest;
+		LowestPoint = lowest;
+		return normals;
+	}
+	
 	private Vector2[] MakePoints(float x, float y, int count) {
 		Vector2[] points = new Vector2[count];
 		for(int i = 0; i < count; i++) {
@@ -494,11 +507,11 @@ public class ChunkData
 		
 		for(int i = 0; i < breakIndex; i++) {
 			if(useNormals) {
-				normal0 = normals[i];
+				normal0 = normals[normals.Length > 1 ? i : 0];
 				if(normals.Length > 1) {
 					normal1 = normals[i + 1];
 				} else {
-					normal1 = normals[i];
+					normal1 = normals[0];
 				}
 			}
 			
