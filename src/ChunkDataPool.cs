@@ -115,6 +115,7 @@ public class ChunkDataPool {
 			Monitor.PulseAll(monitor);
 		}
 		fillingPool = false;
+		Monitor.PulseAll(monitor);
 		Monitor.Exit(monitor);
 	}
 
