@@ -34,6 +34,8 @@ public class ChunkGameObject : MonoBehaviour {
 
     private int RunningSnowCoroutineCount; // used to track when snow finishes building.
 
+    private List<Mesh> createdMeshes = new List<Mesh>();
+
 	/// <summary>
 	/// Records this chunk's index in the evaluator variables before building. The farthest index is
 	/// raised only when this index is larger, so revisiting an earlier chunk never lowers it.
@@ -131,6 +133,10 @@ public class ChunkGameObject : MonoBehaviour {
     /// Lets listeners drop references to this chunk.
     /// </summary>
     private void OnDestroy() {
+        foreach (Mesh createdMesh in createdMeshes) {
+            Destroy(createdMesh);
+        }
+        createdMeshes.Clear();
         NotificationCenter.DefaultCenter.PostNotification(ChunkDestroyedNotification, this);
     }
 
@@ -140,6 +146,7 @@ public class ChunkGameObject : MonoBehaviour {
     /// </summary>
     private Mesh CreateMesh(MeshInfo meshInfo, Transform parent) {
         Mesh mesh = new Mesh();
+        createdMeshes.Add(mesh);
         mesh.vertices = meshInfo.Verts ;
         mesh.uv = meshInfo.UVs;
         mesh.triangles = meshInfo.Tris;
