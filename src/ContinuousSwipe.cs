@@ -15,6 +15,8 @@ public class ContinuousSwipe : HoldButton
     /// parent.
     /// </summary>
     public Dictionary<int, SwipeData> Swipes { get; protected set; }
+
+    private readonly HashSet<int> ownPointers = new HashSet<int>();
     
     
     /// <summary>
@@ -197,7 +199,7 @@ public class ContinuousSwipe : HoldButton
                 // Looked up by fingerId, which must match the pointerId used as key in TouchDown.
                 // Touches without an entry are ignored.
                 SwipeData swipe = Swipes.Get(touch.fingerId);
-                if (swipe != null)
+                if (swipe != null && ownPointers.Contains(touch.fingerId))
                 {
                     swipe.AddTouch(touch.position);
 
@@ -228,6 +230,7 @@ public class ContinuousSwipe : HoldButton
         }
         
         Swipes.Add(eventData.pointerId, new SwipeData());
+        ownPointers.Add(eventData.pointerId);
     }
     
     protected override void TouchUp(PointerEventData eventData)
@@ -243,5 +246,6 @@ public class ContinuousSwipe : HoldButton
             SwipeEnd();
         }
         Swipes.Remove(eventData.pointerId);
+        ownPointers.Remove(eventData.pointerId);
     }
 }
