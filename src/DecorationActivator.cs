@@ -188,6 +188,10 @@ public class DecorationActivator : MonoBehaviour
 
                     SetActive(decorations[firstActive], true);
                 }
+                else
+                {
+                    firstActive = lastActive = -1;
+                }
             }
 
             GrowActiveRange(start, end);
@@ -211,6 +215,10 @@ public class DecorationActivator : MonoBehaviour
                 while (lastActive + 1 < decorations.Count && decorations[lastActive + 1].transform.position.x <= oldEnd)
                 {
                     lastActive++;
+                }
+                for (int i = firstActive; i <= lastActive; i++)
+                {
+                    SetActive(decorations[i], true);
                 }
             }
             else
