@@ -42,7 +42,7 @@ using Rebar.Util;
 			{
 				// On masked axes this mirrors the smoothed position about the target, putting the
 				// view ahead by as much as the smoothing lags.
-				transform.position = Offset + (Vector3.Scale(Followed.position, Mask) + Vector3.Scale(transform.position, Vector3.one - Mask)) * 2 - delta;
+				transform.position = Offset + (Vector3.Scale(Followed.position, Mask) + Vector3.Scale(delta, Vector3.one - Mask)) * 2 - delta;
 			}
 			else
 			{
