@@ -196,10 +196,11 @@ public abstract class GameMenuScrollController : MonoBehaviour
 
 	void SetDefaultScrollLocation()
 	{
+		var position = (continuous || database.Length <= 1) ? (float)InitialItemIndex : (float)InitialItemIndex / (database.Length - 1);
 		if (Direction == ScrollOrientation.horizontal) {
-			ScrollController.horizontalNormalizedPosition = InitialItemIndex;
+			ScrollController.horizontalNormalizedPosition = position;
 		} else {
-			ScrollController.verticalNormalizedPosition = InitialItemIndex;
+			ScrollController.verticalNormalizedPosition = position;
 		}
 	}
 
@@ -326,7 +327,7 @@ public abstract class GameMenuScrollController : MonoBehaviour
 	{
 		for (var i = 0; i < displayItems.Length; ++i)
 		{
-			SetupNewItem(displayItems[i], database[ModulusArrayIndex(scrollIndices[i], database.Length)]);
+			SetupNewItem(displayItems[i], database[ModulusArrayIndex(continuous ? scrollIndices[i] : i, database.Length)]);
 		}
 
 		var scrollable = database[ModulusArrayIndex(displayItemOffset, database.Length)];
