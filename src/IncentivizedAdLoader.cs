@@ -44,6 +44,8 @@ public class IncentivizedAdLoader
             this.Dialog = go.GetComponent<WaitDialog>();
             this.Dialog.Title = "LOADING...";
             this.Dialog.Message = "Please be patient...";
+            if(this.CallbackDelivered)
+                Rebar.Util.ThreadingUtil.Instance.RunLater(this.Dialog.Dismiss);
         }), (MessageQueue.MessageResult result)=>
         {
             this.Dialog = null;
@@ -65,6 +67,7 @@ public class IncentivizedAdLoader
 				this.CallbackDelivered = true;
 				this.Callback(result);
 			}
+			this.CallbackDelivered = true;
         	// The result is delivered before dismissing, so the dismissal handler sees
         	// CallbackDelivered and does not report Canceled.
         	if(this.Dialog != null)
