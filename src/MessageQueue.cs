@@ -372,6 +372,7 @@ public class MessageQueue : IQueueableMessageDisplayer
             }
 
             clearingQueue = false;
+            UpdateDisplayedMessage();
 		}
 	}
 
@@ -382,7 +383,7 @@ public class MessageQueue : IQueueableMessageDisplayer
 
     private static void ClearGameMessages(Notification note)
     {
-        foreach (MessageQueue queue in activeMessageQueues)
+        foreach (MessageQueue queue in new List<MessageQueue>(activeMessageQueues))
         {
             if (queue.ClearOnGameReload)
             {
