@@ -314,7 +314,10 @@ public class ObleViaLevel : MonoBehaviour
 
         // Children are moved under GameContent before Generate, because Reset destroys everything
         // still parented to this transform.
-        foreach (Transform child in transform)
+        Transform[] children = new Transform[transform.childCount];
+        for (int i = 0; i < children.Length; i++)
+            children[i] = transform.GetChild(i);
+        foreach (Transform child in children)
         {
             child.parent = GameController.GameContent;
         }
