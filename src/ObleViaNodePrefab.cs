@@ -21,7 +21,7 @@ public class ObleViaNodePrefab : NodePrefab
         if (CollectionIsEmpty(array))
             return null;
         
-        List<NodeData> allowedData = new List<NodeData>(array);
+        List<NodeData> allowedData = new List<NodeData>(array.Where(d => d != null));
         if (!nodeBlackList.ContainsKey(array))
             nodeBlackList.Add(array, new List<NodeData>());
         // The blacklist is skipped entirely when it is at least as long as the candidate list.
