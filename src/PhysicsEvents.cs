@@ -33,6 +33,7 @@ public class PhysicsEvents : MonoBehaviour {
     }
 
     private void OnCollisionEnter2D (Collision2D collision) {
+        if(!CheckLayer(collision)) return;
         CollisionEnter2D.Invoke();
 
         // Checked before incrementing, so only the first of overlapping contacts fires it.
@@ -43,10 +44,12 @@ public class PhysicsEvents : MonoBehaviour {
     }
 
     private void OnCollisionStay2D (Collision2D collision) {
+        if(!CheckLayer(collision)) return;
         CollisionStay2D.Invoke();
     }
 
     private void OnCollisionExit2D (Collision2D collision) {
+        if(!CheckLayer(collision)) return;
         CollisionExit2D.Invoke();
 
         --collisionCount2D;
@@ -57,6 +60,7 @@ public class PhysicsEvents : MonoBehaviour {
     }
 
     private void OnTriggerEnter2D (Collider2D collision) {
+        if(!CheckLayer(collision)) return;
         TriggerEnter2D.Invoke();
 
         if(triggerCount2D == 0){
@@ -66,10 +70,12 @@ public class PhysicsEvents : MonoBehaviour {
     }
 
     private void OnTriggerStay2D (Collider2D collision) {
+        if(!CheckLayer(collision)) return;
         TriggerStay2D.Invoke();
     }
 
     private void OnTriggerExit2D (Collider2D collision) {
+        if(!CheckLayer(collision)) return;
         TriggerExit2D.Invoke();
 
         --triggerCount2D;
