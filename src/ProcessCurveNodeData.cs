@@ -160,10 +160,11 @@ public class ProcessCurveNodeData : NodeData
         int splits;
         if (DistanceDistribution)
         {
-            // Distance mode first samples in fixed steps of 0.1. For example, a span of 2.05 gives
-            // floor(20.5) = 20 samples at x = 0 to 1.9. A span under 0.1 gives no samples.
+            // Distance mode first samples in fixed steps of 0.1, ending on the last key. For example,
+            // a span of 2.05 gives ceil(20.5) + 1 = 22 samples at x = 0 to 2.0 and 2.05. A span of 0
+            // gives one sample.
             deltaTime = 0.1f;
-            splits = Mathf.FloorToInt(curveLength / deltaTime);
+            splits = Mathf.CeilToInt(curveLength / deltaTime) + 1;
         }
         else
         {
@@ -181,8 +182,8 @@ public class ProcessCurveNodeData : NodeData
         float beforeTime, beforeValue, afterTime, afterValue;
         for (int i = 0; i < splits; i++)
         {
-            // x is relative to the first key's time, so positions start at 0.
-            lastCoordinate = new Vector2(i * deltaTime, curve.Evaluate(minimumTime + i * deltaTime));
+            // x is relative to the first key's time, so positions start at 0; x is capped at the span.
+            lastCoordinate = new Vector2(Mathf.Min(i * deltaTime, curveLength), curve.Evaluate(minimumTime + Mathf.Min(i * deltaTime, curveLength)));
             coordinates[i] = lastCoordinate;
             if (i > 0)
             {
@@ -229,10 +230,12 @@ public class ProcessCurveNodeData : NodeData
 
             float sectionRemaining;
             float targetDistance = 0.0f;
-            // Spacing is traveled / splits, not splits - 1; with 10 and 3 that is about 3.33. The
-            // last slot is pinned to the final sample afterwards.
-            float traveledDistance = traveled / (float)splits;
-            int splitIndex = 0, resultCount = cachedCoordinates.Length;
+            // Spacing is traveled / (splits - 1); with 10 and 3 that is 5. The first slot is the
+            // start sample and the last slot is pinned to the final sample afterwards.
+            float traveledDistance = traveled / (float)(splits - 1);
+            int splitIndex = 1, resultCount = cachedCoordinates.Length;
+            cachedCoordinates[0] = resultPos;
+            result[0] = new Vector2(1, 0);
 
             for (int i = 0; i < coordinates.Length && splitIndex < resultCount; i++)
             {
