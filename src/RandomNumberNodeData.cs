@@ -70,7 +70,7 @@ public class RandomNumberNodeData : NodeData
 
     /// <summary>
     /// Seeded runs of 100 draws must match and unseeded runs must differ; every value must stay
-    /// within Min..Max. fail is never set, so Pass is reported after the checks regardless.
+    /// within Min..Max. Pass is reported only if no check fails.
     /// </summary>
     public override void Test()
     {
@@ -105,6 +105,7 @@ public class RandomNumberNodeData : NodeData
         if (!TestArrayEquals(seed1Int, seed2Int))
         {
             IntegrationTest.Fail("Float Seeded consitancy");
+            fail = true;
         }
 
         for (int i = 0; i < max; i++)
@@ -112,6 +113,7 @@ public class RandomNumberNodeData : NodeData
             if (seed1Int[i] < MinInt || seed1Int[i] > MaxInt)
             {
                 IntegrationTest.Fail("Float Seeded outOfBounds");
+                fail = true;
             }
         }
 
@@ -134,6 +136,7 @@ public class RandomNumberNodeData : NodeData
         if (TestArrayEquals(seed1Int, seed2Int))
         {
             IntegrationTest.Fail("Float Random randomness");
+            fail = true;
         }
 
         for (int i = 0; i < max; i++)
@@ -141,6 +144,7 @@ public class RandomNumberNodeData : NodeData
             if (seed1Int[i] < MinInt || seed1Int[i] > MaxInt)
             {
                 IntegrationTest.Fail("Float Random outOfBounds");
+                fail = true;
             }
         }
 
@@ -166,6 +170,7 @@ public class RandomNumberNodeData : NodeData
         if (!TestArrayEquals(seed1Float, seed2Float))
         {
             IntegrationTest.Fail("Float Seeded consitancy");
+            fail = true;
         }
 
         for (int i = 0; i < max; i++)
@@ -173,6 +178,7 @@ public class RandomNumberNodeData : NodeData
             if (seed1Float[i] < MinFloat || seed1Float[i] > MaxFloat)
             {
                 IntegrationTest.Fail("Float Seeded outOfBounds");
+                fail = true;
             }
         }
 
@@ -195,6 +201,7 @@ public class RandomNumberNodeData : NodeData
         if (TestArrayEquals(seed1Float, seed2Float))
         {
             IntegrationTest.Fail("Float Random randomness");
+            fail = true;
         }
 
         for (int i = 0; i < max; i++)
@@ -202,6 +209,7 @@ public class RandomNumberNodeData : NodeData
             if (seed1Float[i] < MinFloat || seed1Float[i] > MaxFloat)
             {
                 IntegrationTest.Fail("Float Random outOfBounds");
+                fail = true;
             }
         }
 
