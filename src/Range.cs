@@ -10,7 +10,17 @@ public class Range
     /// <summary>
     /// Without a supplied generator, each Range creates its own System.Random.
     /// </summary>
-    private System.Random RandomModule = new System.Random();
+    private System.Random RandomModule = new System.Random(NextSeed());
+
+    private static readonly System.Random SeedSource = new System.Random();
+
+    private static int NextSeed()
+    {
+        lock (SeedSource)
+        {
+            return SeedSource.Next();
+        }
+    }
 
     /// <summary>
     /// Initializes an empty <see cref="Range"/>
