@@ -139,6 +139,9 @@ namespace Rebar.Util
 		}
 		
 		private object loadObject(int id, bool force) {
+			if (force && loadedObjects [id] is DeferredLoadObject) {
+				return ((DeferredLoadObject)loadedObjects [id]).realize ();
+			}
 			if (loadedObjects [id] == null) {
 				if(deferObjectLoading && !force) {
 					loadedObjects [id] = new DeferredLoadObject (id, this);
@@ -422,7 +425,7 @@ namespace Rebar.Util
 
 			System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator ()
 			{
-				return wrapped.GetEnumerator ();
+				return GetEnumerator ();
 			}
 
 			#region IDictionary implementation
@@ -464,7 +467,7 @@ namespace Rebar.Util
 
 			public ICollection<object> Values {
 				get {
-					return wrapped.Values;
+					return wrapped.Keys.ToList ().Select (k => this[k]).ToList ();
 				}
 			}
 
@@ -503,7 +506,7 @@ namespace Rebar.Util
 
 			public void CopyTo (KeyValuePair<string, object>[] array, int arrayIndex)
 			{
-				((ICollection<KeyValuePair<string, object>>)wrapped).CopyTo (array, arrayIndex);
+				foreach (KeyValuePair<string, object> pair in this) array [arrayIndex++] = pair;
 			}
 
 			public int Count {
@@ -534,7 +537,7 @@ namespace Rebar.Util
 
 			public IEnumerator<KeyValuePair<string, object>> GetEnumerator ()
 			{
-				return wrapped.GetEnumerator ();
+				return wrapped.Keys.ToList ().Select (k => new KeyValuePair<string, object> (k, this[k])).GetEnumerator ();
 			}
 
 			#endregion
