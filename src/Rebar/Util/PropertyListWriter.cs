@@ -10,7 +10,7 @@ namespace Rebar.Util
 {
 	public class PropertyListWriter
 	{
-		int writtenCount;
+		int writtenCount = 1;
 
 		Dictionary<object, int> globalObjectTable = new Dictionary<object,int>();
 		IList objects = new List<object>();
@@ -42,7 +42,7 @@ namespace Rebar.Util
 		private void AppendObjectIfNecessary (object o)
 		{
 
-			if(o is Dictionary<string,object>) {
+			if(o is Dictionary<string,object> || o is IList) {
 				// We can't write dictionaries as keys, so we don't dedupe them.
 				AppendObject(o);
 			} else {
