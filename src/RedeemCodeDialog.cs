@@ -20,23 +20,24 @@ public class RedeemCodeDialog : Dialog
 
 	public override void Yes()
 	{
+		// While an error is on screen, Yes only restores the code entry view and no lookup is made.
+		if (ShowingErrorMessage)
+		{
+			Code.gameObject.SetActive(true);
+			MessageBox.gameObject.SetActive(false);
+			
+			Title.text = "REDEEM CODE";
+
+			ShowingErrorMessage = false;
+			return;
+		}
+
 		SaveGame.PromoCodes.HandleCode(Code.text, (result) =>
 		{
 			// A response that arrives after the dialog closed is ignored.
 			if (Dismissed) return;
 
-			// While an error is on screen, Yes only restores the code entry view and this lookup's
-			// result is discarded.
-			if (ShowingErrorMessage)
-			{
-				Code.gameObject.SetActive(true);
-				MessageBox.gameObject.SetActive(false);
-				
-				Title.text = "REDEEM CODE";
-
-				ShowingErrorMessage = false;
-			}
-			else if (result == PromoCodeResult.Success)
+			if (result == PromoCodeResult.Success)
 			{
 				SaveGame.Tutorials.SetHasSeenTutorial(Tutorial.RedeemCode, true);
 				base.Yes();
