@@ -94,8 +94,8 @@ public class SaveGame : Rebar.Saving.SaveGameBase<MainData, GameData, Rebar.Savi
 
     public override bool HasNontrivialData()
     {
-        // Both the base data and the preferences must be nontrivial for this to return true.
-        return base.HasNontrivialData() && PreferencesData.HasNontrivialData();
+        // Either the base data or the preferences being nontrivial makes this return true.
+        return base.HasNontrivialData() || PreferencesData.HasNontrivialData();
     }
 
     public override void CollectDifferences(Rebar.Saving.SaveGameBase<MainData, GameData, Rebar.Saving.MergedTransactionDataBase, ObleViaPromoCodeRedeemer> originalGame, List<Rebar.Saving.Difference> differences, Rebar.Saving.CollectDifferencesContext context)
