@@ -46,6 +46,7 @@ public class ScenePrefabMessage : IQueueableMessage, IQueueableMessageDisplayer
             {
                 if (gameObject != null)
                 {
+                    gameObject = (GameObject)Object.Instantiate(gameObject);
                     loadedMessage = (IQueueableMessage)gameObject.GetComponent(typeof(IQueueableMessage));
                 }
 
