@@ -232,6 +232,7 @@ public class SledScrollController : GameMenuScrollController
 		if (ScreenRoot != null)
 		{
 			ScreenRoot.SaveGame.PreferencesData.CurrentSled = CurrentSled.ID;
+			SetupCurrentItem(CurrentSled);
 		}
 	}
 	
