@@ -377,7 +377,12 @@ public class SoundOverrideSet {
 
             // Starting from a copy of the default keeps every field that is not given, DropoffInfo
             // included, which a definition cannot change.
-            var info = SoundOverrideManager.GetDefaultSoundEffectInfo(key).Clone();
+            var defaultInfo = SoundOverrideManager.GetDefaultSoundEffectInfo(key);
+            if (defaultInfo == null) {
+                Debug.LogError(pair.Key + " has no default sound mapping");
+                continue;
+            }
+            var info = defaultInfo.Clone();
                 
 			var map = pair.Value as Dictionary<string, object>;
             if (map != null) {
