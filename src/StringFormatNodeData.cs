@@ -17,9 +17,9 @@ public class StringFormatNodeData : NodeData
             object[] objectArray = new object[length];
             for (int i = 0; i < length; i++)
             {
-                // Numbers become strings first, so numeric specifiers such as {0:F2} in Format do
-                // not change them.
-                objectArray[i] = string.Format("{0}", Numbers[i]);
+                // Numbers stay numeric, so numeric specifiers such as {0:F2} in Format apply
+                // to them.
+                objectArray[i] = Numbers[i];
             }
             return string.Format(Format, objectArray);
         }
