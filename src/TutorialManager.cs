@@ -518,7 +518,7 @@ public class TutorialManager
 
     private void AdvanceTutorial(TutorialStep step, string name, string trigger)
     {
-        if (IsActiveTutorial(name))
+        if (IsActiveTutorial(name) && ActiveTutorialAnim != null)
         {
             ActiveTutorialAnim.SetTrigger(trigger);
             NotifyTutorialProgress(step);
