@@ -35,10 +35,11 @@ public class DecorationNodeData : NodeData
 
 	private System.Random random = new System.Random();
 	private float nextX;
+	private static System.Random Randomizer = new System.Random();
 
 	public override void ResetValues(System.Random systemRandom)
 	{
-		random = new System.Random(systemRandom == null ? Environment.TickCount : systemRandom.Next());
+		random = new System.Random((systemRandom ?? Randomizer).Next());
 	}
 
 	/// <summary>

@@ -48,9 +48,9 @@ public class OutfitController : MonoBehaviour
 
 	public void	SwitchBody()
 	{
-		// A fresh time-seeded generator on each call; calls in quick succession can repeat the
-		// same picks.
-		System.Random rand = new System.Random();
+		// A fresh generator on each call, seeded from the engine's generator, so calls in quick
+		// succession do not repeat the same picks.
+		System.Random rand = new System.Random(Random.Range(int.MinValue, int.MaxValue));
 
 		if (rand.Next(2) == 0)
 		{

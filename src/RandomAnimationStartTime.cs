@@ -7,6 +7,6 @@ public class RandomAnimationStartTime : MonoBehaviour {
 	// Use this for initialization
 	void Start () {	
 	    // Skips ahead 0 to MaxSeconds - 1 whole seconds; a MaxSeconds of 0 gives 0.
-	    GetComponent<Animator>().Update(new System.Random().Next(MaxSeconds));
+	    GetComponent<Animator>().Update(Random.Range(0, MaxSeconds));
 	}
 }
