@@ -168,6 +168,9 @@ public class ChunkData
 			MainLand = MakeLand(groundPoints, groundNormals, groundHeights, true, groundTextureInfo, snowNormals, snowHeights, snowTextureInfo, snowSizes, 0, level, prefab);
 		
 			foreach(NodeData extraBlobData in landNode.BlobData) {
+				if(extraBlobData == null) {
+					continue;
+				}
 				BlobNodeData blobData = (BlobNodeData)extraBlobData;
 			
 				groundPoints = MakePoints(blobData.PointsX, blobData.PointsY);
