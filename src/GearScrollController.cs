@@ -161,6 +161,7 @@ public class GearScrollController : GameMenuScrollController
 	public void UseGear()
 	{
 		ScreenRoot.SaveGame.Prefs.SetCurrentGear(currentGear.ID, false);
+		SetupCurrentItem(currentGear);
         SoundManager.PlaySound(SoundEffect.UISwitchGear);
 	}
 }
