@@ -21,11 +21,32 @@ public class CodecTests
 			{ "half", 1.5 }, { "tenth", 0.1 }, { "when", new DateTime(2016, 3, 4, 5, 6, 7, DateTimeKind.Utc) },
 			{ "data", data }, { "list", new object[] { inner, new object[] { true, false }, "a", 1 } }, { "dict", inner },
 		};
+		Assert.Equal(Printed(root), Printed(ReadBack(root, false)));
+	}
+
+	[Fact]
+	public void PropertyListWriterWritesAListRootAndASharedList()
+	{
+		var shared = new List<object> { "v" };
+		var root = new List<object> { new Dictionary<string, object> { { "a", shared }, { "b", shared } } };
+		Assert.Equal(Printed(root), Printed(ReadBack(root, false)));
+	}
+
+	[Fact]
+	public void DeferredPropertyListRealizesValuesSharedWithKeysAndArrays()
+	{
+		var root = new Dictionary<string, object> { { "z", "k" }, { "list", new object[] { "k" } }, { "inner", new Dictionary<string, object> { { "k", 5 } } } };
+		Assert.Equal(Printed(root), Printed(ReadBack(root, true)));
+		var again = (IDictionary<string, object>)ReadBack(root, true);
+		Assert.Equal(new[] { "'k'", "['k']", "{k:5}" }, again.Select(pair => Printed(pair.Value)).ToArray());
+	}
+
+	static object ReadBack(object root, bool deferred)
+	{
 		var stream = new MemoryStream();
 		PropertyListWriter.WriteObjectToStream(root, stream);
 		var bytes = stream.ToArray();
-		var read = new PropertyList(bytes, 0, bytes.Length, false).RootObject;
-		Assert.Equal(Printed(root), Printed(read));
+		return new PropertyList(bytes, 0, bytes.Length, deferred).RootObject;
 	}
 
 	// A canonical text of a property-list value, so that the reader's number and collection types

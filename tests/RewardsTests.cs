@@ -171,6 +171,19 @@ public class RewardsTests : IDisposable
 
 	// J16: effects play through their groups with gear over sled over location, the menu starts
 	// the music, and turning sounds off takes the effects to -80 dB.
+	// The sled shop's tutorial waiting in the queue behind a dialog ignores the shop's steps.
+	[Fact]
+	public void QueuedSledShopTutorialIgnoresStepsUntilShown()
+	{
+		game.Currency.GetCurrency(CurrencyType.Premium).AwardInGame(1000, "test");
+		game.Stats.Data.GamesPlayedCount = 1;
+		MessageQueue.GameMessages.QueueAlert("first");
+		game.Tutorials.Step(TutorialStep.SledShopUpgradeAvailable);
+		game.Tutorials.Step(TutorialStep.SledShopDisplayed);
+		Assert.Null(game.Tutorials.LastStep);
+		MessageQueue.GameMessages.Clear();
+	}
+
 	[Fact]
 	public void SoundsFollowOverridesMusicAndSettings()
 	{

@@ -208,6 +208,45 @@ public class RunTests
 	}
 
 	// A finger touches the gas and moves up by 400 pixels over 10 frames (a swipe); it stays down.
+	// A chunk dropped behind the sled takes the meshes built for it along.
+	[Fact]
+	public void ADroppedChunkDestroysItsMeshes()
+	{
+		StartGameScene();
+		List<Mesh> meshes = UnityEngine.Object.FindObjectsOfType<ChunkGameObject>().SelectMany(c => c.GetComponentsInChildren<MeshFilter>()).Select(f => f.sharedMesh).ToList();
+		Assert.NotEmpty(meshes);
+		game.StartGame();
+		Drive(30, false);
+		Assert.Contains(meshes, m => m == null);
+	}
+
+	// The other thumb holds the brake (the gas's sibling, as the host builds them) while a slower
+	// swipe on the gas is made in the air: the swipe is seen once and holds a trick.
+	[Fact]
+	public void ASwipeInTheAirHoldsATrickWhileTheBrakeIsHeld()
+	{
+		StartGameScene();
+		sled.ReverseButton = new GameObject("Brake").AddComponent<ContinuousSwipe>();
+		sled.ReverseButton.transform.SetParent(sled.transform);
+		game.StartGame();
+		Engine.Seconds(2);
+		int started = 0;
+		NotificationCenter.DefaultCenter.AddObserver(n => started++, ContinuousSwipe.SwipeStartNotification);
+		sled.ChassisPhysics.position += Vector2.up * 8;
+		sled.ChassisPhysics.velocity = Vector2.zero;
+		Engine.Frames(5);
+		sled.ReverseButton.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null) { pointerId = 1 });
+		sled.ForwardButton.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+		for (int i = 0; i <= 20; i++)
+		{
+			Engine.Touches(new Touch { fingerId = 1 }, new Touch { position = new Vector2(0, 20 * i) });
+			Engine.Frame();
+			sled.ChassisPhysics.angularVelocity = 0;
+		}
+		Assert.Equal(1, started);
+		Assert.True(sled.TrickRider.IsTricking);
+	}
+
 	void SwipeGas()
 	{
 		sled.ForwardButton.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));

@@ -65,6 +65,30 @@ public class ServicesTests
 		Assert.Contains("Offerwall", TJPlacement.Shown);
 	}
 
+	// A rewarded video that ends while another dialog is up takes its waiting dialog off the
+	// queue, so the dialogs after it still show.
+	[Fact]
+	public void AVideoDoneBehindADialogLeavesNoWaitingDialog()
+	{
+		Engine.Reset();
+		var sauron = Sauron.Instance; // starts the ad manager
+		Dialog.InitializeWithDialogPrefab(Resources.Load<GameObject>("Dialog"));
+		MessageQueue.GameMessages.Clear();
+		new GameObject("Dialogs", typeof(RectTransform)).AddComponent<DialogRoot>();
+		Engine.Frame();
+		MessageQueue.GameMessages.QueueMessage(new DialogMessage("In front"));
+		Advertisement.Ready = true;
+		var results = new List<IncentivizedAdResult>();
+		IncentivizedAdLoader.LoadAndShowIncentivizedInterstitial("ad_ribbon", results.Add);
+		Engine.Seconds(1);
+		Assert.Equal(new[] { IncentivizedAdResult.Completed }, results);
+
+		UnityEngine.Object.FindObjectsOfType<Dialog>().First(d => !d.Dismissed).No();
+		Engine.Seconds(1);
+		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<WaitDialog>(), d => !d.Dismissed);
+		Assert.False(MessageQueue.GameMessages.HasQueuedMessages);
+	}
+
 	// Billing: a coin pack purchase the store did not sign is refused and marked as fraud (the
 	// unpaid answer is StoreTests').
 	[Fact]

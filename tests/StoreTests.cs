@@ -67,6 +67,7 @@ public class StoreTests : IDisposable
 		Assert.Equal(1, game.Inventory["MagnetGear"]);
 		menu.ScrollController.UseGear();
 		Assert.Equal("MagnetGear", game.Prefs.CurrentGear);
+		Assert.True(menu.ScrollController.Selected.activeSelf);
 		Assert.Equal(0.1, Catalog.Instance.GetValue("Gameplay.SuperCoinDensity", null), 6);
 
 		game.GameData.Stats.GamesPlayedCount = 2;
@@ -83,6 +84,30 @@ public class StoreTests : IDisposable
 		Open<TrialOverlay>("EndTrial").Accept();
 		Assert.Equal("MagnetGear", game.Prefs.CurrentGear);
 		Assert.Equal(1, Catalog.Instance.GetValue("Currency.Multiplier", null), 6);
+	}
+
+	// The gear list refreshes when an overlay over it (the coin store) closes.
+	[Fact]
+	public void GearListRefreshesWhenTheCoinStoreOverItCloses()
+	{
+		var menu = Open<GearMenuController>("GearMenu");
+		menu.OpenOverlay("CoinStore");
+		Engine.Frames(2);
+		menu.CurrentSceneOverlay.Close();
+		Engine.Frames(2);
+		Assert.Null(menu.CurrentSceneOverlay);
+	}
+
+	// A reload clears the game's messages even when a cleared message's callback queues another.
+	[Fact]
+	public void ReloadClearsGameMessagesWhoseCallbackQueuesAnother()
+	{
+		MessageQueue.GameMessages.QueueAlert("first", "Alert", r => MessageQueue.SystemMessages.QueueAlert("next"));
+		Engine.Frames(2);
+		NotificationCenter.DefaultCenter.PostNotification("SaveManagerDataWillReload");
+		Engine.Seconds(1);
+		Assert.False(MessageQueue.GameMessages.HasQueuedMessages);
+		Assert.Equal(new[] { "next" }, Array.ConvertAll(UnityEngine.Object.FindObjectsOfType<Dialog>(), d => d.Message));
 	}
 
 	static Dialog Answer(string expected, bool yes = true)
