@@ -51,36 +51,36 @@ public class SledUpgradeController : SceneOverlay
         var tractionUpgradeLevel = saveGame.Inventory[selectedSled.TractionUpgradeID];
         var gasUpgradeLevel = saveGame.Inventory[selectedSled.GasUpgradeID];
 
-        float walkForceMultiplier;
-        float runForceMultiplier;
-        float tillAngle;
-        float tillForceMultiplier;
-        float spinForceMultiplier;
-        float angularDrag;
-        float linearDrag;
+        float acceleration;
+        float maxSpeed;
+        float torque;
+        float maxSpin;
+        float treadSize;
+        float angleFactor;
+        float fuelCapacity;
 
         selectedSled.GetStats(speedUpgradeLevel, spinUpgradeLevel, tractionUpgradeLevel, gasUpgradeLevel,
-            out walkForceMultiplier, out runForceMultiplier, out tillAngle, out tillForceMultiplier, out spinForceMultiplier, out angularDrag, out linearDrag);
+            out acceleration, out maxSpeed, out torque, out maxSpin, out treadSize, out angleFactor, out fuelCapacity);
 
-        float maxWalkForceMultiplier;
-        float maxRunForceMultiplier;
-        float maxSpinForceMultiplier;
-        float maxTillForceMultiplier;
-        float maxAngularDrag;
-        float maxLinearDrag;
-        float maxTillAngle;
+        float bestAcceleration;
+        float bestMaxSpeed;
+        float bestTreadSize;
+        float bestMaxSpin;
+        float bestAngleFactor;
+        float bestFuelCapacity;
+        float bestTorque;
 
         Catalog.Instance.GetAllMaxSledStats(
-            out maxWalkForceMultiplier, out maxRunForceMultiplier, out maxTillAngle,
-            out maxTillForceMultiplier, out maxSpinForceMultiplier, out maxAngularDrag, out maxLinearDrag);
+            out bestAcceleration, out bestMaxSpeed, out bestTorque,
+            out bestMaxSpin, out bestTreadSize, out bestAngleFactor, out bestFuelCapacity);
 
-        float nextWalkForceMultiplier;
-        float nextRunForceMultiplier;
-        float nextTillAngle;
-        float nextTillForceMultiplier;
-        float nextSpinForceMultiplier;
-        float nextAngularDrag;
-        float nextLinearDrag;
+        float nextAcceleration;
+        float nextMaxSpeed;
+        float nextTorque;
+        float nextMaxSpin;
+        float nextTreadSize;
+        float nextAngleFactor;
+        float nextFuelCapacity;
 
         // Next levels are capped at the number of upgrades. A maxed stat previews its own level,
         // so both of its gauges match.
@@ -89,23 +89,23 @@ public class SledUpgradeController : SceneOverlay
             Mathf.Min(spinUpgradeLevel + 1, selectedSled.SpinUpgrades.Count),
             Mathf.Min(tractionUpgradeLevel + 1, selectedSled.TractionUpgrades.Count),
             Mathf.Min(gasUpgradeLevel + 1, selectedSled.GasUpgrades.Count),
-            out nextWalkForceMultiplier, out nextRunForceMultiplier,
-            out nextTillAngle, out nextTillForceMultiplier, out nextSpinForceMultiplier, out nextAngularDrag, out nextLinearDrag);
+            out nextAcceleration, out nextMaxSpeed,
+            out nextTorque, out nextMaxSpin, out nextTreadSize, out nextAngleFactor, out nextFuelCapacity);
 
         // Each gauge is the sled's stats over the best values in the whole catalog. For example,
-        // walk 1.2 and run 1.8 against maxima 2 and 3 give (1.2 + 1.8) / (2 + 3) = 0.6.
-        Speed.CurrentGauge.value = (walkForceMultiplier + runForceMultiplier) / (maxWalkForceMultiplier + maxRunForceMultiplier);
-        Speed.NextUpgradeGauge.value = (nextWalkForceMultiplier + nextRunForceMultiplier) / (maxWalkForceMultiplier + maxRunForceMultiplier);
+        // acceleration 1.2 and top speed 1.8 against maxima 2 and 3 give (1.2 + 1.8) / (2 + 3) = 0.6.
+        Speed.CurrentGauge.value = (acceleration + maxSpeed) / (bestAcceleration + bestMaxSpeed);
+        Speed.NextUpgradeGauge.value = (nextAcceleration + nextMaxSpeed) / (bestAcceleration + bestMaxSpeed);
 
-        Spin.CurrentGauge.value = (tillAngle + tillForceMultiplier) / (maxTillAngle + maxTillForceMultiplier);
-        Spin.NextUpgradeGauge.value = (nextTillAngle + nextTillForceMultiplier) / (maxTillAngle + maxTillForceMultiplier);
+        Spin.CurrentGauge.value = (torque + maxSpin) / (bestTorque + bestMaxSpin);
+        Spin.NextUpgradeGauge.value = (nextTorque + nextMaxSpin) / (bestTorque + bestMaxSpin);
 
-        // Traction is gauged by angular drag alone, and gas by linear drag alone.
-        Traction.CurrentGauge.value = angularDrag / maxAngularDrag;
-        Traction.NextUpgradeGauge.value = nextAngularDrag / maxAngularDrag;
+        // Traction is gauged by the angle factor alone, and gas by the fuel capacity alone.
+        Traction.CurrentGauge.value = angleFactor / bestAngleFactor;
+        Traction.NextUpgradeGauge.value = nextAngleFactor / bestAngleFactor;
 
-        Gas.CurrentGauge.value = linearDrag / maxLinearDrag;
-        Gas.NextUpgradeGauge.value = nextLinearDrag / maxLinearDrag;
+        Gas.CurrentGauge.value = fuelCapacity / bestFuelCapacity;
+        Gas.NextUpgradeGauge.value = nextFuelCapacity / bestFuelCapacity;
     }
 
     private void UpdateUpgradeUI(SledUpgradeUI UpgradeUI, string upgradeID)
