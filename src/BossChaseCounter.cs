@@ -21,8 +21,8 @@ public class BossChaseCounter : MonoBehaviour, IAcceptsGameSceneController
     {
         GameController = controller;
 
-        bool missingVar;
-        GetTime = ExpressionParser.ParseInfixToFunction("BossChaseTime", out missingVar);
+        bool containsRandomness;
+        GetTime = ExpressionParser.ParseInfixToFunction("BossChaseTime", out containsRandomness);
 
         transform.SetParent(GameController.RiderCanvas.transform, false);
     }

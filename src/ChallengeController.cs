@@ -170,15 +170,15 @@ public class ChallengeController : GameMenuController
 
 	public static List<Item> CheckGearChallenges(SaveGame saveGame, EvaluatorVariables context) {
 		var gear = new List<Item>();
-		foreach(Gear rekallGear in Catalog.Instance.Inventory.GetItems<Gear>()) {
+		foreach(Gear catalogGear in Catalog.Instance.Inventory.GetItems<Gear>()) {
 			// Only unowned gear with a challenge expression is checked. Awarding it makes the
 			// count nonzero, so each item is granted at most once.
-			if(rekallGear.Challenge != null && saveGame.Inventory[rekallGear.ID] == 0) {
+			if(catalogGear.Challenge != null && saveGame.Inventory[catalogGear.ID] == 0) {
 				bool containsRandomness;
-				var challengeFunction = ExpressionParser.ParseInfixToFunction(rekallGear.Challenge, out containsRandomness);
+				var challengeFunction = ExpressionParser.ParseInfixToFunction(catalogGear.Challenge, out containsRandomness);
 				if(challengeFunction(context).IsNonZero()) {
-					saveGame.Inventory.AwardInGame(rekallGear.ID, 1);
-					gear.Add(rekallGear);
+					saveGame.Inventory.AwardInGame(catalogGear.ID, 1);
+					gear.Add(catalogGear);
 				}
 			}
 		}

@@ -81,12 +81,12 @@ public partial class DesignConsoleEditDateTimeScreen : DesignConsoleScreen
 		
 		DesignConsoleTextControl.DisplayOnce("Current value : " + dt);
 
-		int newINTHERE = (int)DesignConsoleSliderControl.DisplayOnce("Year", minYear, maxYear, dt.Year, DesignConsoleSliderControl.IntDisplayer );
-		if(newINTHERE != dt.Year)
+		int newYear = (int)DesignConsoleSliderControl.DisplayOnce("Year", minYear, maxYear, dt.Year, DesignConsoleSliderControl.IntDisplayer );
+		if(newYear != dt.Year)
 		{
 			// Year is applied before month and day. AddYears on Feb 29 into a non-leap year lands
 			// on Feb 28.
-			Setter( dt = dt.AddYears( newINTHERE - dt.Year ) );
+			Setter( dt = dt.AddYears( newYear - dt.Year ) );
 		}
 
 		int newMonth = (int)DesignConsoleSliderControl.DisplayOnce("Month", 1, 12, dt.Month, f => MonthNames[(int)f-1] );

@@ -10,8 +10,8 @@ public class EvaluatorDestroyOnStart : MonoBehaviour
     /// </summary>
     void Awake ()
     {
-        bool functionIsIdenticallyZero;
-        EvaluatorFunc func = ExpressionParser.ParseInfixToFunction(InfixFunction, out functionIsIdenticallyZero);
+        bool containsRandomness;
+        EvaluatorFunc func = ExpressionParser.ParseInfixToFunction(InfixFunction, out containsRandomness);
 
         double result = func(null);
         if (result.IsNonZero())

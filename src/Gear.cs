@@ -26,9 +26,9 @@ public class Gear : HidableInventoryItem
 		GameResources = dict.Get<string, string, object>("gameResources", null);
 		Winnable = dict.Get<bool, string, object>("winnable", false);
 		Purchasable = dict.Get<bool, string, object>("purchasable", false);
-		bool success;
+		bool containsRandomness;
 		// A missing "available" expression defaults to "1".
-		Available = ExpressionParser.ParseInfixToFunction(dict.Get<string, string, object>("available", "1"), out success, true);
+		Available = ExpressionParser.ParseInfixToFunction(dict.Get<string, string, object>("available", "1"), out containsRandomness, true);
 		AvailabilityDescription = dict.Get<string, string, object>("availabilityDescription", "NOT AVAILABLE YET");
 		UnlockDescription = dict.Get<string, string, object>("unlockDescription", "Locked");
 		Challenge = dict.Get<string, string, object>("challenge", null);

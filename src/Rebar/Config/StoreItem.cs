@@ -24,7 +24,7 @@ namespace Rebar.Config
 		/// "price". Throws ArgumentException if the IAP ID is unknown, or if neither an IAP ID nor
 		/// a price is given.
 		/// </summary>
-		protected StoreItem(ConfigurationFile tacklebox, Dictionary<string, object> dict, int sortOrder) : base(dict, sortOrder)
+		protected StoreItem(ConfigurationFile config, Dictionary<string, object> dict, int sortOrder) : base(dict, sortOrder)
 		{
 			Tags = dict.GetList<string>("tags").Select(e => e.ToString()).ToArray();
 
@@ -35,7 +35,7 @@ namespace Rebar.Config
 			{
 				VirtualCurrency = null;
 				priceFunction = null;
-				Product = tacklebox.InAppPurchases.Get(productID);
+				Product = config.InAppPurchases.Get(productID);
 				if (Product == null)
 				{
 					throw new ArgumentException("Store item ID " + ID + " (" + Name + ") has an invalid IAP ID: " + productID);
@@ -78,7 +78,7 @@ namespace Rebar.Config
 			string expirableItemEvaluatorIdStr = dict.Get("expiringItem", null);
 			if (expirableItemEvaluatorIdStr != null)
 			{
-				ExpiringItem = tacklebox.Expirables.Get(expirableItemEvaluatorIdStr);
+				ExpiringItem = config.Expirables.Get(expirableItemEvaluatorIdStr);
 			}
 		}
 		public static IPurchaseResultFactory PurchaseResultFactory { get; set; }

@@ -254,17 +254,17 @@ namespace Rebar.Util.DesignConsole {
 				var valueIndex = DesignConsoleSelectionGridControl.DisplayOnce(member.Name, selectedIndex, names);
 				// The member is written only when the selection changes, so redrawing each frame
 				// does not assign the same value again.
-				if (valueIndex != (int)selectedIndex) {
+				if (valueIndex != selectedIndex) {
 					member.Value = values[valueIndex];
 				}
 			} else {
 				if (DesignConsoleButtonControl.DisplayOnce(member.Name + "=" + member.Value)) {
 					var sub = new DesignConsoleScreen("Edit " + member.Name);
 					object[] values;
-					int scrollX;
-					SetupEnumSelectionGrid(ref names, out values, out scrollX, member);
+					int selectedIndex;
+					SetupEnumSelectionGrid(ref names, out values, out selectedIndex, member);
 
-					sub.AddSelectionGrid(null, scrollX, names, (newIndex) => {
+					sub.AddSelectionGrid(null, selectedIndex, names, (newIndex) => {
 						member.Value = values[newIndex];
 					}, 3);
 					displayer.PushScreen(sub);
