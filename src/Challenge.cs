@@ -35,7 +35,7 @@ public class Challenge : Item
 
 		MultipleRun = dict.Get<bool, string, object>("multiRun", false);
 		Boss = dict.Get<bool, string, object>("boss", false);
-		TriesBeforeSkipping = (int) dict.Get<int, string, object>("triesBeforeSkipping", 0);
+		TriesBeforeSkipping = dict.Get<int, string, object>("triesBeforeSkipping", 0);
 		bool containsRandomness;
 		// Without an "available" entry the challenge is always available.
 		Available = ExpressionParser.ParseInfixToFunction(dict.Get<string, string, object>("available", "1"), out containsRandomness, true);
@@ -45,7 +45,7 @@ public class Challenge : Item
 		if(levels != null) {
 			LevelRestriction = levels.Select(i => i.SafeToString()).ToList();
 		}
-		InitialLevel = (int) dict.Get<int, string, object>("initialLevel", 0);
+		InitialLevel = dict.Get<int, string, object>("initialLevel", 0);
 		ScriptedOnly = dict.Get<bool, string, object>("scriptedOnly", false);
 	}
 }

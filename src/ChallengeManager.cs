@@ -50,8 +50,7 @@ public class ChallengeManager
 
         // Levels are stored as inventory counts under "challengeID@locationID" and are offset by
         // the catalog InitialLevel. Example: InitialLevel 1 with a count of 2 gives level 3.
-        int totalLevel = SaveGame.Inventory[challengeID + "@" + locationID] + challenge.InitialLevel;
-        return totalLevel;
+        return SaveGame.Inventory[challengeID + "@" + locationID] + challenge.InitialLevel;
     }
 
     public void IncrementChallengeLevel(string challengeID, string locationID)

@@ -42,7 +42,7 @@ public class ChaseBoss : MonoBehaviour, IAcceptsGameSceneController
         targetY = transform.position.y;
     }
 
-    private RaycastResult[] resultCache = new RaycastResult[5];
+    private RaycastResult[] resultCache = new RaycastResult[NumberOfSamples];
     /// <summary>
     /// Runs only when a zero dt has not returned early, because the filter alpha and the landing
     /// acceleration both divide by dt.

@@ -62,8 +62,8 @@ public partial class DesignConsoleEditDateTimeScreen : DesignConsoleScreen
 	private void FinishInitialize()
 	{
 		// The year slider defaults to three years either side of the current year.
-		minYear = (int)DateTime.Now.Year - 3;
-		maxYear = (int)DateTime.Now.Year + 3;
+		minYear = DateTime.Now.Year - 3;
+		maxYear = DateTime.Now.Year + 3;
 	}
 
 	int GetMaxDays( DateTime value )

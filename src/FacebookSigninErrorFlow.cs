@@ -47,7 +47,7 @@ public class FacebookSigninErrorFlow
 		} else {
 			Queue.QueueMessage(new ScenePrefabDialogMessage("ConfirmDialog", 
 				(loadedObject) => {
-						var dialog = (ConfirmDialog) loadedObject.GetComponent<ConfirmDialog>();
+						var dialog = loadedObject.GetComponent<ConfirmDialog>();
 						if (switchAccount) {
 							dialog.CriticalMessage = "Your unsaved progress will be lost.";
 							dialog.Message = "Are you sure you want to switch accounts?";

@@ -81,7 +81,7 @@ public class FacebookSigninFlow
 		
 		// Should display a "Hold on" dialog.
 		waitMessage = new ScenePrefabDialogMessage("WaitDialog", (loadedObject) => {
-						var dialog = (WaitDialog) loadedObject.GetComponent<WaitDialog>();
+						var dialog = loadedObject.GetComponent<WaitDialog>();
 						dialog.Title = "SIGNING IN...";
 						dialog.CancelButtonVisible = false;
 		});

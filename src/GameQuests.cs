@@ -141,8 +141,7 @@ public class GameQuests
 		if (awardJson.ContainsKey("awd")) {
 			var awd = awardJson.GetObject("awd");
 			if (awd != null) {
-				var parsedAward = AwardDataParser.Instance.ConstructFromDictionary(awd.ToDictionary());
-				return parsedAward;
+				return AwardDataParser.Instance.ConstructFromDictionary(awd.ToDictionary());
 			}
 		}
 		return new AwardData();

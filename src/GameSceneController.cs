@@ -127,7 +127,7 @@ public class GameSceneController : SceneController
 
 		// A level already placed in the scene is reused. IsTutorialLocation is set only in the
 		// loading branch, so it stays false otherwise.
-		level = GameObject.FindObjectOfType<ObleViaLevel>() as ObleViaLevel;
+		level = GameObject.FindObjectOfType<ObleViaLevel>();
 		if(level == null)
 		{
 			var levelData = (Level)Catalog.Instance.Inventory.Get(SaveGame.PreferencesData.CurrentLevel);

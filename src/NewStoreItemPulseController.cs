@@ -36,8 +36,6 @@ public class NewStoreItemPulseController : MainMenuPulseController
     private IEnumerable<StoreItem> GetStoreItemsNeedingNotification()
     {
         var itemNotifications = SaveGame.Prefs.ItemNotifications;
-        var itemsNeedingNotification = itemNotifications.GetStoreItemsNeedingNotification(Tag, Affordable);
-
-        return itemsNeedingNotification;
+        return itemNotifications.GetStoreItemsNeedingNotification(Tag, Affordable);
     }
 }

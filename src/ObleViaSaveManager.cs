@@ -159,8 +159,7 @@ public class ObleViaSaveManager : SaveManager<MainData, SaveGame, GameData, Merg
     {
         // Only GameData is compared, so differences in preferences or transactions alone never ask
         // the player to choose.
-        bool result = local.GameData.DiffersFrom(remote.GameData);
-        return result;
+        return local.GameData.DiffersFrom(remote.GameData);
     }
 
     protected override void PresentConflictToUser(MainData local, MainData remote, string resolutionKey)

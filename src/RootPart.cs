@@ -44,9 +44,9 @@ public class RootPart : MonoBehaviour {
     /// <summary>
     /// A null name, the default, means no notification is posted.
     /// </summary>
-    protected virtual string ExplodedNotification { get {return (string)null;} }
+    protected virtual string ExplodedNotification { get {return null;} }
 
-    protected virtual string DismantledNotification { get {return (string)null;} }
+    protected virtual string DismantledNotification { get {return null;} }
 
     /// <summary>
     /// Only the first exploded part posts; later calls do nothing.

@@ -253,7 +253,7 @@ namespace Rebar.Util
                 {
                     // Without server time this is the stored boot time plus uptime. While the boot
                     // time is still 0, the result is just uptime counted from 1970.
-                    return TimeUtil.ConvertMillisecondsSince1970ToDateTime((long)lastDeviceBootTime + (long)TimeManager.GetElapsedRealtime()) + TimeOffset;
+                    return TimeUtil.ConvertMillisecondsSince1970ToDateTime(lastDeviceBootTime + TimeManager.GetElapsedRealtime()) + TimeOffset;
                 }
             }
         }

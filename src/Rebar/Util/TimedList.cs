@@ -247,7 +247,7 @@ namespace Rebar.Util
 
         public T GetOldestElement(out float time, 
             float maximumAllowedTimePassedSinceReferenceTime = Single.PositiveInfinity,
-            float referenceTime = (Single)(-1))
+            float referenceTime = -1)
         {
             time = 0;
             int oldestIndex = -1;
@@ -266,7 +266,7 @@ namespace Rebar.Util
         }
 
         public T GetOldestElement(float maximumAllowedTimePassedSinceMostRecentEntry = Single.PositiveInfinity,
-            float referenceTime = (Single)(-1))
+            float referenceTime = -1)
         {
             float throwaway;
             return GetOldestElement(out throwaway, maximumAllowedTimePassedSinceMostRecentEntry, referenceTime);
@@ -286,7 +286,7 @@ namespace Rebar.Util
 		/// </summary>
 		public bool Contains(T elem, 
                              float maximumAllowedTimePassedSinceReferenceTime = Single.PositiveInfinity, 
-                             float referenceTime = (Single)(-1))
+                             float referenceTime = -1)
 		{
             bool found = false;
 			Iterate(maximumAllowedTimePassedSinceReferenceTime,
