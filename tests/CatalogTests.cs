@@ -14,7 +14,7 @@ using Xunit;
 
 public class CatalogTests
 {
-	// J2: the bundled catalog loads into every database.
+	// The bundled catalog loads into every database.
 	[Fact]
 	public void BundledCatalogLoadsIntoItsDatabases()
 	{

@@ -1,4 +1,4 @@
-// J21: the design console. It stays locked behind ClickableLogo's password check; screens are
+// The design console. It stays locked behind ClickableLogo's password check; screens are
 // driven here as the toggler would show them once enabled, through IMGUI clicks and entries.
 using System;
 using System.IO;

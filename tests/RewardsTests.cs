@@ -49,7 +49,7 @@ public class RewardsTests : IDisposable
 		get { return game.Currency.GetCurrency(CurrencyType.Premium); }
 	}
 
-	// J5: a location's challenge is met by the run's variables, pays its reward and is replaced;
+	// A location's challenge is met by the run's variables, pays its reward and is replaced;
 	// a skipped one raises its level and is replaced too.
 	[Fact]
 	public void ChallengeIsMetPaidAndReplacedAndSkipRaisesItsLevel()
@@ -90,7 +90,7 @@ public class RewardsTests : IDisposable
 		Assert.NotNull(spawner.Prefabs[0].GetComponent<ChasePlayerBoss>());
 	}
 
-	// J6: a run's coins unlock an achievement tier in the save and at Play Games; an accepted quest
+	// A run's coins unlock an achievement tier in the save and at Play Games; an accepted quest
 	// on the same coins completes and its row's claim pays the award, answered on a later frame.
 	[Fact]
 	public void AchievementTierUnlocksAndQuestIsClaimed()
@@ -118,7 +118,7 @@ public class RewardsTests : IDisposable
 		Assert.Equal(40, Coins.Balance);
 	}
 
-	// J11 and J14: the free gift tutorial starts when the gift is there and ends when the gift is
+	// The free gift tutorial starts when the gift is there and ends when the gift is
 	// claimed; each claim pays and waits longer for the next. Offer-wall currency reaches the save.
 	[Fact]
 	public void FreeGiftTutorialAndGiftWaitsGrow()
@@ -159,7 +159,7 @@ public class RewardsTests : IDisposable
 		Assert.Equal(Tutorial.SledShopUpgrades, game.Tutorials.ActiveTutorial);
 
 		// After the first gift the menu's unlock ribbon, clicked with its sound, opens the free gear
-		// choice (J8); the gear chosen is owned and equipped.
+		// choice; the gear chosen is owned and equipped.
 		UnityEngine.Object.FindObjectOfType<UnlockRibbon>().SendMessage("OnPointerClick", new UnityEngine.EventSystems.PointerEventData(null));
 		Engine.Frames(2);
 		Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying && s.clip.name == "SFX_UI_Click_Forward");
@@ -169,7 +169,7 @@ public class RewardsTests : IDisposable
 		Assert.Equal(choice.Gear.ID, game.Prefs.CurrentGear);
 	}
 
-	// J16: effects play through their groups with gear over sled over location, the menu starts
+	// Effects play through their groups with gear over sled over location, the menu starts
 	// the music, and turning sounds off takes the effects to -80 dB.
 	// The sled shop's tutorial waiting in the queue behind a dialog ignores the shop's steps.
 	[Fact]

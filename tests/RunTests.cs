@@ -117,7 +117,7 @@ public class RunTests
 		Assert.True(save.Trial.Ready());
 	}
 
-	// J3: the level builds its first chunks from the node graph; driving on gas brings chunks in
+	// The level builds its first chunks from the node graph; driving on gas brings chunks in
 	// ahead and drops them behind and passes a friend's record; a coin and a gas tank are collected,
 	// a booster speeds the sled up, a snowman is broken; gas held in the air spins the sled until it
 	// lands on its roof and crashes (the flips of that jump lost, not paid), and the run ends in game
@@ -128,7 +128,7 @@ public class RunTests
 	{
 		StartGameScene();
 		Assert.True(UnityEngine.Object.FindObjectsOfType<ChunkGameObject>().Length >= 2);
-		// A friend's score at Play Games, passed during the run (J22).
+		// A friend's score at Play Games, passed during the run.
 		Rebar.GameServices.Authenticate();
 		Prime31.PlayGameServices.Leaderboards["leaderboard_thief_river_falls"] = new List<Prime31.GPGScore> { new Prime31.GPGScore { displayName = "Ana", value = 150, isSocial = true } };
 		new GameObject("RecordMarkers").AddComponent<RecordMarkerManager>();
@@ -199,7 +199,7 @@ public class RunTests
 		Drive(300, false);
 		GameplayConfigurationConstants.Instance.SledGasUsageWhileThrottling = 1;
 		Assert.Equal(GameSceneController.GameState.OutOfGas, game.State);
-		// At rest it lies on its track and ski, where a refill's gas drives it on (J4).
+		// At rest it lies on its track and ski, where a refill's gas drives it on.
 		Assert.True(sled.TrackTouchingGround);
 		Assert.True(game.StatsDisplay.FarthestX > 50);
 		Engine.Seconds(2);
@@ -257,7 +257,7 @@ public class RunTests
 		}
 	}
 
-	// J3: a swipe on the ground holds no trick; one in the air holds a trick whose value grows
+	// A swipe on the ground holds no trick; one in the air holds a trick whose value grows
 	// while held (10 a second). Still held at touchdown, it ends there and is landed; the
 	// display's animation event pays it.
 	[Fact]
@@ -296,7 +296,7 @@ public class RunTests
 		Assert.Equal(paid, coins.Balance);
 	}
 
-	// J4: the first empty tank offers a refill; a video that is not watched to the end offers it
+	// The first empty tank offers a refill; a video that is not watched to the end offers it
 	// for coins, which pays and lets the run go on. The next empty tank ends the run.
 	[Fact]
 	public void AnEmptyTankIsRefilledOnceForCoins()

@@ -47,7 +47,7 @@ public class SavingTests : IDisposable
 		return new SaveGame(new GameData(), new PreferencesData(), new IdentityData(), new MergedTransactionDataBase());
 	}
 
-	// J12: a new save is written at start-up; coins earned and spent, a sled bought and a stat
+	// A new save is written at start-up; coins earned and spent, a sled bought and a stat
 	// change are read back the same by the next start in the same data folder.
 	[Fact]
 	public void ChangesAreReadBackAfterARestart()
@@ -79,7 +79,7 @@ public class SavingTests : IDisposable
 		Assert.False(loaded.GameData.DiffersFrom(game.GameData));
 	}
 
-	// J12: recovery data whose progress differs from the local game's opens the conflict scene;
+	// Recovery data whose progress differs from the local game's opens the conflict scene;
 	// the recovered game, once chosen there, is kept after a restart. Other accounts' and
 	// unreadable data are refused.
 	[Fact]
@@ -115,7 +115,7 @@ public class SavingTests : IDisposable
 		Assert.Equal(ErrorCode.InvalidUser, manager.LoadRecoveryData(theirs, false).Code);
 	}
 
-	// J13: a code in its date window (by server time) pays its contents once, when claimed; used
+	// A code in its date window (by server time) pays its contents once, when claimed; used
 	// and expired codes say so.
 	[Fact]
 	public void PromoCodePaysOnce()

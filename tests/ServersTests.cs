@@ -12,8 +12,8 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-// The jobs that rest on the replacement servers in stubs/Servers: catalog update (J2), level
-// download (J9) and recovery link (J12); each server runs in the test on a free loopback port.
+// The jobs that rest on the replacement servers in stubs/Servers: catalog update, level
+// download and recovery link; each server runs in the test on a free loopback port.
 public class ServersTests : IDisposable
 {
 	static readonly string ServerData = Path.Combine(AppContext.BaseDirectory, "ServerData");
@@ -63,7 +63,7 @@ public class ServersTests : IDisposable
 		}
 	}
 
-	// J2: the catalog the config server serves is cached and replaces the bundled one at the next
+	// The catalog the config server serves is cached and replaces the bundled one at the next
 	// start; a corrupt one is refused, and a mirror that is down says so.
 	[Fact]
 	public void NewerCatalogReplacesTheBundledOneAndACorruptOneIsRefused()
@@ -98,7 +98,7 @@ public class ServersTests : IDisposable
 		Assert.NotNull(Catalog.Instance.UniversalCodes.Get("snowday"));
 	}
 
-	// J9: the level menu downloads a remote level from the content server (an error while it is
+	// The level menu downloads a remote level from the content server (an error while it is
 	// down), with progress; the level is then ready and cached, and its land prefab loads; after a
 	// restart it loads from the cache.
 	[Fact]
@@ -141,7 +141,7 @@ public class ServersTests : IDisposable
 		Assert.True(ObleViaLevelDownloadManager.Instance.IsLevelReady(glacier));
 	}
 
-	// J12: a recovery link on the design console's scheme loads the data the recovery server keeps
+	// A recovery link on the design console's scheme loads the data the recovery server keeps
 	// under its ID; while the server is down the player is told of a network error.
 	[Fact]
 	public void RecoveryLinkLoadsTheServersData()

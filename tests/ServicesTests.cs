@@ -32,7 +32,7 @@ public class ServicesTests
 		return dir;
 	}
 
-	// J17: an interstitial and rewarded videos show through AdManager on the ad stand-ins, and their
+	// An interstitial and rewarded videos show through AdManager on the ad stand-ins, and their
 	// results reach the callers.
 	[Fact]
 	public void AdManagerShowsInterstitialsAndRewardedVideosAndReportsTheirResults()
@@ -107,7 +107,7 @@ public class ServicesTests
 		packs.Unload();
 	}
 
-	// J18: Facebook sign-in, profile picture, and sign-out with the save's reset.
+	// Facebook sign-in, profile picture, and sign-out with the save's reset.
 	[Fact]
 	public void FacebookSignsInFetchesPicturesAndSignsOut()
 	{
@@ -146,7 +146,7 @@ public class ServicesTests
 		Assert.Null(picture);
 	}
 
-	// J18: Play Games signs the local player in; an achievement unlocks once.
+	// Play Games signs the local player in; an achievement unlocks once.
 	[Fact]
 	public void PlayGamesSignsInAndUnlocksAnAchievementOnce()
 	{
@@ -163,7 +163,7 @@ public class ServicesTests
 		AchievementsManager.AchievementUnlocked -= unlocked.Add;
 	}
 
-	// J19: pausing schedules the reminders for the current save; resuming cancels them.
+	// Pausing schedules the reminders for the current save; resuming cancels them.
 	[Fact]
 	public void PausingSchedulesLocalNotificationsAndResumingCancelsThem()
 	{
@@ -197,7 +197,7 @@ public class ServicesTests
 		AnalyticsManager.Initialize();
 	}
 
-	// J20: funnel steps, with the skipped ones sent first, reach Unity Analytics and Facebook.
+	// Funnel steps, with the skipped ones sent first, reach Unity Analytics and Facebook.
 	[Fact]
 	public void FunnelStepsReachAnalyticsWithTheirParameters()
 	{
@@ -216,7 +216,7 @@ public class ServicesTests
 		Assert.Equal("--complete", File.ReadAllText(Path.Combine(ApplicationUtils.PersistentDataPath, "sentFunnel.txt")));
 	}
 
-	// J20: a listed tutorial's end is its funnel step; a save loaded in place of the current one that
+	// A listed tutorial's end is its funnel step; a save loaded in place of the current one that
 	// has seen the sign-in prompt leaves the funnel.
 	[Fact]
 	public void TutorialsReachTheFunnelAndAReloadedSaveThatSawSignInLeavesIt()
@@ -236,7 +236,7 @@ public class ServicesTests
 		Assert.Equal("New User Flow Exited", UnityEngine.Analytics.Analytics.CustomEvents.Last().Key);
 	}
 
-	// J22: a run is recorded from game start to game over, with its score.
+	// A run is recorded from game start to game over, with its score.
 	[Fact]
 	public void ARunIsRecordedWithItsScore()
 	{

@@ -20,7 +20,7 @@ public class StartTests
 		Engine.Frames(5);
 	}
 
-	// J1: the first scene runs every start-up step, as the host builds it; a second start with the
+	// The first scene runs every start-up step, as the host builds it; a second start with the
 	// same data folder reads the first one's save.
 	[Fact]
 	public void FirstSceneStartsTheGameAndASecondStartFindsTheSave()

@@ -54,7 +54,7 @@ public class StoreTests : IDisposable
 		return (T)root.CurrentSceneOverlay;
 	}
 
-	// J8: gear is bought with coins and used (its values override the catalog's); the trial lends
+	// Gear is bought with coins and used (its values override the catalog's); the trial lends
 	// unowned gear for the catalog's count of runs and gives it back.
 	[Fact]
 	public void GearIsBoughtUsedAndLentOnTrial()
@@ -124,7 +124,7 @@ public class StoreTests : IDisposable
 		return dialog;
 	}
 
-	// J7: a sled is bought with coins and equipped; with too few coins the shortage dialog opens
+	// A sled is bought with coins and equipped; with too few coins the shortage dialog opens
 	// the coin store.
 	[Fact]
 	public void SledIsBoughtAndTooFewCoinsOpenTheCoinStore()
@@ -155,7 +155,7 @@ public class StoreTests : IDisposable
 		Assert.Equal("Lynx2000SledFlameSkin", game.Prefs.SelectedSkinForSled("Lynx2000Sled"));
 	}
 
-	// J9: the list holds the owned levels and the one for sale; buying spends the coins.
+	// The list holds the owned levels and the one for sale; buying spends the coins.
 	[Fact]
 	public void LevelSelectListsAndBuysLevels()
 	{
@@ -169,7 +169,7 @@ public class StoreTests : IDisposable
 		Assert.Equal(1, game.Inventory["GlacierLevel"]);
 	}
 
-	// J10: billing answers unpaid, so a pack ends in the store error; paid (a test's own switch),
+	// Billing answers unpaid, so a pack ends in the store error; paid (a test's own switch),
 	// the trust fund pays out day by day through the money tree.
 	[Fact]
 	public void CoinPacksAnswerUnpaidAndTrustFundPaysOverDays()

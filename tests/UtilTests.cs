@@ -17,7 +17,7 @@ using Xunit;
 
 public class UtilTests
 {
-	// J15: the trusted clock. TimeUtil asks the NTP replacement (one hour ahead of this machine);
+	// The trusted clock. TimeUtil asks the NTP replacement (one hour ahead of this machine);
 	// once it answers, server time is known, game time follows it and the fetch ends.
 	[Fact]
 	public void GameTimeFollowsTheNtpServer()
@@ -125,7 +125,7 @@ public class UtilTests
 		Assert.Equal("{\"a\":[1,\"b\",{\"c\":null}],\"t\":true}", obj.ToString());
 	}
 
-	// J23: the WWW cache downloads through the host map from a server on this machine.
+	// The WWW cache downloads through the host map from a server on this machine.
 	[Fact]
 	public void WWWCache_FetchesThroughHostMapFromLoopback()
 	{
