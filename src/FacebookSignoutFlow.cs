@@ -98,6 +98,10 @@ public class FacebookSignoutFlow
                                 {
                                     FinishSignOut();
                                 }
+                                else
+                                {
+                                    FacebookSigninDialogManager.DoCallback(runWhenFlowCompletes);
+                                }
                             });
                         }
                         else

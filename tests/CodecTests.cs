@@ -132,6 +132,9 @@ public class CodecTests
 		Assert.True(list.Add(99, 1));
 		Assert.Equal(99, list.GetOldestElement());
 		Assert.False(list.Contains(50));
+		// An unused slot holding the default value is not an element.
+		Assert.False(list.UpdateOrAdd(0, 2));
+		Assert.Equal(2, list.Count);
 	}
 
 	[Fact]

@@ -119,6 +119,9 @@ public class EvaluatorTests
         Assert.Null(ExpressionParser.ParseRPNToExpression("1 2"));
         bool containsRandomness;
         Assert.Equal(0, ExpressionParser.ParseInfixToFunction("1 +", out containsRandomness)(null));
+        // Built directly, surplus arguments give the 0.0 node.
+        var one = new EvaluatorConstantExpression(1);
+        Assert.Equal(0, EvaluatorFunctionExpression.CreateFunctionExpression((Func<double, double>)(x => x), false, true, new EvaluatorExpression[] { one, one }).GetValue());
     }
 
     [Fact]

@@ -115,6 +115,19 @@ public class RunTests
 		Assert.True(save.Tutorials.HasSeenTutorial(Tutorial.SignIn));
 		save.GameData.Stats.GamesPlayedCount = 2;
 		Assert.True(save.Trial.Ready());
+
+		// Signed in, the offer is sign-out; the save fails, and declining to sign out anyway ends the flow.
+		IdentityProviderFacebook.Instance.Login(null);
+		ObleViaSaveManager.Instance.LinkAccount(IdentityProviderFacebook.Instance, null);
+		save.GameData.Stats.GamesPlayedCount = 3; // progress not yet saved
+		bool done = false;
+		FacebookSigninDialogManager.DisplayFacebookDialog(save, MessageQueue.GameMessages, () => done = true);
+		AnswerDialog(true);
+		AnswerDialog(true);
+		AnswerDialog(false);
+		Assert.True(done);
+		Assert.True(IdentityProviderFacebook.Instance.Authenticated);
+		IdentityProviderFacebook.Instance.Logout(null);
 	}
 
 	// The level builds its first chunks from the node graph; driving on gas brings chunks in

@@ -47,6 +47,17 @@ public class UtilTests
 			Assert.InRange((GameTime.Now - DateTime.UtcNow).TotalSeconds, 3590, 3610);
 			Assert.InRange((TimeUtil.CurrentDate - DateTime.UtcNow).TotalSeconds, 3590, 3610);
 			Assert.Equal(1, ntp.RequestCount);
+
+			// A start after a stop queries again.
+			TimeManager.UnitTestResetInstance();
+			TimeManager.Instance.StopNTPTimeUpdates();
+			TimeManager.Instance.StartNTPTimeUpdates();
+			for (int i = 0; i < 300 && !TimeManager.Instance.HasServerTime(); i++)
+			{
+				Engine.Frame();
+				Thread.Sleep(10);
+			}
+			Assert.True(TimeManager.Instance.HasServerTime());
 		}
 	}
 

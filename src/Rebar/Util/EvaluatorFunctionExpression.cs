@@ -52,8 +52,8 @@ namespace Rebar.Util {
             var varargs = parameters.Length > 0 && parameters[parameters.Length - 1].ParameterType.GetElementType() == typeof(double);
             var context = parameters.Length > 0 && parameters[0].ParameterType == typeof(EvaluatorVariables);
             var nonvarcount = parameters.Length - (varargs ? 1 : 0);
-            // Only too few arguments are rejected here; surplus arguments pass this check.
-            if (nonvarcount - (context ? 1 : 0) > args.Length) {
+            // Too few arguments are rejected, and surplus ones unless the function takes varargs.
+            if (varargs ? nonvarcount - (context ? 1 : 0) > args.Length : nonvarcount - (context ? 1 : 0) != args.Length) {
                 if (logErrors) {
                     Log.W("Parameter list length does not match argument count");
                 }

@@ -89,6 +89,8 @@ namespace Rebar.Util
 		{
 			lock(managerlockObject)
 			{
+				// A start cancels an earlier stop request.
+				stopNTPClock = false;
 				// The running flag keeps repeated calls from starting a second query chain. The
 				// client and its handler are created only once, so a restart never adds a second
 				// subscription.

@@ -323,8 +323,8 @@ namespace Rebar.Util
 				return false;
 			}
 			
-			// Searches the whole object array, not only the Count live slots.
-			int index = Array.IndexOf(Objects, obj);
+			// Searches only the Count live slots, not the unused ones after them.
+			int index = Array.IndexOf(Objects, obj, 0, Count);
 			
 			if (index < 0)
 			{
